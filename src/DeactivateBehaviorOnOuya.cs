@@ -1,0 +1,55 @@
+using UnityEngine;
+
+/// <summary>
+/// Disables the listed behaviours on Ouya and on any extra platforms chosen.
+/// </summary>
+internal class DeactivateBehaviorOnOuya : MonoBehaviour
+{
+	[SerializeField]
+	private Behaviour[] behaviors;
+
+	[SerializeField]
+	private Platform.Platforms[] _additionalPlatforms;
+
+	private static bool IsPlatform(Platform.Platforms[] platforms)
+	{
+		if (platforms != null)
+		{
+			Platform.Platforms[] array = platforms;
+			// A null list counts as no match.
+			foreach (Platform.Platforms platforms2 in array)
+			{
+				if (Platform.Current == platforms2)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	private void Awake()
+	{
+		if (Platform.IsOuya || IsPlatform(_additionalPlatforms))
+		{
+			Behaviour[] array = behaviors;
+			foreach (Behaviour behaviour in array)
+			{
+				behaviour.enabled = false;
+			}
+		}
+	}
+
+	private void OnEnable()
+	{
+		// Repeated on enable, so re-enabling the object cannot switch them back on.
+		if (Platform.IsOuya || IsPlatform(_additionalPlatforms))
+		{
+			Behaviour[] array = behaviors;
+			foreach (Behaviour behaviour in array)
+			{
+				behaviour.enabled = false;
+			}
+		}
+	}
+}
