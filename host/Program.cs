@@ -1,0 +1,98 @@
+// The start of the program: plays the engine's part. Loads scene "Intro05", runs frames at the
+// engine stand-in's fixed step, feeds it the input of a script, prints log lines and dumps.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Host
+{
+    /// <summary>Each scene the code loads, and the prefabs (under Resources) that loading it instantiates.</summary>
+    public static void RegisterScenes()
+    {
+        EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Version" };
+        EngineHook.Scenes["Load"] = new string[0];
+        EngineHook.Scenes["World"] = new string[0];
+        EngineHook.Scenes["Outro01"] = new string[0];
+    }
+
+    public static int Main(string[] args)
+    {
+        string script = null;
+        int frames = -1;
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--data": EngineHook.PersistentDataPath = Path.GetFullPath(args[++i]); break;
+                case "--platform": EngineHook.Platform = Enum.Parse<RuntimePlatform>(args[++i], true); break;
+                case "--language": EngineHook.Language = Enum.Parse<SystemLanguage>(args[++i], true); break;
+                case "--frames": frames = int.Parse(args[++i]); break;
+                default: script = args[i]; break;
+            }
+        }
+        EngineHook.Logged += (text, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+        RegisterScenes();
+        EngineHook.LoadScene("Intro05");
+        var lines = script == null ? new string[0] : File.ReadAllLines(script);
+        foreach (var raw in lines)
+        {
+            var line = raw.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            if (line == "dump") { Dump(); continue; }
+            var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            bool press = words[0] == "press";
+            int count = press ? 1 : int.TryParse(words[0], out var n) ? n : 1;
+            var inputs = words.Skip(press || char.IsDigit(words[0][0]) ? 1 : 0).ToList();
+            SetInputs(inputs, true);
+            for (int f = 0; f < count && Running(frames); f++) EngineHook.Step();
+            SetInputs(inputs, false);
+            if (press && Running(frames)) EngineHook.Step();
+        }
+        while (frames >= 0 && Running(frames)) EngineHook.Step();
+        EngineHook.Quit();
+        return 0;
+    }
+
+    static bool Running(int frames) { return !EngineHook.QuitRequested && (frames < 0 || EngineHook.FrameCount < frames); }
+
+    /// <summary>Input words: Axis=value, Key.Name (a KeyCode), mouse=x,y, mouse0 (left button), else a button name.</summary>
+    static void SetInputs(List<string> inputs, bool on)
+    {
+        foreach (var word in inputs)
+        {
+            var eq = word.IndexOf('=');
+            if (word.StartsWith("mouse="))
+            {
+                var xy = word.Substring(6).Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                EngineHook.SetMouse(new Vector3(xy[0], xy[1], 0f), UnityEngine.Input.GetMouseButton(0));
+            }
+            else if (word == "mouse0") EngineHook.SetKey(KeyCode.Mouse0, on);
+            else if (word.StartsWith("Key.")) EngineHook.SetKey(Enum.Parse<KeyCode>(word.Substring(4)), on);
+            else if (eq > 0) EngineHook.SetAxis(word.Substring(0, eq), on ? float.Parse(word.Substring(eq + 1), CultureInfo.InvariantCulture) : 0f);
+            else EngineHook.SetButton(word, on);
+        }
+    }
+
+    /// <summary>Prints the active objects with their positions, and the text of every visible TextMesh.</summary>
+    static void Dump()
+    {
+        Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Where(o => ((GameObject)o).transform.parent == null))
+            Dump(go.transform, 0);
+        Console.WriteLine("---");
+    }
+
+    static void Dump(Transform t, int depth)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        var p = t.position;
+        Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z));
+        var text = t.GetComponent<TextMesh>();
+        if (text != null && (t.renderer == null || t.renderer.enabled))
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
+        for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
+    }
+}
