@@ -1,0 +1,276 @@
+using System.Collections.Generic;
+using Core;
+using UnityEngine;
+using World.Factories;
+using World.Interfaces;
+using World.Settings;
+
+namespace World
+{
+	/// <summary>
+	/// The built world: the active zone, floor and room, and the room change protocol. A change first
+	/// runs the pre-transition on every world object and the old room, then either scrolls to the new
+	/// room on the same floor or fades out, swaps floor and room and fades in; the old room is then
+	/// destroyed. Rooms stream their objects in time-boxed batches while this runs.
+	/// </summary>
+	public class GameWorld : IWorld
+	{
+		const float PreTransitionTime = 0.25f;
+		const float RoomTransitionTime = 0.6f;
+		const float FadeOutTime = 0.4f;
+		const float FadeInTime = 0.5f;
+
+		enum Phase { None, Pre, Scroll, FadeOut, Load, FadeIn }
+
+		private readonly WorldFactorySettings settings;
+		private readonly List<IWorldObject> worldObjects = new List<IWorldObject>();
+		private Zone activeZone;
+		private Floor activeFloor;
+
+		private Phase phase;
+		private float phaseTime;
+		private bool restarting;
+		private bool immediately;
+		private bool scroll;
+		private ITransportationObject triggeredObject;
+		private ITransportationObject entryObject;
+		private IRoom oldRoom;
+		private IRoom newRoom;
+
+		public GameWorld(WorldFactorySettings settings, List<Zone> zones)
+		{
+			this.settings = settings;
+			Zones = zones;
+		}
+
+		public List<Zone> Zones { get; private set; }
+		public IZone ActiveZone { get { return activeZone; } }
+		public IFloor ActiveFloor { get { return activeFloor; } }
+		public IRoom ActiveRoom { get; private set; }
+		public IRoomID ActiveRoomID { get { return ActiveRoom.RoomID; } }
+		public int ActiveTilesetIndex { get { return activeFloor.TilesetIndex; } }
+		public Texture RoomMeshTileset { get { return settings.GetRoomMeshTileset(ActiveTilesetIndex); } }
+		public float TimeForLoadingPerFrame { get { return settings.TimeForLoadingPerFrame; } }
+		public bool TransitionActive { get { return phase != Phase.None; } }
+		public bool WaitingForRender { get; private set; }
+		public ITransportationObject LastUsedEntryObject { get; private set; }
+		public IItansShoppe ItansShoppe { get; set; }
+
+		public void AddObject(IWorldObject obj)
+		{
+			worldObjects.Add(obj);
+		}
+
+		public void RemoveObject(IWorldObject obj)
+		{
+			worldObjects.Remove(obj);
+		}
+
+		public TileType GetTileTypeAt(Point tile)
+		{
+			return activeFloor.GetTileType(tile);
+		}
+
+		public int GetDecorationTypeAt(Point tile)
+		{
+			return activeFloor.GetDecorationType(tile);
+		}
+
+		public bool InsideCurrentRoom(Vector2 position)
+		{
+			var data = ActiveRoomID.Data;
+			Vector2 origin = Core.Utility.Position.ToWorldPositionFromRoom(data.Index);
+			return position.x >= origin.x && position.x < origin.x + data.Width
+				&& position.y >= origin.y && position.y < origin.y + data.Height;
+		}
+
+		/// <summary>Builds the room, makes it active and has the spawner create the player in it.</summary>
+		public void Spawn(RoomSetupData data, Point tile, IPlayerSpawn spawner)
+		{
+			var room = CreateRoom(data);
+			room.LoadAll();
+			LastUsedEntryObject = new TransportationObject(data, TransportationObjectType.Door, Core.Utility.Position.ToWorldPosition(tile));
+			spawner.SpawnPlayer(tile, room);
+			room.EnterTransitionBegin(LastUsedEntryObject);
+			room.EnterTransitionTick(1f);
+			room.EnterTransitionEnd();
+		}
+
+		public void ChangeRoom(ITransportationObject triggeredObject)
+		{
+			if (!TransitionActive)
+				Begin(triggeredObject, triggeredObject.Target, false, false);
+		}
+
+		/// <summary>Replays the entry into the active room; immediately skips the waits (the screen is already black).</summary>
+		public void RestartRoom(bool immediately = false)
+		{
+			if (!TransitionActive)
+				Begin(LastUsedEntryObject, LastUsedEntryObject, true, immediately);
+		}
+
+		private void Begin(ITransportationObject trigger, ITransportationObject entry, bool restart, bool now)
+		{
+			triggeredObject = trigger;
+			entryObject = entry;
+			restarting = restart;
+			immediately = now;
+			oldRoom = ActiveRoom;
+			newRoom = null;
+			var type = trigger.TransportationType;
+			scroll = !restart && entry.RoomID.Data.Floor == activeFloor
+				&& type != TransportationObjectType.Stairs && type != TransportationObjectType.Portal;
+			if (scroll)
+				newRoom = CreateRoom(entry.RoomID.Data, false);
+
+			StartPhase(Phase.Pre);
+			foreach (var obj in worldObjects.ToArray())
+				obj.PreRoomTransitionBegin(trigger, restart);
+			oldRoom.PreExitBegin(trigger);
+		}
+
+		public void Tick()
+		{
+			WaitingForRender = false;
+			if (phase == Phase.None)
+				return;
+			if (newRoom != null && !newRoom.HaveFinishedLoading) {
+				newRoom.LoadNextBatch();
+				WaitingForRender = true;
+			}
+			phaseTime += Time.deltaTime;
+			float f = Progress;
+			bool loaded = newRoom == null || newRoom.HaveFinishedLoading;
+			var objects = worldObjects.ToArray();
+
+			switch (phase) {
+				case Phase.Pre:
+					foreach (var obj in objects)
+						obj.PreRoomTransitionTick(f);
+					oldRoom.PreExitTick(f);
+					if (f >= 1f && loaded)
+						EndPreTransition(objects);
+					break;
+
+				case Phase.Scroll:
+					foreach (var obj in objects)
+						obj.RoomTransitionTick(f);
+					oldRoom.ExitTransitionTick(f);
+					newRoom.EnterTransitionTick(f);
+					if (f >= 1f) {
+						foreach (var obj in objects)
+							obj.RoomTransitionEnd();
+						oldRoom.ExitTransitionEnd();
+						newRoom.EnterTransitionEnd();
+						DestroyRoom(oldRoom, false);
+						phase = Phase.None;
+					}
+					break;
+
+				case Phase.FadeOut:
+					foreach (var obj in objects)
+						obj.ZoneTransitionFadeOutTick(f);
+					oldRoom.ExitTransitionTick(f);
+					if (f >= 1f) {
+						foreach (var obj in objects)
+							obj.ZoneTransitionFadeOutEnd();
+						oldRoom.ExitTransitionEnd();
+						DestroyRoom(oldRoom, true);
+						newRoom = CreateRoom(entryObject.RoomID.Data);
+						StartPhase(Phase.Load);
+					}
+					break;
+
+				case Phase.Load:
+					if (loaded) {
+						newRoom.EnterTransitionBegin(entryObject);
+						foreach (var obj in objects)
+							obj.ZoneTransitionFadeInBegin();
+						StartPhase(Phase.FadeIn);
+					}
+					break;
+
+				case Phase.FadeIn:
+					foreach (var obj in objects)
+						obj.ZoneTransitionFadeInTick(f);
+					newRoom.EnterTransitionTick(f);
+					if (f >= 1f) {
+						foreach (var obj in objects)
+							obj.ZoneTransitionEnd();
+						newRoom.EnterTransitionEnd();
+						phase = Phase.None;
+					}
+					break;
+			}
+		}
+
+		private void EndPreTransition(IWorldObject[] objects)
+		{
+			foreach (var obj in objects)
+				obj.PreRoomTransitionEnd();
+			oldRoom.PreExitEnd();
+			if (scroll) {
+				foreach (var obj in objects)
+					obj.RoomTransitionBegin(triggeredObject);
+				oldRoom.ExitTransitionBegin(triggeredObject);
+				newRoom.EnterTransitionBegin(entryObject);
+				ActiveRoom = newRoom;
+				LastUsedEntryObject = entryObject;
+				StartPhase(Phase.Scroll);
+			} else {
+				foreach (var obj in objects)
+					obj.ZoneTransitionBegin(triggeredObject, restarting);
+				oldRoom.ExitTransitionBegin(triggeredObject);
+				StartPhase(Phase.FadeOut);
+			}
+		}
+
+		private float Progress
+		{
+			get {
+				float duration = immediately ? 0f
+					: phase == Phase.Pre ? PreTransitionTime
+					: phase == Phase.Scroll ? RoomTransitionTime
+					: phase == Phase.FadeOut ? FadeOutTime
+					: phase == Phase.FadeIn ? FadeInTime : 0f;
+				return duration > 0f ? Mathf.Clamp01(phaseTime / duration) : 1f;
+			}
+		}
+
+		private void StartPhase(Phase next)
+		{
+			phase = next;
+			phaseTime = 0f;
+		}
+
+		/// <summary>
+		/// Builds a room from its data. A room on another floor makes that floor active first, since
+		/// the room and its objects take the floor's tileset.
+		/// </summary>
+		private IRoom CreateRoom(RoomSetupData data, bool activate = true)
+		{
+			if (activate) {
+				activeFloor = (Floor)data.Floor;
+				activeZone = (Zone)activeFloor.Zone;
+				activeZone.ActiveFloorIndex = activeFloor.Index;
+			}
+			foreach (TriggerGroup group in data.TriggerGroups)
+				if (group.HaveLinkedGates)
+					group.Reset();
+			var room = (IRoom)Object.Instantiate(settings.GetPrefab(ObjectType.Room));
+			room.Transform.name = string.Format("Room {0} {1}-{2}", activeFloor.Folder, data.Index.X, data.Index.Y);
+			room.Initialize(data);
+			if (activate) {
+				ActiveRoom = room;
+				LastUsedEntryObject = entryObject;
+			}
+			return room;
+		}
+
+		private void DestroyRoom(IRoom room, bool withMaterials)
+		{
+			room.Destroy(withMaterials);
+			Object.Destroy(room.Transform.gameObject);
+		}
+	}
+}

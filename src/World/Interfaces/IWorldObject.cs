@@ -1,0 +1,19 @@
+namespace World.Interfaces
+{
+	/// <summary>An object the world tells about every room change (player, cameras, map, sound...).</summary>
+	public interface IWorldObject
+	{
+		void PreRoomTransitionBegin(ITransportationObject triggeredObject, bool restartingRoom);
+		void PreRoomTransitionTick(float f);
+		void PreRoomTransitionEnd();
+		void RoomTransitionBegin(ITransportationObject triggeredObject);
+		void RoomTransitionTick(float f);
+		void RoomTransitionEnd();
+		void ZoneTransitionBegin(ITransportationObject triggeredObject, bool restartingRoom);
+		void ZoneTransitionFadeOutTick(float f);
+		void ZoneTransitionFadeOutEnd();
+		void ZoneTransitionFadeInBegin();
+		void ZoneTransitionFadeInTick(float f);
+		void ZoneTransitionEnd();
+	}
+}
