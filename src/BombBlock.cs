@@ -1,6 +1,7 @@
 using Core;
 using UnityEngine;
 using World;
+using World.Settings;
 
 /// <summary>
 /// A block destroyed by bombs that may drop a heart.

@@ -7,6 +7,7 @@ using Core.Utility;
 using UnityEngine;
 using World.Interfaces;
 using World.Settings;
+using World;
 
 /// <summary>
 /// Crystal switch: a hit spins it, it stays active for ActiveTime, then goes back to sleep and

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using World.Interfaces;
+using World;
 using World.Rooms;
 
 /// <summary>

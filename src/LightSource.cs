@@ -3,7 +3,7 @@ using Core;
 using UnityEngine;
 
 using World.Interfaces;
-using Room = World.Room;
+using Room = global::Room;
 
 public class LightSource : MonoBehaviour
 {

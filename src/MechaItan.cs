@@ -11,6 +11,7 @@ using Core.Input;
 using Core.Proto;
 using Core.Utility;
 using World;
+using World.Settings;
 using World.Interfaces;
 
 public class MechaItan : Enemy, IBlockableEnemy, IBoss

@@ -1994,7 +1994,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
     void PlayStepSound()
     {
         // Sand tiles take precedence over every zone rule.
-        if (Services.World.GetTileTypeAt(TilePosition) == TileType.Sand)
+        if (Services.World.GetTileTypeAt(TilePosition) == World.TileType.Sand)
         {
             Services.AudioManager.PlayOneShot(_sandStepSounds);
             return;

@@ -8,7 +8,7 @@ namespace World.Settings
 	/// <summary>
 	/// Solid room block whose collider is active only while its room is the current one.
 	/// </summary>
-	public class Block : PrefabListItem, IRoomObjectTransitions
+	public class Block : PrefabListItem, IRoomObjectTransitions, IRoomObject
 	{
 		[SerializeField]
 		private RectCollider _bodyCollider;
