@@ -13,7 +13,7 @@ public static class Host
     public static void RegisterScenes()
     {
         EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Version" };
-        EngineHook.Scenes["Load"] = new string[0];
+        EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
         EngineHook.Scenes["World"] = new string[0];
         EngineHook.Scenes["Outro01"] = new string[0];
     }
