@@ -1,6 +1,7 @@
 using Core;
 using Core.Collision;
-using Core.Constants;
+using static Core.Constants;
+using UpdateLayer = Core.UpdateLayer;
 using Core.Utility;
 using UnityEngine;
 using World.Interfaces;

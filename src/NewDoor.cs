@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using Core.Collision;
-using Core.Constants;
+using static Core.Constants;
 using Core.Utility;
 using Coroutines;
 using UI.HUD;

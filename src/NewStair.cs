@@ -1,7 +1,8 @@
 using System;
 using Core;
 using Core.Collision;
-using Core.Constants;
+using static Core.Constants;
+using UpdateLayer = Core.UpdateLayer;
 using Core.Utility;
 using UnityEngine;
 using World;

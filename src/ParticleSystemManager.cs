@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Core;
+using Utility = Core.Utility;
 using UnityEngine;
 
 /// <summary>

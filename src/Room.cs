@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 
 using Core;
-using Core.Constants;
+using static Core.Constants;
 
 using World;
 using World.Factories;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Core;
-using Core.Constants;
+using static Core.Constants;
 
 using World.Interfaces;
 using World.Settings;

@@ -1,6 +1,6 @@
 using System;
 using Core;
-using Core.Constants;
+using static Core.Constants;
 using Core.Utility;
 using UnityEngine;
 using World;

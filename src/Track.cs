@@ -1,5 +1,5 @@
 using Core;
-using Core.Constants;
+using static Core.Constants;
 using Core.Utility;
 using UnityEngine;
 using World;

@@ -1,0 +1,5 @@
+namespace Core {
+    /// <summary>Something that plays animations; handed to ReachedEnd listeners.</summary>
+    public interface IAnimatedObject {
+    }
+}

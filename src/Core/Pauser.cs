@@ -1,0 +1,47 @@
+using System.Linq;
+using Coroutines;
+using UnityEngine;
+
+namespace Core {
+    /// <summary>
+    /// The pause states of the game. Each sets which update layers and coroutine layers hold, and the
+    /// engine's time scale:
+    /// - Game: nothing holds.
+    /// - PauseMenu, Tippsie: every update layer but Always, Global, Main, Menu, UI and OutsideTime, and
+    ///   every coroutine layer but Global and Menu; time scale 0.
+    /// - Map: as PauseMenu, but the map's own World coroutine layer runs on.
+    /// - Chest: the Player, World, Gameplay and Pause update layers and the Field coroutine layer.
+    /// - PreCutscene, Cutscene: as Chest, and the Gameplay coroutine layer too.
+    /// The Pause layer holds in every state but Game, so the pause menu can't open over another pause.
+    /// </summary>
+    public static class Pauser {
+        static readonly UpdateLayer[] Everything = {
+            UpdateLayer.Default, UpdateLayer.Camera, UpdateLayer.FinalizerWithTimeScale, UpdateLayer.GameUpdate,
+            UpdateLayer.Gameplay, UpdateLayer.Pause, UpdateLayer.Player, UpdateLayer.Unscaled, UpdateLayer.World,
+            UpdateLayer.WorldUnscaled,
+        };
+        static readonly UpdateLayer[] Play = { UpdateLayer.Player, UpdateLayer.World, UpdateLayer.Gameplay, UpdateLayer.Pause };
+        static readonly CoroutineLayer[] AllCoroutines = {
+            CoroutineLayer.Default, CoroutineLayer.Cutscene, CoroutineLayer.Dependent, CoroutineLayer.Field,
+            CoroutineLayer.FinalizerWithTimeScale, CoroutineLayer.Gameplay, CoroutineLayer.Top, CoroutineLayer.World,
+        };
+
+        static CoroutineLayer[] pausedCoroutines = new CoroutineLayer[0];
+
+        public static void Game() { Set(1f, new UpdateLayer[0]); }
+        public static void PauseMenu() { Set(0f, Everything, AllCoroutines); }
+        public static void Tippsie() { Set(0f, Everything, AllCoroutines); }
+        public static void Map() { Set(0f, Everything, AllCoroutines.Where(l => l != CoroutineLayer.World).ToArray()); }
+        public static void Chest() { Set(1f, Play, CoroutineLayer.Field); }
+        public static void PreCutscene() { Set(1f, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+        public static void Cutscene() { Set(1f, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+
+        internal static bool IsPaused(CoroutineLayer layer) { return pausedCoroutines.Contains(layer); }
+
+        static void Set(float timeScale, UpdateLayer[] layers, params CoroutineLayer[] coroutineLayers) {
+            Time.timeScale = timeScale;
+            UpdateManager.SetPaused(layers);
+            pausedCoroutines = coroutineLayers;
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Core {
+    /// <summary>
+    /// The game's frame driver, at the fixed step Constants.Elapsed. Each step: objects added since the
+    /// last step get Initialize (in StartOrder), timers advance, the coroutine manager ticks, then every
+    /// object on a layer that isn't paused gets Tick (in UpdateOrder), the collision pass runs, and the
+    /// same objects get LateTick. Remove calls Cleanup at once and is safe during a step; an object
+    /// whose GameObject is destroyed is removed the same way. The steps are run by a hidden object made
+    /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
+    /// </summary>
+    public static class UpdateManager {
+        sealed class Entry {
+            public IUpdatable Updatable;
+            public UpdateLayer Layer;
+            public bool Initialized;
+            public bool Removed;
+        }
+
+        /// <summary>Runs UpdateManager's steps from the engine's Update, one per Constants.Elapsed of real time.</summary>
+        sealed class Driver : MonoBehaviour {
+            private float last;
+            private float unstepped;
+
+            private void Awake() {
+                last = Time.realtimeSinceStartup;
+            }
+
+            private void Update() {
+                unstepped += Time.realtimeSinceStartup - last;
+                last = Time.realtimeSinceStartup;
+                // Half a step is the threshold, so rounding in the frame time neither skips nor doubles a step.
+                while (unstepped >= Constants.Elapsed / 2f) {
+                    unstepped -= Constants.Elapsed;
+                    Step();
+                }
+            }
+        }
+
+        static readonly List<Entry> entries = new List<Entry>();
+        static readonly List<Timer> timers = new List<Timer>();
+        static UpdateLayer[] paused = new UpdateLayer[0];
+        static IUpdatable coroutines;
+        static Driver driver;
+
+        /// <summary>The collision pass, run between Tick and LateTick (set by the collision manager).</summary>
+        internal static Action CollisionPass;
+
+        /// <summary>The coroutine manager: it only gets Tick, once each step, before the objects' Ticks.</summary>
+        public static IUpdatable Coroutines {
+            set {
+                coroutines = value;
+                Drive();
+            }
+        }
+
+        public static void Add(IUpdatable updatable) {
+            Add(updatable, UpdateLayer.Default);
+        }
+
+        public static void Add(IUpdatable updatable, UpdateLayer layer) {
+            Drive();
+            if (!entries.Any(e => e.Updatable == updatable && !e.Removed))
+                entries.Add(new Entry { Updatable = updatable, Layer = layer });
+        }
+
+        public static void Remove(IUpdatable updatable) {
+            Remove(entries.FirstOrDefault(e => e.Updatable == updatable && !e.Removed));
+        }
+
+        public static void Remove(IUpdatable updatable, UpdateLayer layer) {
+            Remove(entries.FirstOrDefault(e => e.Updatable == updatable && e.Layer == layer && !e.Removed));
+        }
+
+        public static bool GetPause(UpdateLayer layer) {
+            return paused.Contains(layer);
+        }
+
+        internal static void SetPaused(UpdateLayer[] layers) {
+            paused = layers;
+        }
+
+        /// <summary>The time one step advances on a layer: none while it is paused, scaled unless it ignores time scale.</summary>
+        internal static float Elapsed(UpdateLayer layer) {
+            if (GetPause(layer))
+                return 0f;
+            switch (layer) {
+                case UpdateLayer.Always: case UpdateLayer.Global: case UpdateLayer.Main: case UpdateLayer.Menu:
+                case UpdateLayer.UI: case UpdateLayer.OutsideTime: case UpdateLayer.Unscaled: case UpdateLayer.WorldUnscaled:
+                    return Constants.Elapsed;
+                default:
+                    return Constants.Elapsed * Time.timeScale;
+            }
+        }
+
+        internal static void AddTimer(Timer timer) {
+            Drive();
+            if (!timers.Contains(timer))
+                timers.Add(timer);
+        }
+
+        internal static void RemoveTimer(Timer timer) {
+            timers.Remove(timer);
+        }
+
+        static void Remove(Entry entry) {
+            if (entry == null)
+                return;
+            entry.Removed = true;
+            if (entry.Initialized)
+                entry.Updatable.Cleanup();
+        }
+
+        static bool Destroyed(object o) {
+            return o is UnityEngine.Object && (UnityEngine.Object)o == null;
+        }
+
+        static void Drive() {
+            if (driver == null) {
+                var go = new GameObject("UpdateManager");
+                UnityEngine.Object.DontDestroyOnLoad(go);
+                driver = go.AddComponent<Driver>();
+            }
+        }
+
+        static void Step() {
+            foreach (var e in entries.Where(e => !e.Removed && Destroyed(e.Updatable)).ToList())
+                Remove(e);
+
+            List<Entry> fresh;
+            while ((fresh = entries.Where(e => !e.Initialized && !e.Removed).OrderBy(e => e.Updatable.StartOrder).ToList()).Count > 0) {
+                foreach (var e in fresh) {
+                    if (e.Removed)
+                        continue;
+                    e.Initialized = true;
+                    e.Updatable.Initialize();
+                }
+            }
+
+            foreach (var timer in timers.ToList())
+                timer.Advance();
+
+            if (coroutines != null && !Destroyed(coroutines))
+                coroutines.Tick();
+
+            var ticking = entries.Where(e => e.Initialized && !e.Removed).OrderBy(e => e.Updatable.UpdateOrder).ToList();
+            foreach (var e in ticking)
+                if (!e.Removed && !GetPause(e.Layer))
+                    e.Updatable.Tick();
+            if (CollisionPass != null)
+                CollisionPass();
+            foreach (var e in ticking)
+                if (!e.Removed && !GetPause(e.Layer))
+                    e.Updatable.LateTick();
+            entries.RemoveAll(e => e.Removed);
+        }
+    }
+}
