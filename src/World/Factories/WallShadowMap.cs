@@ -10,11 +10,11 @@ namespace World.Factories
 	public class WallShadowMap : MonoBehaviour
 	{
 		[SerializeField]
-		private WallShadow[] _shadows;
+		private GameObject[] _shadows;
 
 		public void Create(int shape, Point tile)
 		{
-			var shadow = (WallShadow)Instantiate(_shadows[shape - 1]);
+			var shadow = (GameObject)Instantiate(_shadows[shape - 1]);
 			shadow.transform.parent = transform;
 			Position2D.Set2DPosition(shadow.transform, Core.Utility.Position.ToWorldPosition(tile), 0);
 		}
