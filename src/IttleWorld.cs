@@ -2,8 +2,6 @@ using Core;
 using UnityEngine;
 
 using World.Interfaces;
-using Core.Input;
-using Core.Settings;
 
 /// <summary>
 /// Ticks the world through the update manager, at most once per rendered frame when the world asks

@@ -3,7 +3,6 @@ using Core;
 using UnityEngine;
 
 using World.Interfaces;
-using Room = global::Room;
 
 public class LightSource : MonoBehaviour
 {
