@@ -1,4 +1,5 @@
 using Core;
+using Utility = Core.Utility;
 using UnityEngine;
 
 using World.Interfaces;
