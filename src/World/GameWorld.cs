@@ -138,7 +138,7 @@ namespace World
 				newRoom.LoadNextBatch();
 				WaitingForRender = true;
 			}
-			phaseTime += Time.deltaTime;
+			phaseTime += Constants.Elapsed;
 			float f = Progress;
 			bool loaded = newRoom == null || newRoom.HaveFinishedLoading;
 			var objects = worldObjects.ToArray();
