@@ -17,7 +17,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 	[SerializeField]
 	DeerJennyMagicBall _magicBulletPrefab = null;
 	[SerializeField]
-	ParticleSystem _staffParticle = null;
+	UnityEngine.ParticleSystem _staffParticle = null;
     [SerializeField]
     AudioSource[] _stickDeflectSounds = null;
     [SerializeField]
@@ -27,7 +27,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 	[SerializeField]
 	Vector2[] _magicOffset = null;
     [SerializeField]
-    ParticleSystem _ballParticle = null;
+    UnityEngine.ParticleSystem _ballParticle = null;
     [SerializeField]
     AudioSource _introFlashSound = null;
     [SerializeField]
@@ -51,7 +51,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
 
     SpriteAnimation sprite;
     Transform blockTransform;
-    ParticleSystem blockParticles;
+    UnityEngine.ParticleSystem blockParticles;
     ICoroutineID behaviorCoroutine;
 	ICoroutineID bobbingCoroutine;
     AudioSource beamSound;
@@ -285,7 +285,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
             // Random.Range with int bounds excludes the upper bound, so this picks one of offsets
             // 0..6; _magicOffset must hold at least seven entries.
             Vector3 orbPosition = transform.position + ((Vector3)_magicOffset[UnityEngine.Random.Range(0, 7)]);
-            ParticleSystem loadParticle = Services.ParticleSystemManager.CreateParticleSystem("LoadMagicOrb").GetComponent<ParticleSystem>();
+            UnityEngine.ParticleSystem loadParticle = Services.ParticleSystemManager.CreateParticleSystem("LoadMagicOrb").GetComponent<UnityEngine.ParticleSystem>();
             loadParticle.transform.position = orbPosition;
             loadParticle.Play(true);
             sprite.Play("Ultra");
@@ -470,7 +470,7 @@ public class DeerJenny : Enemy, IBlockableEnemy, IBoss
         if (blockTransform == null || (blockParticles != null && !blockParticles.isPlaying))
         {
             blockTransform = Services.ParticleSystemManager.CreateParticleSystem("BlockSpark", transform);
-            blockParticles = blockTransform.GetComponentInChildren<ParticleSystem>();
+            blockParticles = blockTransform.GetComponentInChildren<UnityEngine.ParticleSystem>();
 
             Services.AudioManager.PlayOneShot(
                 Services.Player.CurrentWeapon == Services.Player.Stick ? _stickDeflectSounds : _swordDeflectSounds,

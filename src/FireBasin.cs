@@ -55,7 +55,7 @@ class FireBasin : PrefabListItem, IRoomObjectTransitions, ITriggerObject
 
     private SpriteAnimation spriteAnimation;
     private Transform particleSystemTransform;
-    private ParticleSystem emitter;
+    private UnityEngine.ParticleSystem emitter;
     private LightSource lightSource;
     private float lightIntensity;
     private Animation glowAnimation;
@@ -106,7 +106,7 @@ class FireBasin : PrefabListItem, IRoomObjectTransitions, ITriggerObject
         float particleDepth = Position2D.GetDepth(position + new Vector2(Constants.Tile.Width / 2f, Constants.Tile.Height / 2f));
         Position2D.SetDepth(particleSystemTransform, particleDepth);
 
-        emitter = particleSystemTransform.GetComponent<ParticleSystem>();
+        emitter = particleSystemTransform.GetComponent<UnityEngine.ParticleSystem>();
         
         emitter.Stop();
         emitter.Clear();

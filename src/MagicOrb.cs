@@ -8,7 +8,7 @@ using World.Interfaces;
 class MagicOrb : MonoBehaviour, IUpdatable, IRoomObjectTransitions
 {
     [SerializeField]
-    ParticleSystem _orbParticle;
+    UnityEngine.ParticleSystem _orbParticle;
 
     [SerializeField]
     MagicOrbBullet _bulletPrefab;

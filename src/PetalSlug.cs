@@ -43,7 +43,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
     public override SpriteAnimation Sprite { get { return sprite; } }
 
 	private Transform blockTransform;
-	private ParticleSystem blockParticles;
+	private UnityEngine.ParticleSystem blockParticles;
 
 	public bool CanBlock { get { return true; } }
 	
@@ -230,7 +230,7 @@ public class PetalSlug : Enemy, IBlockableEnemy
 		if (blockTransform == null || (blockParticles != null && !blockParticles.isPlaying))
 		{
 			blockTransform = Services.ParticleSystemManager.CreateParticleSystem("BlockSpark", transform);
-			blockParticles = blockTransform.GetComponentInChildren<ParticleSystem>();
+			blockParticles = blockTransform.GetComponentInChildren<UnityEngine.ParticleSystem>();
 
             Services.AudioManager.PlayOneShot(
                 ReferenceEquals(Services.Player.CurrentWeapon, Services.Player.Stick) ? _stickDeflectSounds : _swordDeflectSounds, transform.position);

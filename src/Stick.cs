@@ -15,8 +15,8 @@ public class Stick : MeleeWeapon {
     Transform backParticleSystem;
     Transform frontParticleSystem;
 
-    ParticleSystem backFireEmitter;
-    ParticleSystem frontFireEmitter;
+    UnityEngine.ParticleSystem backFireEmitter;
+    UnityEngine.ParticleSystem frontFireEmitter;
 
     Coroutines.ICoroutineID kindledCoroutine;
     public float ExtinguishTime { get; private set; }
@@ -70,11 +70,11 @@ public class Stick : MeleeWeapon {
         base.Initialize();
 
         backParticleSystem = Services.ParticleSystemManager.CreateParticleSystem("StickFireBack", transform);
-        backFireEmitter = backParticleSystem.GetComponent<ParticleSystem>();
+        backFireEmitter = backParticleSystem.GetComponent<UnityEngine.ParticleSystem>();
         backFireEmitter.Stop();
 
         frontParticleSystem = Services.ParticleSystemManager.CreateParticleSystem("StickFireFront", transform);
-        frontFireEmitter = frontParticleSystem.GetComponent<ParticleSystem>();
+        frontFireEmitter = frontParticleSystem.GetComponent<UnityEngine.ParticleSystem>();
         frontFireEmitter.Stop();
     }
 

@@ -8,8 +8,8 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
 {
     [SerializeField] private TheLichousMagicBall _magicBallPrefab;
     [SerializeField] private TheLichousFireBall _fireBallPrefab;
-    [SerializeField] private ParticleSystem _leftHandParticles;
-    [SerializeField] private ParticleSystem _rightHandParticles;
+    [SerializeField] private UnityEngine.ParticleSystem _leftHandParticles;
+    [SerializeField] private UnityEngine.ParticleSystem _rightHandParticles;
     [SerializeField] private AudioSource[] _stickDeflectSounds;
     [SerializeField] private AudioSource[] _swordDeflectSounds;
     [SerializeField] private AudioSource _introFlashSound;
@@ -19,7 +19,7 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
     [SerializeField] private AudioSource[] _shootingFireballsSound;
     [SerializeField] private AudioSource[] _takesDamageSound;
     [SerializeField] private MeshRenderer _glowRenderer;
-    [SerializeField] private ParticleSystem[] _orbs;
+    [SerializeField] private UnityEngine.ParticleSystem[] _orbs;
     [SerializeField] private Transform _orbParent;
     [SerializeField] private float _spinSpeed = 2;
     [SerializeField] private AudioSource[] _burningLoopSounds;

@@ -25,10 +25,10 @@ public class Turdinacart : Enemy, IBlockableEnemy
 	private MagmaBall _magmaBallPrefab;
 
 	[SerializeField]
-	private ParticleSystem _particleSystem1;
+	private UnityEngine.ParticleSystem _particleSystem1;
 
 	[SerializeField]
-	private ParticleSystem _particleSystem2;
+	private UnityEngine.ParticleSystem _particleSystem2;
 
 	[SerializeField]
 	private AudioSource _explosionSound;

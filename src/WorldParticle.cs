@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class WorldParticle : MonoBehaviour, IUpdatable
 {
-    [SerializeField] private ParticleSystem	_particlePrefab;
+    [SerializeField] private UnityEngine.ParticleSystem	_particlePrefab;
 	[SerializeField] private float			_minDelay;
 	[SerializeField] private float			_maxDelay = 1.0f;
 	[SerializeField] private float			_destroyTime = 3.0f;
@@ -55,7 +55,7 @@ public class WorldParticle : MonoBehaviour, IUpdatable
             Vector2 P = positions[Random.Range(0, positions.Length)];
 
             Object obj = GameObject.Instantiate(_particlePrefab, Vector3.zero, Quaternion.identity);
-            ParticleSystem _particle = obj as ParticleSystem;
+            UnityEngine.ParticleSystem _particle = obj as UnityEngine.ParticleSystem;
             _particle.transform.parent = transform;
             // Grid positions have Y pointing down, so Y is negated, and 0.5 is added to centre the
             // particle in its cell; for example (2,3) becomes (2.5,-3.5).
