@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Core;
+using Utility = Core.Utility;
 
 /// <summary>
 /// Builds sprite animations for the active tileset and caches loaded sprite resources so they can

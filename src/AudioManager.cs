@@ -1,5 +1,6 @@
 using System.Collections;
 using Core;
+using Utility = Core.Utility;
 using UnityEngine;
 using World.Interfaces;
 using System;

@@ -44,7 +44,7 @@ public class ManagerTests
         Publish("WorldCamera", camera.AddComponent<WorldCamera>());
         listener = camera.transform;
         var coroutines = new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
-        var audio = (AudioManager)Object.Instantiate(Resources.Load("Managers/AudioManager", typeof(AudioManager)));
+        var audio = (AudioManager)UnityEngine.Object.Instantiate(Resources.Load("Managers/AudioManager", typeof(AudioManager)));
         Publish("AudioManager", audio);
         EngineHook.Step();
         Publish("CoroutineManager", coroutines.Manager);
@@ -150,7 +150,7 @@ public class ManagerTests
     {
         EngineHook.Reset();
         Publish("World", Fake.Of<IWorld>(("ActiveTilesetIndex", 0)));
-        var animations = (AnimationManager)Object.Instantiate(Resources.Load("Managers/AnimationManager", typeof(AnimationManager)));
+        var animations = (AnimationManager)UnityEngine.Object.Instantiate(Resources.Load("Managers/AnimationManager", typeof(AnimationManager)));
         EngineHook.Step();
         var container = new GameObject("Heart").transform;
 

@@ -14,7 +14,7 @@ public class MenuSoundsTests
 
         MenuSounds.Play(MenuSounds.BrowseSound, cam);
         EngineHook.Step();
-        var copy = ((AudioSource[])Object.FindObjectsOfType(typeof(AudioSource))).Single(s => s.name == "Browse(Clone)");
+        var copy = Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Single(s => s.name == "Browse(Clone)");
         Assert.Equal(cam.transform.position, copy.transform.position);
 
         for (int i = 0; i < 18; i++) EngineHook.Step();
