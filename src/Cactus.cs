@@ -378,7 +378,7 @@ public class Cactus : Enemy
         this.sprite.Play("Frozen");
 
         // Removes the enemy tag while frozen, and OnThaw adds it back.
-        this.Character.Collider.CollisionTags &= ~Collision.CollisionTags.Ememy;
+        this.Character.Collider.CollisionTags &= ~Collision.CollisionTags.Enemy;
     }
 
     protected override void OnFreezeShake(Vector2 vector)
@@ -401,7 +401,7 @@ public class Cactus : Enemy
         else
             this.sprite.Play("Sleep");
 
-        this.Character.Collider.CollisionTags |= Collision.CollisionTags.Ememy;
+        this.Character.Collider.CollisionTags |= Collision.CollisionTags.Enemy;
 
         // A thawed cactus always wakes, even if the player is out of range.
         this.wakeUp = true;

@@ -216,7 +216,7 @@ public class CardInfoScreen : MonoBehaviour
 			// The 1.1 factor makes a full tilt truncate to ±1; anything under about 0.91 becomes
 			// 0. The next card shows only when the value changes, so holding the stick moves one
 			// card.
-			int num = (int)(Input.GetAxisRaw("Horizontal") * 1.1f);
+			int num = (int)(UnityEngine.Input.GetAxisRaw("Horizontal") * 1.1f);
 			if (num != oldV)
 			{
 				oldV = num;
@@ -238,27 +238,27 @@ public class CardInfoScreen : MonoBehaviour
 				}
 			}
 		}
-		if (Input.GetMouseButtonDown(0))
+		if (UnityEngine.Input.GetMouseButtonDown(0))
 		{
-			mouseDownPos = Input.mousePosition;
+			mouseDownPos = UnityEngine.Input.mousePosition;
 			mouseDownTime = Time.realtimeSinceStartup;
 			hasMouse = true;
 		}
-		else if (Input.GetMouseButtonUp(0) && !clickedGui)
+		else if (UnityEngine.Input.GetMouseButtonUp(0) && !clickedGui)
 		{
 			hasMouse = false;
 			// Tap tolerance is 1/144 of screen height, e.g. 7.5 px at 1080. A tap must also last
 			// under 0.25 s.
 			float num2 = 0.0069444445f * (float)Screen.height;
-			if (Vector3.Distance(Input.mousePosition, mouseDownPos) < num2 && Time.realtimeSinceStartup - mouseDownTime < 0.25f)
+			if (Vector3.Distance(UnityEngine.Input.mousePosition, mouseDownPos) < num2 && Time.realtimeSinceStartup - mouseDownTime < 0.25f)
 			{
 				Deactivate();
 				return;
 			}
 		}
-		else if (Input.GetMouseButton(0) && hasMouse && allCards != null)
+		else if (UnityEngine.Input.GetMouseButton(0) && hasMouse && allCards != null)
 		{
-			Vector3 vector = Input.mousePosition - mouseDownPos;
+			Vector3 vector = UnityEngine.Input.mousePosition - mouseDownPos;
 			// A swipe needs more than 45 px of movement (45² = 2025).
 			if (vector.sqrMagnitude > 2025f)
 			{
@@ -286,12 +286,12 @@ public class CardInfoScreen : MonoBehaviour
 				hasMouse = false;
 			}
 		}
-		if (Input.GetButtonDown("MenuAccept") || Input.GetButtonDown("MenuBack") || Input.GetButtonDown("Attack") || Input.GetButtonDown("IceWand"))
+		if (UnityEngine.Input.GetButtonDown("MenuAccept") || UnityEngine.Input.GetButtonDown("MenuBack") || UnityEngine.Input.GetButtonDown("Attack") || UnityEngine.Input.GetButtonDown("IceWand"))
 		{
 			Deactivate();
 		}
 		// Reset on release, after the tap check, so the GUI click's own release is ignored.
-		if (clickedGui && Input.GetMouseButtonUp(0))
+		if (clickedGui && UnityEngine.Input.GetMouseButtonUp(0))
 		{
 			clickedGui = false;
 		}

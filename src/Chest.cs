@@ -3,6 +3,7 @@ using Core;
 using Core.Collision;
 using UnityEngine;
 using Input;
+using Manager = Input.Manager;
 using World;
 using World.Interfaces;
 using World.Settings;

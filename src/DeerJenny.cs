@@ -3,6 +3,7 @@ using Coroutines;
 using System.Collections;
 using UnityEngine;
 using Core;
+using Collision = Core.Collision;
 using Core.Utility;
 using World;
 

@@ -74,7 +74,7 @@ public class FireSword : MeleeWeapon {
     }
 
     protected override void CollisionCallback(Core.Collision.RectCollider self, Core.Collision.RectCollider other) {
-        if ((other.CollisionTags & Core.CollisionTags.Enemy) != 0) {
+        if ((other.CollisionTags & Core.Collision.CollisionTags.Enemy) != 0) {
             DamageEnemy(other);
         }
     }

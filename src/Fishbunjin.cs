@@ -790,8 +790,8 @@ public class Fishbunjin : Enemy, IBlockableEnemy, IBoss
 	{
 		base.OnBodyCollision(self, other);
 
-		if (Core.CollisionTags.IsEnemyBody(self.CollisionTags) &&
-			Core.CollisionTags.IsPlayer(other.CollisionTags))
+		if (Core.CollisionLayer.IsEnemyBody(self.CollisionTags) &&
+			Core.CollisionLayer.IsPlayer(other.CollisionTags))
 		{
 			var dir = (other.Center - self.Center).normalized;
 			var force = ((Core.ConstantTypes.Enemy)Core.Constants.Fishbunjin).KnockBackForce;

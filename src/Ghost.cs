@@ -3,6 +3,7 @@ using Core;
 using Core.Services;
 using Core.Utility;
 using Input;
+using Manager = Input.Manager;
 using UnityEngine;
 using World;
 using System;

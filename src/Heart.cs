@@ -116,7 +116,7 @@ class Heart : MonoBehaviour, IRoomObjectTransitions
 	private void Collision(RectCollider self, RectCollider other)
 	{
 		// Both the player and a melee weapon hit collect the heart.
-		if ((other.CollisionTags & Core.CollisionTags.Player) != 0 || (other.Tag as MeleeWeapon) != null)
+		if ((other.CollisionTags & Core.Collision.CollisionTags.Player) != 0 || (other.Tag as MeleeWeapon) != null)
 		{
 			Destroy();
 			// Restores 4 health points.

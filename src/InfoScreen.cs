@@ -296,10 +296,10 @@ public class InfoScreen : MonoBehaviour
         //While we haven't pressed any button we will wait
         while (true)
         {
-            if (Input.GetAxisRaw("Attack") > 0f || Input.GetMouseButton(0))
+            if (UnityEngine.Input.GetAxisRaw("Attack") > 0f || UnityEngine.Input.GetMouseButton(0))
             {
                 //Wait until we release the input
-                while (Input.GetAxisRaw("Attack") > 0f || Input.GetMouseButton(0))
+                while (UnityEngine.Input.GetAxisRaw("Attack") > 0f || UnityEngine.Input.GetMouseButton(0))
                     yield return null;
 
                 //Then end

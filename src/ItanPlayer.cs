@@ -230,18 +230,18 @@ public class ItanPlayer : MonoBehaviour
 			return;
 		}
 
-		float direction  = Input.GetAxisRaw( "Horizontal" );
+		float direction  = UnityEngine.Input.GetAxisRaw( "Horizontal" );
 		     
-		if ( Input.GetKey( KeyCode.Joystick1Button10 ) == true )	{ direction = -1.0f; }
-		else if ( Input.GetKey( KeyCode.Joystick1Button11 ) == true ) 	{ direction =  1.0f; }
+		if ( UnityEngine.Input.GetKey( KeyCode.Joystick1Button10 ) == true )	{ direction = -1.0f; }
+		else if ( UnityEngine.Input.GetKey( KeyCode.Joystick1Button11 ) == true ) 	{ direction =  1.0f; }
 
 		// Touches within one world unit either side of the player leave the direction from keys or
 		// gamepad unchanged.
-		if ( Platform.HasTouch && Input.GetMouseButton( 0 ) )
+		if ( Platform.HasTouch && UnityEngine.Input.GetMouseButton( 0 ) )
 		{
 			Camera cam = Services.World.ItansShoppe.Camera;
 
-			Vector3 mousePos = Input.mousePosition;
+			Vector3 mousePos = UnityEngine.Input.mousePosition;
 
 			Vector3	playerLeftP  = cam.WorldToScreenPoint( transform.position - Vector3.right * 1.0f );
 			Vector3 playerRightP = cam.WorldToScreenPoint( transform.position + Vector3.right * 1.0f );

@@ -544,7 +544,7 @@ public class ItansShoppe : IItansShoppe
 		//	The amount of dragging to beat before it says "OK you're dragging to move" is arbitrary (but I didn't need to worry about that)
 		//	And that's kinda the rules for input systems.
 
-		if (Input.GetAxis("Attack") > 0f)
+		if (UnityEngine.Input.GetAxis("Attack") > 0f)
 			return true;
 
 		// On touch, a press counts only when it lands within one world unit either side of the
@@ -552,12 +552,12 @@ public class ItansShoppe : IItansShoppe
 		if (Platform.HasTouch)
 		{
 			// if we click down while ittle is in the viewport, we should fall through and prepare to buy him, since clicking down on an ittle when he's too small is annoying
-			if (Input.GetMouseButtonDown(0))
+			if (UnityEngine.Input.GetMouseButtonDown(0))
 			{
 				Vector3 leftScreenLoc = camera.WorldToScreenPoint(Ittle.transform.position - Vector3.right * 1f);
 				Vector3 rightScreenLoc = camera.WorldToScreenPoint(Ittle.transform.position + Vector3.right * 1f);
 
-				Vector3 inputLoc = Input.mousePosition;
+				Vector3 inputLoc = UnityEngine.Input.mousePosition;
 
 				if (inputLoc.x > leftScreenLoc.x && inputLoc.x < rightScreenLoc.x)
 					return true;
@@ -568,7 +568,7 @@ public class ItansShoppe : IItansShoppe
 
 	private bool BuyReleased()
 	{
-		if (Input.GetAxis("Attack") > 0f)
+		if (UnityEngine.Input.GetAxis("Attack") > 0f)
 		{
 			return false;
 		}
@@ -577,7 +577,7 @@ public class ItansShoppe : IItansShoppe
 		{
 			// On touch, release means the finger is lifted. Without touch, letting go of Attack is
 			// enough.
-			return !Input.GetMouseButton(0);
+			return !UnityEngine.Input.GetMouseButton(0);
 		}
 
 		return true;
@@ -626,7 +626,7 @@ public class ItansShoppe : IItansShoppe
 		
 		while (true)
 		{
-			if (Input.GetAxis("Attack") > 0f || ClickedAccept)
+			if (UnityEngine.Input.GetAxis("Attack") > 0f || ClickedAccept)
 			{
 				// Both flags are cleared so a leftover click cannot answer the next prompt.
 				ClickedDecline = ClickedAccept = false;
@@ -685,7 +685,7 @@ public class ItansShoppe : IItansShoppe
 				}
 				break;
 			}
-			else if (Input.GetAxis("IceWand") > 0f || ClickedDecline)
+			else if (UnityEngine.Input.GetAxis("IceWand") > 0f || ClickedDecline)
 			{
 				ClickedDecline = ClickedAccept = false;
 				HideAcceptDecline();

@@ -2,7 +2,6 @@ using Core;
 using UnityEngine;
 
 using World.Interfaces;
-using Core.Input;
 using Core.Settings;
 
 /// <summary>

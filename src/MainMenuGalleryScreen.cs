@@ -180,7 +180,7 @@ public class MainMenuGalleryScreen : MonoBehaviour
 		{
 			// Scaling by 1.1 lets a full push truncate to ±1 while partial pushes truncate to 0; a
 			// picture changes only when this value changes.
-			int v = (int)(Input.GetAxisRaw("Horizontal") * 1.1f);
+			int v = (int)(UnityEngine.Input.GetAxisRaw("Horizontal") * 1.1f);
 			
 			if(v != oldV)
 			{
@@ -214,13 +214,13 @@ public class MainMenuGalleryScreen : MonoBehaviour
 			}
 		}
 		
-		if(Input.GetMouseButtonDown(0))
+		if(UnityEngine.Input.GetMouseButtonDown(0))
 		{
-			mouseDownPos = Input.mousePosition;
+			mouseDownPos = UnityEngine.Input.mousePosition;
 			mouseDownTime = Time.realtimeSinceStartup;
 			hasMouse = true;
 		}
-		else if(Input.GetMouseButtonUp(0) && !clickedGui)
+		else if(UnityEngine.Input.GetMouseButtonUp(0) && !clickedGui)
 		{
 			hasMouse = false;
 			
@@ -228,7 +228,7 @@ public class MainMenuGalleryScreen : MonoBehaviour
 			// 0.25 s, e.g. 7.5 pixels on a 1080-pixel screen.
 			float maxMove = (1.0f / 144.0f) * Screen.height;
 			
-			if(Vector3.Distance(Input.mousePosition, mouseDownPos) < maxMove &&
+			if(Vector3.Distance(UnityEngine.Input.mousePosition, mouseDownPos) < maxMove &&
 				Time.realtimeSinceStartup - mouseDownTime < 0.25f)
 			{
 				MenuSounds.Play(MenuSounds.ProgressSound, Camera.main);
@@ -236,9 +236,9 @@ public class MainMenuGalleryScreen : MonoBehaviour
 				return;
 			}
 		}
-		else if(Input.GetMouseButton(0) && hasMouse && allPics != null)
+		else if(UnityEngine.Input.GetMouseButton(0) && hasMouse && allPics != null)
 		{
-			Vector3 diff = Input.mousePosition - mouseDownPos;
+			Vector3 diff = UnityEngine.Input.mousePosition - mouseDownPos;
 			
 			// A drag of over 45 pixels counts as a swipe once; hasMouse is cleared so one drag
 			// moves at most one picture.
@@ -256,13 +256,13 @@ public class MainMenuGalleryScreen : MonoBehaviour
 			}
 		}
 
-		if(clickedGui && Input.GetMouseButtonUp(0))
+		if(clickedGui && UnityEngine.Input.GetMouseButtonUp(0))
 		{
 			clickedGui = false;
 		}
 		
-		if(Input.GetButtonDown("MenuAccept") || Input.GetButtonDown("MenuBack") ||
-				Input.GetButtonDown("Attack") || Input.GetButtonDown("IceWand"))
+		if(UnityEngine.Input.GetButtonDown("MenuAccept") || UnityEngine.Input.GetButtonDown("MenuBack") ||
+				UnityEngine.Input.GetButtonDown("Attack") || UnityEngine.Input.GetButtonDown("IceWand"))
 		{			
 			MenuSounds.Play(MenuSounds.ProgressSound, Camera.main);
 			Deactivate();

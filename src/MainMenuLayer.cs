@@ -151,17 +151,17 @@ public class MainMenuLayer : MonoBehaviour
 			
 			if(Platform.IsOuya && !Application.isEditor)
 			{
-				neutral = Mathf.Abs(Input.GetAxisRaw("Joy1 Axis 1")) <= 0.3f &&
-					Mathf.Abs(Input.GetAxisRaw("Joy1 Axis 2")) <= 0.3f &&
-					!Input.GetKey(KeyCode.Joystick1Button8) &&
-					!Input.GetKey(KeyCode.Joystick1Button9) &&
-					!Input.GetKey(KeyCode.Joystick1Button10) &&
-					!Input.GetKey(KeyCode.Joystick1Button11);
+				neutral = Mathf.Abs(UnityEngine.Input.GetAxisRaw("Joy1 Axis 1")) <= 0.3f &&
+					Mathf.Abs(UnityEngine.Input.GetAxisRaw("Joy1 Axis 2")) <= 0.3f &&
+					!UnityEngine.Input.GetKey(KeyCode.Joystick1Button8) &&
+					!UnityEngine.Input.GetKey(KeyCode.Joystick1Button9) &&
+					!UnityEngine.Input.GetKey(KeyCode.Joystick1Button10) &&
+					!UnityEngine.Input.GetKey(KeyCode.Joystick1Button11);
 			}
 			else
 			{
-				neutral = Mathf.Abs(Input.GetAxisRaw("Horizontal")) <= 0.3f &&
-					Mathf.Abs(Input.GetAxisRaw("Vertical")) <= 0.3f;
+				neutral = Mathf.Abs(UnityEngine.Input.GetAxisRaw("Horizontal")) <= 0.3f &&
+					Mathf.Abs(UnityEngine.Input.GetAxisRaw("Vertical")) <= 0.3f;
 			}
 			
 			if(neutral)
@@ -176,54 +176,54 @@ public class MainMenuLayer : MonoBehaviour
 			
 			if(!Platform.IsOuya || Application.isEditor)
 			{
-				if(Input.GetAxisRaw("Horizontal") < -0.3f)
+				if(UnityEngine.Input.GetAxisRaw("Horizontal") < -0.3f)
 				{
 					dirX = -1;
 				}
-				else if(Input.GetAxisRaw("Horizontal") > 0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Horizontal") > 0.3f)
 				{
 					dirX = 1;
 				}
-				else if(Input.GetAxisRaw("Vertical") < -0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Vertical") < -0.3f)
 				{
 					dirY = -1;
 				}
-				else if(Input.GetAxisRaw("Vertical") > 0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Vertical") > 0.3f)
 				{
 					dirY = 1;
 				}
 			}
 			else
 			{
-				if(Input.GetAxisRaw("Joy1 Axis 1") < -0.3f)
+				if(UnityEngine.Input.GetAxisRaw("Joy1 Axis 1") < -0.3f)
 				{
 					dirX = -1;
 				}
-				else if(Input.GetAxisRaw("Joy1 Axis 1") > 0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Joy1 Axis 1") > 0.3f)
 				{
 					dirX = 1;
 				}
-				else if(Input.GetAxisRaw("Joy1 Axis 2") < -0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Joy1 Axis 2") < -0.3f)
 				{
 					dirY = -1;
 				}
-				else if(Input.GetAxisRaw("Joy1 Axis 2") > 0.3f)
+				else if(UnityEngine.Input.GetAxisRaw("Joy1 Axis 2") > 0.3f)
 				{
 					dirY = 1;
 				}
-				else if(Input.GetKey(KeyCode.Joystick1Button8))
+				else if(UnityEngine.Input.GetKey(KeyCode.Joystick1Button8))
 				{
 					dirY = 1;
 				}
-				else if(Input.GetKey(KeyCode.Joystick1Button9))
+				else if(UnityEngine.Input.GetKey(KeyCode.Joystick1Button9))
 				{
 					dirY = -1;
 				}
-				else if(Input.GetKey(KeyCode.Joystick1Button10))
+				else if(UnityEngine.Input.GetKey(KeyCode.Joystick1Button10))
 				{
 					dirX = -1;
 				}
-				else if(Input.GetKey(KeyCode.Joystick1Button11))
+				else if(UnityEngine.Input.GetKey(KeyCode.Joystick1Button11))
 				{
 					dirX = 1;
 				}
@@ -235,7 +235,7 @@ public class MainMenuLayer : MonoBehaviour
 			}
 		}
 		
-		if(Input.GetButtonDown("MenuAccept") || Input.GetButtonDown("Attack"))
+		if(UnityEngine.Input.GetButtonDown("MenuAccept") || UnityEngine.Input.GetButtonDown("Attack"))
 		{
 			currentSelectable.Function();
 		}

@@ -7,7 +7,6 @@ using Core;
 using Core.Collision;
 using Core.ConstantTypes;
 using Core.Effects;
-using Core.Input;
 using Core.Proto;
 using Core.Utility;
 using World;

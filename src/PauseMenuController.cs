@@ -1,5 +1,4 @@
 using UnityEngine;
-using Input = ControlMapping.Input;
 using System;
 using System.Collections;
 using System.Collections.Generic;

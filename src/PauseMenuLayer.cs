@@ -1,7 +1,6 @@
 using UnityEngine;
 using Core;
 using Core.Utility;
-using Input = ControlMapping.Input;
 
 /// <summary>
 /// One page of the pause menu; its selectables form a grid addressed by X and Y.

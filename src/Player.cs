@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Input;
+using Manager = Input.Manager;
 using Core;
 using Core.Collision;
 using Coroutines;

@@ -4,7 +4,6 @@ using Core.Collision;
 using Core.Managers;
 using Core.Utility;
 using UnityEngine;
-using Input = Core.Input;
 using Position = Core.Utility.Position;
 
 /// <summary>

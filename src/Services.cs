@@ -104,7 +104,7 @@ public class Services : MonoBehaviour, IUpdatable {
         Instance = null;
     }
     private void Update() {
-        if(Input.GetKeyDown(KeyCode.F5))
+        if(UnityEngine.Input.GetKeyDown(KeyCode.F5))
         {
             Application.targetFrameRate = 30;
             Debug.Log("now framerate is " + Application.targetFrameRate);

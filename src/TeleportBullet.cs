@@ -3,7 +3,6 @@ using Core;
 using Core.Collision;
 using Core.Utility;
 using UnityEngine;
-using Input = Core.Input;
 
 /// <summary>
 /// Shot that, on hitting a teleportable object, hands it to the player's active teleport target;

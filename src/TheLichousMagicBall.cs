@@ -3,7 +3,6 @@ using Core;
 using Core.Collision;
 using Core.Utility;
 using UnityEngine;
-using Input = Core.Input;
 
 /// <summary>
 /// Enemy shot that mirrors can bounce; once bounced it can also hit enemies.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core;
 using Core.Collision;
 using UnityEngine;
-using Input = Core.Input;
 
 /// <summary>
 /// Flying spike fired along a free vector; it only damages the player.

@@ -135,7 +135,7 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
         Visible = false;
 
         // Only the Interact action closes the screen.
-        Manager.Unbind("Attack", SkipInput);
+        Manager.Unbind("Tippsie", SkipInput);
         Manager.UnbindMouse(MouseInput);
 
         Services.HUD.ShowPaper();

@@ -244,7 +244,7 @@ public class Titan : Enemy, IBlockableEnemy
                 // Player and, over water, water tags are dropped only while probing for a free
                 // direction, so the Titan may pick a path through them; both are restored once a
                 // direction is chosen.
-                Character.Collider.CollidesWithTags &= ~(CollisionTags.PLAYER);
+                Character.Collider.CollidesWithTags &= ~(CollisionTags.Player);
                 if (Services.World.GetTileTypeAt(Core.Utility.Position.ToTilePosition(Position)) == TileType.Water)
                 {
                     Character.Collider.CollidesWithTags &= ~(CollisionTags.WATER);
@@ -271,7 +271,7 @@ public class Titan : Enemy, IBlockableEnemy
                 if (!blocked)
                 {
                     Character.Collider.CollidesWithTags |= CollisionTags.WATER;
-                    Character.Collider.CollidesWithTags |= CollisionTags.PLAYER;
+                    Character.Collider.CollidesWithTags |= CollisionTags.Player;
 
                     Direction = newDirection;
 
@@ -489,7 +489,7 @@ public class Titan : Enemy, IBlockableEnemy
         // Only the body collider damages the player; contact with the reserver cell alone does
         // not.
         if (self != _reserver &&
-            (other.CollisionTags & CollisionTags.PLAYER) != 0)
+            (other.CollisionTags & CollisionTags.Player) != 0)
         {
             var normal = (other.Center - self.Center).normalized;
             var force = normal * ((Core.ConstantTypes.Enemy)Constants.Titan).KnockBackForce;

@@ -4,8 +4,9 @@ using UnityEngine;
 
 namespace Core {
     /// <summary>
-    /// The pause states of the game. Each sets which update layers and coroutine layers hold, and the
-    /// engine's time scale:
+    /// The pause states of the game. Each sets which update layers and coroutine layers hold, the
+    /// engine's time scale, and the input layer (Game; Pause for the pause menu and the map; Tippsie;
+    /// Chest; None in cutscenes):
     /// - Game: nothing holds.
     /// - PauseMenu, Tippsie: every update layer but Always, Global, Main, Menu, UI and OutsideTime, and
     ///   every coroutine layer but Global and Menu; time scale 0.
@@ -28,18 +29,19 @@ namespace Core {
 
         static CoroutineLayer[] pausedCoroutines = new CoroutineLayer[0];
 
-        public static void Game() { Set(1f, new UpdateLayer[0]); }
-        public static void PauseMenu() { Set(0f, Everything, AllCoroutines); }
-        public static void Tippsie() { Set(0f, Everything, AllCoroutines); }
-        public static void Map() { Set(0f, Everything, AllCoroutines.Where(l => l != CoroutineLayer.World).ToArray()); }
-        public static void Chest() { Set(1f, Play, CoroutineLayer.Field); }
-        public static void PreCutscene() { Set(1f, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
-        public static void Cutscene() { Set(1f, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+        public static void Game() { Set(1f, Input.Layer.Game, new UpdateLayer[0]); }
+        public static void PauseMenu() { Set(0f, Input.Layer.Pause, Everything, AllCoroutines); }
+        public static void Tippsie() { Set(0f, Input.Layer.Tippsie, Everything, AllCoroutines); }
+        public static void Map() { Set(0f, Input.Layer.Pause, Everything, AllCoroutines.Where(l => l != CoroutineLayer.World).ToArray()); }
+        public static void Chest() { Set(1f, Input.Layer.Chest, Play, CoroutineLayer.Field); }
+        public static void PreCutscene() { Set(1f, Input.Layer.None, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+        public static void Cutscene() { Set(1f, Input.Layer.None, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
 
         internal static bool IsPaused(CoroutineLayer layer) { return pausedCoroutines.Contains(layer); }
 
-        static void Set(float timeScale, UpdateLayer[] layers, params CoroutineLayer[] coroutineLayers) {
+        static void Set(float timeScale, Input.Layer input, UpdateLayer[] layers, params CoroutineLayer[] coroutineLayers) {
             Time.timeScale = timeScale;
+            Input.Manager.CurrentLayer = input;
             UpdateManager.SetPaused(layers);
             pausedCoroutines = coroutineLayers;
         }
