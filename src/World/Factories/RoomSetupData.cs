@@ -10,24 +10,19 @@ namespace World.Factories
 	/// </summary>
 	public class RoomSetupData : IRoomID
 	{
-		public RoomSetupData(IFloor floor, Point index, int width, int height, int lightIndex)
+		public RoomSetupData()
 		{
-			Floor = floor;
-			Index = index;
-			Width = width;
-			Height = height;
-			LightIndex = lightIndex;
 			StaticObjects = new List<IStaticRoomObject>();
 			TriggerGroups = new List<ITriggerGroup>();
 		}
 
 		public IRoomID ID { get { return this; } }
 		public RoomSetupData Data { get { return this; } }
-		public IFloor Floor { get; private set; }
-		public Point Index { get; private set; }
-		public int Width { get; private set; }
-		public int Height { get; private set; }
-		public int LightIndex { get; private set; }
+		public IFloor Floor { get; set; }
+		public Point Index { get; set; }
+		public int Width { get; set; }
+		public int Height { get; set; }
+		public int LightIndex { get; set; }
 		public List<IStaticRoomObject> StaticObjects { get; private set; }
 		public List<ITriggerGroup> TriggerGroups { get; private set; }
 		public ITriggerGroup MonsterTriggerGroup { get; set; }
