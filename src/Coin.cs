@@ -1,7 +1,6 @@
 using UnityEngine;
 using Core;
 using Core.Utility;
-using Core.Geometry;
 
 class Coin : MonoBehaviour
 {

@@ -8,6 +8,12 @@ using UnityEngine;
 /// </summary>
 public class CutsceneManager : MonoBehaviour
 {
+	/// <summary>Cutscenes started by id from the objects they belong to.</summary>
+	public static class ECutscene
+	{
+		public const int TITAN_FLYING = 14;
+	}
+
 	#region Properties
 	#region Public Properties
 	#region IUpdatable Properties

@@ -1,17 +1,14 @@
 using Coroutines;
 using Core;
-using Core.Services;
 using Core.ConstantTypes.Enemies;
 using Core.Collision;
 using Core.Utility;
-using Core.World;
 using Input;
 using UnityEngine;
 using World;
 using World.Interfaces;
 using System;
 using System.Collections;
-using Services = Core.Services.Services;
 using Object = UnityEngine.Object;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using Core;
+using Utility = Core.Utility;
 using Coroutines;
 using World.Settings;
 using World.Interfaces;

@@ -1,6 +1,5 @@
 using Coroutines;
 using Core;
-using Core.Services;
 using Core.Utility;
 using Input;
 using Manager = Input.Manager;
@@ -8,7 +7,6 @@ using UnityEngine;
 using World;
 using System;
 using System.Collections;
-using Services = Core.Services.Services;
 using Object = UnityEngine.Object;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections;
 using Coroutines;
 using Core;
 using Core.Collision;
-using Core.Geometry;
 using Core.Utility;
 using UnityEngine;
 using World;

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using Core;
+using Utility = Core.Utility;
 using Core.Utility;
-using World.Items;
 using World;
 
 /// <summary>

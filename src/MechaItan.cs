@@ -1,13 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using App;
 using Coroutines;
 using Core;
 using Core.Collision;
 using Core.ConstantTypes;
-using Core.Effects;
-using Core.Proto;
 using Core.Utility;
 using World;
 using World.Settings;

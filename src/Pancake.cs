@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Coroutines;
 using Core;
+using ConstantTypes = Core.ConstantTypes;
 using World;
 using World.Interfaces;
 using Core.Collision;

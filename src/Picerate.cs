@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Coroutines;
 using Core;
+using ConstantTypes = Core.ConstantTypes;
 using World;
 using World.Interfaces;
 using Core.Collision;

@@ -450,7 +450,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
 
     bool GotMouseEvent(MouseMode mode, Vector2 P)
     {
-        if (GlobalProfile.Instance.TouchControlMode != TouchControlMode.Relative)
+        if (GlobalProfile.Instance.TouchControlMode != GlobalProfile.TouchMode.TouchScreen)
         {
             hasMousePos = false;
             return false;

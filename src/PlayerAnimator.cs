@@ -1,4 +1,6 @@
 using Core;
+using Utility = Core.Utility;
+using ConstantTypes = Core.ConstantTypes;
 using UnityEngine;
 
 /// <summary>
@@ -6,14 +8,15 @@ using UnityEngine;
 /// </summary>
 public enum PlayerAnimation
 {
-	Walk,
 	Standing,
+	Walk,
+	Push,
 	StickUse,
 	IceWandUse,
-	TeleportTargetUse,
 	TeleportTrapperUse,
 	FireSwordUse,
-	Faint,
+	TeleportTargetUse,
+	Death,
 	GainItem,
 	Warp,
 	Unwarp
@@ -273,8 +276,6 @@ public class PlayerAnimator
         this.animationNames[26].Set("FireSwordLeft", 			1);
 		this.animationNames[27].Set("FireSwordDown",			1);
 		
-		// Index 28 is reached only by direct lookup; TeleportTargetUse (4) is directional and maps
-		// to indices 16 to 19.
 		this.animationNames[28].Set("TeleportTarget",			0);
 		this.animationNames[29].Set("Faint",					1);
 		this.animationNames[30].Set("GainItem",					0);

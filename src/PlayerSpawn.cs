@@ -1,5 +1,6 @@
 using System;
 using Core;
+using Core.Utility;
 using UnityEngine;
 using World;
 using World.Interfaces;

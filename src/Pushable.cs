@@ -3,6 +3,7 @@ using System.Collections;
 using Coroutines;
 using Core.Collision;
 using Core;
+using Utility = Core.Utility;
 
 public delegate void PushedCallback(Direction direction);
 public delegate void MovedCallback(Vector2 movement);

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Coroutines;
 using Core;
+using Utility = Core.Utility;
 using World;
 
 public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss

@@ -1,7 +1,6 @@
 using UnityEngine;
 using World.Interfaces;
 using Core.Collision;
-using Core.Linq;
 
 namespace World.Settings
 {
