@@ -12,10 +12,13 @@ public static class Host
     /// <summary>Each scene the code loads, and the prefabs (under Resources) that loading it instantiates.</summary>
     public static void RegisterScenes()
     {
-        EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Version" };
+        EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Camera", "Scenes/Intro05/All", "Scenes/Intro05/Profile Manager", "Audio/MenuSounds", "Scenes/Intro05/IntroAmbiance", "Scenes/Intro05/Main Menu", "Scenes/Intro05/Version" };
         EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
-        EngineHook.Scenes["World"] = new string[0];
+        EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
+        // Every cutscene the code starts by number and ending shows the one cutscene prefab.
+        foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "34" })
+            EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
     }
 
     public static int Main(string[] args)

@@ -108,6 +108,7 @@ public class HUDCamera : MonoBehaviour, IUpdatable
 		// If there is an existing render texture, release it.
 		if (RenderTexture != null)
 			RenderTexture.Release();
+		RenderTexture = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
 
 		// Calculate aspect ratios.
 		CameraAspectRatio = (float) width/height;

@@ -41,6 +41,9 @@ namespace World
 		{
 			this.settings = settings;
 			Zones = zones;
+			// Until the player spawns, the first floor of the data counts as active.
+			activeZone = zones[0];
+			activeFloor = activeZone.Floors[0];
 		}
 
 		public List<Zone> Zones { get; private set; }

@@ -35,6 +35,15 @@ namespace World.Factories
 		public ITriggerGroup Group { get; set; }
 		public Trigger Trigger { get; set; }
 
+		/// <summary>The value the data sets on a property of the object, else the type's default.</summary>
+		public T Get<T>(string property)
+		{
+			foreach (var p in properties)
+				if (p.Key.Name == property)
+					return (T)p.Value;
+			return default(T);
+		}
+
 		public IRoomObject CreateObject(IRoom owningRoom)
 		{
 			var item = (PrefabListItem)Object.Instantiate(prefab);
