@@ -27,7 +27,7 @@ public static class Host
             switch (args[i])
             {
                 case "--data": EngineHook.PersistentDataPath = Path.GetFullPath(args[++i]); break;
-                case "--platform": EngineHook.Platform = Enum.Parse<RuntimePlatform>(args[++i], true); break;
+                case "--platform": Platform.Current = Enum.Parse<Platform.Platforms>(args[++i], true); break;
                 case "--language": EngineHook.Language = Enum.Parse<SystemLanguage>(args[++i], true); break;
                 case "--frames": frames = int.Parse(args[++i]); break;
                 default: script = args[i]; break;

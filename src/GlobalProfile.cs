@@ -78,7 +78,15 @@ public class GlobalProfile
         OwnedCards = new List<int>();
         Achivements = new List<Achivement>();
 
-        AchivementInterface = new AndroidGotAchivement();
+        // Each platform reports achievements to its own service.
+        switch (Platform.Current)
+        {
+            case Platform.Platforms.Android: AchivementInterface = new AndroidGotAchivement(); break;
+            case Platform.Platforms.IOS: AchivementInterface = new IOSGotAchivement(); break;
+            case Platform.Platforms.Steam: AchivementInterface = new SteamGotAchivement(); break;
+            case Platform.Platforms.Windows: AchivementInterface = new WindowsGotAchivement(); break;
+            default: AchivementInterface = new NoOneGotAchivement(); break;
+        }
     }
 
     public void UnlockCard(int card)

@@ -24,10 +24,6 @@ internal class WindowsProFileInterface : IProFileInterface
 
 	public IEnumerator Save(Profile profile, GlobalProfile globalProfile)
 	{
-		if (!Directory.Exists(this.savePath))
-		{
-			Directory.CreateDirectory(this.savePath);
-		}
 		this.SaveGlobal(globalProfile);
 		// Waiting one frame between the global save and the slot save keeps both writes out of the
 		// same frame.
@@ -38,6 +34,10 @@ internal class WindowsProFileInterface : IProFileInterface
 
 	public void SaveGlobal(GlobalProfile globalProfile)
 	{
+		if (!Directory.Exists(this.savePath))
+		{
+			Directory.CreateDirectory(this.savePath);
+		}
 		globalProfile.CompileXML();
 		string str = string.Empty;
 		StringWriter stringWriter = new StringWriter();
