@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
 using System;
-using Core.Coroutines;
 using System.Globalization;
 using Core.Utility;
 
