@@ -68,6 +68,16 @@ public static class ProgressionTracker {
             profile.ReturnedFromIceTemple = Reached(profile, profile.ReturnedFromIceTemple);
     }
 
+    /// <summary>
+    /// Marks on the map where to go next: on the main path, the room of Itan's shop while the gold
+    /// pays for a weapon not bought yet.
+    /// </summary>
+    public static void CheckForNextRecommendedRoom() {
+        Profile profile = Profile.ActiveProfile;
+        bool toShop = CurrentZone == "MAINPATH" && !profile.AllWeaponsBought && profile.MoneyForAnotherWeapon;
+        Services.HUD.Map.RecommendedDestination = new RoomVariable<bool>("MAINPATH", 0, 3, 2, toShop);
+    }
+
     /// <summary>A step already reached keeps the time it was first reached at.</summary>
     private static Profile.Progress Reached(Profile profile, Profile.Progress step) {
         return step.Value ? step : new Profile.Progress(true, profile.SecondsPlayed);
