@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
 using System;
-using Core.Coroutines;
 using System.Globalization;
 using Core.Utility;
 
@@ -78,7 +77,15 @@ public class GlobalProfile
         OwnedCards = new List<int>();
         Achivements = new List<Achivement>();
 
-        AchivementInterface = new AndroidGotAchivement();
+        // Each platform reports achievements to its own service.
+        switch (Platform.Current)
+        {
+            case Platform.Platforms.Android: AchivementInterface = new AndroidGotAchivement(); break;
+            case Platform.Platforms.IOS: AchivementInterface = new IOSGotAchivement(); break;
+            case Platform.Platforms.Steam: AchivementInterface = new SteamGotAchivement(); break;
+            case Platform.Platforms.Windows: AchivementInterface = new WindowsGotAchivement(); break;
+            default: AchivementInterface = new NoOneGotAchivement(); break;
+        }
     }
 
     public void UnlockCard(int card)
