@@ -8,7 +8,7 @@ namespace Core {
     /// The game's frame driver, at the fixed step Constants.Elapsed. Each step: objects added since the
     /// last step get Initialize (in StartOrder), timers advance, the coroutine manager ticks, then every
     /// object on a layer that isn't paused gets Tick (in UpdateOrder), the collision pass runs, and the
-    /// same objects get LateTick. Remove calls Cleanup at once and is safe during a step; an object
+    /// same objects get LateTick. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
     /// whose GameObject is destroyed is removed the same way. The steps are run by a hidden object made
     /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
     /// </summary>
@@ -42,6 +42,7 @@ namespace Core {
 
         static readonly List<Entry> entries = new List<Entry>();
         static readonly List<Timer> timers = new List<Timer>();
+        static readonly List<IUpdatable> cleanups = new List<IUpdatable>();
         static UpdateLayer[] paused = new UpdateLayer[0];
         static IUpdatable coroutines;
         static Driver driver;
@@ -111,7 +112,19 @@ namespace Core {
                 return;
             entry.Removed = true;
             if (entry.Initialized)
-                entry.Updatable.Cleanup();
+                cleanups.Add(entry.Updatable);
+        }
+
+        /// <summary>
+        /// Cleanup runs once the call that removed the object returns (a Tick, the collision pass, a
+        /// coroutine step), so the caller may go on using what Cleanup tears down.
+        /// </summary>
+        static void CleanUp() {
+            while (cleanups.Count > 0) {
+                var updatable = cleanups[0];
+                cleanups.RemoveAt(0);
+                updatable.Cleanup();
+            }
         }
 
         static bool Destroyed(object o) {
@@ -129,6 +142,7 @@ namespace Core {
         static void Step() {
             foreach (var e in entries.Where(e => !e.Removed && Destroyed(e.Updatable)).ToList())
                 Remove(e);
+            CleanUp();
 
             List<Entry> fresh;
             while ((fresh = entries.Where(e => !e.Initialized && !e.Removed).OrderBy(e => e.Updatable.StartOrder).ToList()).Count > 0) {
@@ -137,6 +151,7 @@ namespace Core {
                         continue;
                     e.Initialized = true;
                     e.Updatable.Initialize();
+                    CleanUp();
                 }
             }
 
@@ -145,16 +160,22 @@ namespace Core {
 
             if (coroutines != null && !Destroyed(coroutines))
                 coroutines.Tick();
+            CleanUp();
 
             var ticking = entries.Where(e => e.Initialized && !e.Removed).OrderBy(e => e.Updatable.UpdateOrder).ToList();
             foreach (var e in ticking)
-                if (!e.Removed && !GetPause(e.Layer))
+                if (!e.Removed && !GetPause(e.Layer)) {
                     e.Updatable.Tick();
+                    CleanUp();
+                }
             if (CollisionPass != null)
                 CollisionPass();
+            CleanUp();
             foreach (var e in ticking)
-                if (!e.Removed && !GetPause(e.Layer))
+                if (!e.Removed && !GetPause(e.Layer)) {
                     e.Updatable.LateTick();
+                    CleanUp();
+                }
             entries.RemoveAll(e => e.Removed);
         }
     }

@@ -161,12 +161,12 @@ namespace World
 					oldRoom.ExitTransitionTick(f);
 					newRoom.EnterTransitionTick(f);
 					if (f >= 1f) {
+						phase = Phase.None;
 						foreach (var obj in objects)
 							obj.RoomTransitionEnd();
 						oldRoom.ExitTransitionEnd();
 						newRoom.EnterTransitionEnd();
 						DestroyRoom(oldRoom, false);
-						phase = Phase.None;
 					}
 					break;
 
@@ -175,21 +175,21 @@ namespace World
 						obj.ZoneTransitionFadeOutTick(f);
 					oldRoom.ExitTransitionTick(f);
 					if (f >= 1f) {
+						StartPhase(Phase.Load);
 						foreach (var obj in objects)
 							obj.ZoneTransitionFadeOutEnd();
 						oldRoom.ExitTransitionEnd();
 						DestroyRoom(oldRoom, true);
 						newRoom = CreateRoom(entryObject.RoomID.Data);
-						StartPhase(Phase.Load);
 					}
 					break;
 
 				case Phase.Load:
 					if (loaded) {
+						StartPhase(Phase.FadeIn);
 						newRoom.EnterTransitionBegin(entryObject);
 						foreach (var obj in objects)
 							obj.ZoneTransitionFadeInBegin();
-						StartPhase(Phase.FadeIn);
 					}
 					break;
 
@@ -198,10 +198,10 @@ namespace World
 						obj.ZoneTransitionFadeInTick(f);
 					newRoom.EnterTransitionTick(f);
 					if (f >= 1f) {
+						phase = Phase.None;
 						foreach (var obj in objects)
 							obj.ZoneTransitionEnd();
 						newRoom.EnterTransitionEnd();
-						phase = Phase.None;
 					}
 					break;
 			}
@@ -209,22 +209,21 @@ namespace World
 
 		private void EndPreTransition(IWorldObject[] objects)
 		{
+			StartPhase(scroll ? Phase.Scroll : Phase.FadeOut);
 			foreach (var obj in objects)
 				obj.PreRoomTransitionEnd();
 			oldRoom.PreExitEnd();
 			if (scroll) {
+				ActiveRoom = newRoom;
+				LastUsedEntryObject = entryObject;
 				foreach (var obj in objects)
 					obj.RoomTransitionBegin(triggeredObject);
 				oldRoom.ExitTransitionBegin(triggeredObject);
 				newRoom.EnterTransitionBegin(entryObject);
-				ActiveRoom = newRoom;
-				LastUsedEntryObject = entryObject;
-				StartPhase(Phase.Scroll);
 			} else {
 				foreach (var obj in objects)
 					obj.ZoneTransitionBegin(triggeredObject, restarting);
 				oldRoom.ExitTransitionBegin(triggeredObject);
-				StartPhase(Phase.FadeOut);
 			}
 		}
 
