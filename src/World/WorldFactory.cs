@@ -78,7 +78,7 @@ namespace World
 		{
 			var data = world.Zones.SelectMany(z => z.Floors).SelectMany(f => f.Rooms)
 				.First(r => r.StaticObjects.Contains(defaultSpawn));
-			SpawnPlayer(data, new Point(data.Index.X * 17 + defaultSpawn.Tile.X, data.Index.Y * 13 + defaultSpawn.Tile.Y));
+			SpawnPlayer(data, defaultSpawn.Tile);
 		}
 
 		/// <summary>Spawns the player in the room whose top-left screen is (roomX, roomY), at a tile of the floor.</summary>
@@ -129,7 +129,7 @@ namespace World
 							?? throw new ArgumentException(prefab.GetType().Name + " has no property " + property.Name);
 						properties[info] = Value(property.Value, info.PropertyType);
 					}
-				var obj = new StaticRoomObject(type, prefab, data, new Point(tile[0], tile[1]), properties);
+				var obj = new StaticRoomObject(type, prefab, data, new Point(data.Index.X * 17 + tile[0], data.Index.Y * 13 + tile[1]), properties);
 				data.StaticObjects.Add(obj);
 				if (type == ObjectType.Player_Spawn && defaultSpawn == null)
 					defaultSpawn = obj;

@@ -1,9 +1,15 @@
+using Core.Collision;
 using UnityEngine;
 
 namespace World.Factories
 {
-	/// <summary>Marks the object that holds a room's generated wall colliders.</summary>
+	/// <summary>Holds a room's generated wall colliders and puts them in the collision pass.</summary>
 	public class WallContainer : MonoBehaviour
 	{
+		private void Start()
+		{
+			foreach (var wall in GetComponentsInChildren<RectCollider>())
+				wall.Register();
+		}
 	}
 }

@@ -1,0 +1,239 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Core;
+using UnityEngine;
+using World;
+using World.Interfaces;
+using Xunit;
+
+/// <summary>
+/// The world on the shipped data, played through the host's scenes from the title menu: start-up,
+/// spawning, room building, room changes and what opens doors.
+/// </summary>
+public class WorldTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "worldtests-" + Guid.NewGuid());
+
+    public WorldTests()
+    {
+        EngineHook.Reset();
+        EngineHook.PersistentDataPath = folder;
+        Platform.Current = Platform.Platforms.Windows;
+        Host.RegisterScenes();
+        EngineHook.LoadScene("Intro05");
+    }
+
+    public void Dispose()
+    {
+        EngineHook.Reset();
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
+    }
+
+    static void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+            EngineHook.Step();
+    }
+
+    static void Press(string button)
+    {
+        EngineHook.SetButton(button, true);
+        EngineHook.Step();
+        EngineHook.SetButton(button, false);
+        EngineHook.Step();
+    }
+
+    static void Hold(string axis, float value, int frames)
+    {
+        EngineHook.SetAxis(axis, value);
+        Run(frames);
+        EngineHook.SetAxis(axis, 0f);
+    }
+
+    /// <summary>Until the condition holds, at most the given frames; false if it never did.</summary>
+    static bool RunUntil(Func<bool> condition, int frames = 600)
+    {
+        for (int i = 0; i < frames && !condition(); i++)
+            EngineHook.Step();
+        return condition();
+    }
+
+    /// <summary>Slot 1 of the title menu: Start, then the first file.</summary>
+    static void SelectFirstSlot()
+    {
+        Run(30);
+        Press("MenuAccept");
+        Run(30);
+        Press("MenuAccept");
+    }
+
+    /// <summary>Saves slot 1 in the given room, with the opening cutscene seen, through the game's own save code.</summary>
+    static void SaveSlot(string zone, int floor, int roomX, int roomY, Point tile, Action<Profile> edit = null)
+    {
+        var manager = GameObject.Find("Profile Manager").GetComponent<ProfileManager>();
+        var profile = new Profile(1, manager.GlobalProfile);
+        profile.CurrentRoom = new RoomVariable<Point>(zone, floor, roomX, roomY, tile);
+        profile.SetCutsceneWatched(0, true);
+        if (edit != null)
+            edit(profile);
+        var id = new Coroutines.Manager("test").StartCoroutine(manager.ProFileInterface.Save(profile, manager.GlobalProfile));
+        while (id.Step()) { }
+    }
+
+    /// <summary>Starts slot 1 and waits until the player stands in the world and can move.</summary>
+    static Player Play()
+    {
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Services.Player != null && Services.Player.Animator != null && !Services.Player.IgnoreMoveInput
+            && Input.Manager.CurrentLayer == Input.Layer.Game));
+        Run(5);
+        return Services.Player;
+    }
+
+    static Vector2 Feet { get { return Services.Player.Character.FeetPosition; } }
+
+    static string RoomName { get { var data = Services.World.ActiveRoomID.Data; return data.Floor.Zone.Name + data.Floor.Index + " " + data.Index.X + "-" + data.Index.Y; } }
+
+    /// <summary>Walks toward a point of the world (y down), one axis after the other.</summary>
+    static void WalkTo(float x, float y)
+    {
+        WalkAxis("Horizontal", () => x - Feet.x);
+        WalkAxis("Vertical", () => Feet.y - y);
+    }
+
+    static void WalkAxis(string axis, Func<float> distance)
+    {
+        for (int i = 0; i < 600 && Mathf.Abs(distance()) > 0.1f && !Services.World.TransitionActive; i++)
+        {
+            EngineHook.SetAxis(axis, Mathf.Sign(distance()));
+            EngineHook.Step();
+        }
+        EngineHook.SetAxis(axis, 0f);
+    }
+
+    static void WaitForRoomChange()
+    {
+        Assert.True(RunUntil(() => Services.World.TransitionActive, 60));
+        Assert.True(RunUntil(() => !Services.World.TransitionActive && !Services.Player.IgnoreMoveInput));
+    }
+
+    [Fact]
+    public void NewGameFromTheTitleMenuReachesTheWorldAndThePlayerWalks()
+    {
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Application.loadedLevelName == "World"));
+        Assert.True(RunUntil(() => Services.Player != null));
+        Assert.Equal("MAINPATH0 0-0", RoomName);
+        Assert.Equal(new Vector3(4, -6, 0), new Vector3(Services.Player.transform.position.x, Services.Player.transform.position.y, 0));
+
+        // The opening cutscene plays first; its steps go on with Attack.
+        Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null));
+        for (int i = 0; i < 6 && GameObject.Find("Cutscene") != null; i++)
+        {
+            Press("Attack");
+            Run(40);
+        }
+        Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput && Input.Manager.CurrentLayer == Input.Layer.Game));
+
+        float x = Services.Player.transform.position.x;
+        Hold("Horizontal", 1f, 60);
+        Assert.True(Services.Player.transform.position.x > x + 2f);
+    }
+
+    [Fact]
+    public void TheWorldIsBuiltWithItsManagersAndTickedThroughIttleWorld()
+    {
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(20, 6));
+        Play();
+        Assert.NotNull(Services.AudioManager);
+        Assert.NotNull(Services.HUD);
+        Assert.NotNull(Services.WorldCamera);
+        Assert.NotNull(Services.CameraEffects);
+        Assert.NotNull(GameObject.Find("Services/World").GetComponent<IttleWorld>());
+
+        // A room change started now only goes on while the update manager ticks the world.
+        var door = UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().First(d => d.Direction == Direction.East);
+        Services.World.ChangeRoom(door.Me);
+        Assert.True(Services.World.TransitionActive);
+        Assert.True(RunUntil(() => !Services.World.TransitionActive, 120));
+        Assert.Equal("MAINPATH0 2-0", RoomName);
+    }
+
+    [Fact]
+    public void ThePlayerSpawnsWhereTheSaveLeftOff()
+    {
+        SaveSlot("MAINPATH", 0, 3, 0, new Point(55, 6));
+        Play();
+        Assert.Equal("MAINPATH0 3-0", RoomName);
+        Assert.Equal(55f, Services.Player.transform.position.x, 1);
+        Assert.Equal(-6f, Services.Player.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void ARoomIsBuiltFromItsScreensCollisionTextsAndObjects()
+    {
+        SaveSlot("MAINPATH", 0, 4, 0, new Point(70, 6));
+        Play();
+        // A room two screens wide: a mesh and a collision text for each screen.
+        var room = (Room)Services.World.ActiveRoom;
+        Assert.Equal(34, room.Width);
+        Assert.NotNull(room.Transform.Find("Mesh5-1"));
+        Assert.NotNull(room.Transform.Find("Mesh6-1"));
+        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(68, 0)));
+        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(101, 3)));
+        Assert.Equal(TileType.Floor, Services.World.GetTileTypeAt(new Point(90, 6)));
+        Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(101, 3)));
+        // Shadows under the walls, and the room's objects where the data puts them.
+        Assert.NotEmpty(room.GetComponentsInChildren<WallShadow>());
+        var block = (World.Settings.Block)UnityEngine.Object.FindObjectsOfType(typeof(World.Settings.Block)).First(b => !(b is BombBlock));
+        Assert.Equal(new Vector2(73, 3), block.WorldPosition);
+    }
+
+    [Fact]
+    public void EdgesDoorsAndStairsChangeRoomAndZone()
+    {
+        SaveSlot("MAINPATH", 0, 0, 0, new Point(14, 6));
+        Play();
+        var calls = new System.Collections.Generic.List<string>();
+        Services.World.AddObject(new Recorder(calls));
+
+        // Walking off the edge scrolls to the next room of the floor.
+        WalkTo(20, Feet.y);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 1-0", RoomName);
+        Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "RoomTransitionBegin", "RoomTransitionEnd" }, calls.Where(c => !c.EndsWith("Tick")).ToArray());
+
+        // Stairs change zone and floor with a fade; the game saves at the end of the fade out.
+        calls.Clear();
+        Services.World.ChangeRoom(UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().First(d => d.Direction == Direction.South).Me.Target.Target);
+        WaitForRoomChange();
+        calls.Clear();
+        WalkTo(25.5f, 19.5f);
+        WaitForRoomChange();
+        Assert.Equal("CAVE0 0-0", RoomName);
+        Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "ZoneTransitionBegin", "ZoneTransitionFadeOutEnd", "ZoneTransitionFadeInBegin", "ZoneTransitionEnd" },
+            calls.Where(c => !c.EndsWith("Tick")).ToArray());
+        Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.CurrentRoom.ZoneID == "CAVE", 60));
+    }
+
+    class Recorder : IWorldObject
+    {
+        readonly System.Collections.Generic.List<string> calls;
+        public Recorder(System.Collections.Generic.List<string> calls) { this.calls = calls; }
+        public void PreRoomTransitionBegin(ITransportationObject triggeredObject, bool restartingRoom) { calls.Add("PreRoomTransitionBegin"); }
+        public void PreRoomTransitionTick(float f) { calls.Add("PreRoomTransitionTick"); }
+        public void PreRoomTransitionEnd() { calls.Add("PreRoomTransitionEnd"); }
+        public void RoomTransitionBegin(ITransportationObject triggeredObject) { calls.Add("RoomTransitionBegin"); }
+        public void RoomTransitionTick(float f) { calls.Add("RoomTransitionTick"); }
+        public void RoomTransitionEnd() { calls.Add("RoomTransitionEnd"); }
+        public void ZoneTransitionBegin(ITransportationObject triggeredObject, bool restartingRoom) { calls.Add("ZoneTransitionBegin"); }
+        public void ZoneTransitionFadeOutTick(float f) { calls.Add("ZoneTransitionFadeOutTick"); }
+        public void ZoneTransitionFadeOutEnd() { calls.Add("ZoneTransitionFadeOutEnd"); }
+        public void ZoneTransitionFadeInBegin() { calls.Add("ZoneTransitionFadeInBegin"); }
+        public void ZoneTransitionFadeInTick(float f) { calls.Add("ZoneTransitionFadeInTick"); }
+        public void ZoneTransitionEnd() { calls.Add("ZoneTransitionEnd"); }
+    }
+}
