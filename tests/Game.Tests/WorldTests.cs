@@ -219,6 +219,117 @@ public class WorldTests : IDisposable
         Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.CurrentRoom.ZoneID == "CAVE", 60));
     }
 
+    static T Find<T>(Func<T, bool> which) where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().First(which);
+    }
+
+    [Fact]
+    public void AnOpenDoorLeadsToItsLinkedDoorAndALockedOneHoldsThePlayerBack()
+    {
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(25, 9));
+        Play();
+        // The south door waits for the room's pressure pad: the player walks into it and stays.
+        var locked = Find<NewDoor>(d => d.Direction == Direction.South);
+        Assert.False(locked.IsOpen);
+        Hold("Vertical", -1f, 90);
+        Assert.False(Services.World.TransitionActive);
+        Assert.Equal("MAINPATH0 1-0", RoomName);
+        Assert.True(Feet.y < 12f);
+
+        // The east door is open: walking through it puts the player in front of the door it links to.
+        var open = Find<NewDoor>(d => d.Direction == Direction.East);
+        WalkTo(30.5f, 6.5f);
+        WalkTo(34f, 6.5f);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 2-0", RoomName);
+        var arrival = Find<NewDoor>(d => d.Direction == Direction.West);
+        Assert.Same(arrival.Me, open.LinkedDoor);
+        Assert.Equal(arrival.PlayerPosition.x, Feet.x, 1);
+    }
+
+    [Fact]
+    public void StairsTakeThePlayerToTheOtherFloorAndBackOnceSteppedOffAndOnAgain()
+    {
+        SaveSlot("MAINPATH", 0, 1, 1, new Point(25, 22));
+        Play();
+        WalkTo(25.5f, 19.5f);
+        WaitForRoomChange();
+        Assert.Equal("CAVE0 0-0", RoomName);
+        Assert.Equal(1, Services.World.ActiveZone.Name == "CAVE" ? 1 : 0);
+
+        // Arriving on the stairs does not take the player straight back.
+        Run(60);
+        Assert.False(Services.World.TransitionActive);
+        WalkTo(Feet.x, 9.5f);
+        WalkTo(8.5f, 6.5f);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 1-1", RoomName);
+    }
+
+    [Fact]
+    public void AChestOpensTheWarpsOfItsRoomAndAWarpTakesThePlayerToItsLink()
+    {
+        SaveSlot("MAINPATH", 0, 3, 0, new Point(59, 6));
+        Play();
+        var warp = Find<Warp>(w => true);
+        Assert.False(warp.IsOpen);
+
+        // Hitting the chest with the stick opens it, and with it the warp.
+        Hold("Vertical", 1f, 60);
+        Press("Attack");
+        Assert.True(RunUntil(() => warp.IsOpen, 300));
+        Assert.True(Services.ProfileManager.ActiveProfile.IsWarpActive(warp.WarpID));
+        Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput && Input.Manager.CurrentLayer == Input.Layer.Game, 600));
+
+        WalkTo(59.5f, 8.5f);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 0-1", RoomName);
+        // The warp there is open too (the same warp id), and standing on it does not warp back.
+        Run(60);
+        Assert.True(Find<Warp>(w => true).IsOpen);
+        Assert.Equal("MAINPATH0 0-1", RoomName);
+    }
+
+    [Fact]
+    public void APressurePadOpensTheDoorOfItsGroupAndTheSaveKeepsItOpen()
+    {
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(21, 7));
+        Play();
+        var door = Find<NewDoor>(d => d.Direction == Direction.South);
+        Assert.False(door.IsOpen);
+        WalkTo(21.5f, 9.5f);
+        Assert.True(RunUntil(() => door.IsOpen, 30));
+        Assert.Contains(Services.ProfileManager.ActiveProfile.CreateListOfUnlockedTriggers(),
+            t => t.ZoneID == "MAINPATH" && t.RoomX == 1 && t.RoomY == 0 && t.GroupID == door.TriggerGroup.GroupID);
+
+        // The door can be walked through now.
+        WalkTo(25.5f, 10.5f);
+        WalkTo(25.5f, 13f);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 1-1", RoomName);
+    }
+
+    [Fact]
+    public void TheMonsterDoorOpensWhenTheRoomsEnemiesAreDead()
+    {
+        SaveSlot("MAINPATH", 0, 2, 0, new Point(36, 6));
+        Play();
+        var door = Find<NewDoor>(d => d.DoorType == DoorType.Monster);
+        var room = (Room)Services.World.ActiveRoom;
+        Assert.Equal(2, room.Enemies.Count);
+        Assert.True(RunUntil(() => room.Enemies.All(e => e.IsAlive), 120));
+        Assert.False(door.IsOpen);
+
+        room.Enemies[0].Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => !room.Enemies[0].IsAlive, 300));
+        Run(60);
+        Assert.False(door.IsOpen);
+
+        room.Enemies[1].Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => door.IsOpen, 300));
+    }
+
     class Recorder : IWorldObject
     {
         readonly System.Collections.Generic.List<string> calls;
