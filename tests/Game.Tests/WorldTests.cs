@@ -27,7 +27,12 @@ public class WorldTests : IDisposable
 
     public void Dispose()
     {
+        // The game's objects go first, so the update manager drops them before the engine's reset.
+        foreach (GameObject root in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null && g.name != "UpdateManager"))
+            UnityEngine.Object.DestroyImmediate(root);
+        Run(20);
         EngineHook.Reset();
+        Pauser.Game();
         if (Directory.Exists(folder))
             Directory.Delete(folder, true);
     }
