@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.Services;
 using Core.Collision;
-using Core.Coroutines;
 using Core.Utility;
 using World.Interfaces;
 
@@ -159,7 +157,7 @@ class Axe : Projectile {
 	/// </summary>
 	public override void Teleport(Point tile) {
 		HasBeenTeleported = true;
-		Vector2 position = Position.ToWorldPosition(tile);
+		Vector2 position = Core.Utility.Position.ToWorldPosition(tile);
 		position2D.Position = position + Constants.TeleportWandTarget.IceBulletTeleportOffset;
 	}
 

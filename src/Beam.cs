@@ -1,6 +1,5 @@
 using UnityEngine;
 using Core.Collision;
-using Core.Services;
 
 /// <summary>
 /// A quad stretched along its local x axis, whose length comes from a collision cast each tick.

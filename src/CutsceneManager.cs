@@ -26,6 +26,12 @@ public class CutsceneManager : MonoBehaviour
 	#endregion
 
 
+	/// <summary>Cutscene numbers named in code.</summary>
+	public static class ECutscene
+	{
+		public const int TITAN_FLYING = 14;
+	}
+
 	#region Methods
 	#region Public Methods
 	#region CutsceneManager Methods

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Core;
-using Core.Extensions;
 
 [RequireComponent(typeof(Camera))]
 public class HUDCamera : MonoBehaviour, IUpdatable

@@ -122,7 +122,7 @@ class Heart : MonoBehaviour, IRoomObjectTransitions
 			// Restores 4 health points.
 			Services.Player.SetHealth(Services.Player.Health + 4);
 			Services.AudioManager.PlayOneShot(_pickupSounds, transform.position, AudioManager.AudioLayer.World);
-			Services.CutsceneManager.Trigger(16, logAction:false);
+			Services.CutsceneManager.Trigger(16);
 		}
 	}
 	

@@ -8,11 +8,8 @@ using UnityEngine;
 public enum JennyAnimation
 {
 	Walk,
-	Standing,
-	IceWandUse,
-	TeleportTargetUse,
-	TeleportTrapperUse,
-	FireSwordUse,
+	Attack,
+	Frozen,
 	Die,
 	Fly,
 	Special

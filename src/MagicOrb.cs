@@ -119,7 +119,7 @@ class MagicOrb : MonoBehaviour, IUpdatable, IRoomObjectTransitions
             for (int i = 0; i < 3; ++i) {
                 // Aim is recomputed for every shot, so each bullet in a burst follows the player's
                 // current position.
-                Vector2 playerPosition = Services.Player.Character.Collider.UnityCenter - (Vector2)transform.position;
+                Vector2 playerPosition = (Vector2)Services.Player.Character.Collider.UnityCenter - (Vector2)transform.position;
                 playerPosition.Normalize ();
 
                 // The y component is negated to match the flipped y of the spawn position passed

@@ -3,10 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.Services;
-using Core.Coroutines;
 using Core.Utility;
-using Services = Core.Services.Services;
 public class PauseMenuController : MonoBehaviour {
 	[SerializeField]
 	private PauseMenuLayer[] layers;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Core.Services;
 using Core.Utility;
 
 /// <summary>

@@ -1,4 +1,6 @@
 using Core;
+using Utility = Core.Utility;
+using ConstantTypes = Core.ConstantTypes;
 using UnityEngine;
 
 /// <summary>
@@ -6,14 +8,15 @@ using UnityEngine;
 /// </summary>
 public enum PlayerAnimation
 {
-	Walk,
 	Standing,
+	Walk,
+	Push,
 	StickUse,
 	IceWandUse,
-	TeleportTargetUse,
 	TeleportTrapperUse,
 	FireSwordUse,
-	Faint,
+	TeleportTargetUse,
+	Death,
 	GainItem,
 	Warp,
 	Unwarp

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Core;
+using ConstantTypes = Core.ConstantTypes;
 using Core.Collision;
-using Core.Managers;
 using Core.Utility;
 using UnityEngine;
 using Position = Core.Utility.Position;

@@ -1,8 +1,6 @@
-using Cards;
 using Core;
 using Core.Collision;
 using Core.Utility;
-using Music;
 using System;
 using System.Collections;
 using UnityEngine;

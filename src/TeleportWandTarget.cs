@@ -1,6 +1,5 @@
 using System.Collections;
 using Core;
-using Core.Linq;
 using Coroutines;
 using UnityEngine;
 using World;

@@ -6,7 +6,6 @@ using Core;
 using Core.Utility;
 using World;
 using World.Interfaces;
-using Game;
 
 [RequireComponent(typeof(Camera))]
 public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject {
