@@ -8,6 +8,12 @@ using UnityEngine;
 /// </summary>
 public class CutsceneManager : MonoBehaviour
 {
+	/// <summary>Cutscenes started by id from the objects they belong to.</summary>
+	public static class ECutscene
+	{
+		public const int TITAN_FLYING = 14;
+	}
+
 	#region Properties
 	#region Public Properties
 	#region IUpdatable Properties
@@ -25,12 +31,6 @@ public class CutsceneManager : MonoBehaviour
 	#endregion
 	#endregion
 
-
-	/// <summary>Cutscene numbers named in code.</summary>
-	public static class ECutscene
-	{
-		public const int TITAN_FLYING = 14;
-	}
 
 	#region Methods
 	#region Public Methods

@@ -276,8 +276,6 @@ public class PlayerAnimator
         this.animationNames[26].Set("FireSwordLeft", 			1);
 		this.animationNames[27].Set("FireSwordDown",			1);
 		
-		// Index 28 is reached only by direct lookup; TeleportTargetUse (4) is directional and maps
-		// to indices 16 to 19.
 		this.animationNames[28].Set("TeleportTarget",			0);
 		this.animationNames[29].Set("Faint",					1);
 		this.animationNames[30].Set("GainItem",					0);

@@ -1,14 +1,19 @@
 using UnityEngine;
 
-/// <summary>A control prompt with a variant for touch screens and one for buttons; Refresh shows the one for the platform.</summary>
-public class SwitchInput : MonoBehaviour {
-    [SerializeField]
-    private GameObject _touch;
-    [SerializeField]
-    private GameObject _buttons;
+/// <summary>Shows the hint for the input in use (touch or keys and pads) when refreshed.</summary>
+public class SwitchInput : MonoBehaviour
+{
+	[SerializeField]
+	private GameObject _keys;
 
-    public void Refresh() {
-        if (_touch != null) _touch.SetActive(Platform.HasTouch);
-        if (_buttons != null) _buttons.SetActive(!Platform.HasTouch);
-    }
+	[SerializeField]
+	private GameObject _touch;
+
+	public void Refresh()
+	{
+		if (_keys != null)
+			_keys.SetActive(!Platform.HasTouch);
+		if (_touch != null)
+			_touch.SetActive(Platform.HasTouch);
+	}
 }

@@ -1,9 +1,5 @@
-using UnityEngine;
-
-/// <summary>A torch: the Tag of a collider tagged Torch; the stick kindles on it while it burns.</summary>
-public class Torch : MonoBehaviour {
-    [SerializeField]
-    private bool _isBurning = true;
-
-    public bool IsBurning { get { return _isBurning; } }
+/// <summary>What a collider tagged Torch holds as its Tag: a stick held to it catches fire while it burns.</summary>
+public interface Torch
+{
+	bool IsBurning { get; }
 }
