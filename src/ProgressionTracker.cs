@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Linq;
 using Core;
-using World;
 using World.Factories;
 using World.Interfaces;
 
@@ -82,38 +80,32 @@ public static class ProgressionTracker {
         Services.HUD.Map.RecommendedDestination = new RoomVariable<bool>("MAINPATH", 0, 3, 2, toShop);
     }
 
-    /// <summary>A step already reached keeps the time it was first reached at.</summary>
-    private static Profile.Progress Reached(Profile profile, Profile.Progress step) {
-        return step.Value ? step : new Profile.Progress(true, profile.SecondsPlayed);
-    }
-
-    /// <summary>Heart pieces (papers) of the current zone's chests: how many are taken, how many there are.</summary>
+    /// <summary>Heart pieces (papers) in the current zone's chests: how many are taken, how many there are.</summary>
     public static void CountNumPapersInCurrentZone(out int found, out int max) {
         CountChests(prize => prize == ChestPrize.HeartPiece, out found, out max);
     }
 
-    /// <summary>Cards of the current zone's chests: how many are taken, how many there are.</summary>
+    /// <summary>Cards in the current zone's chests: how many are taken, how many there are.</summary>
     public static void CountNumCardsInCurrentZone(out int found, out int max) {
         CountChests(prize => prize >= ChestPrize.Worm && prize <= ChestPrize.Buu, out found, out max);
     }
 
     private static void CountChests(System.Func<ChestPrize, bool> kind, out int found, out int max) {
         found = max = 0;
-        foreach (var chest in Chests(new[] { (Zone)Services.World.ActiveZone })) {
-            if (kind((ChestPrize)chest.Value.Get<int>("Contents"))) {
-                max++;
-                if (IsOpen(chest.Key))
-                    found++;
+        var zone = (Zone)Services.World.ActiveZone;
+        foreach (var room in zone.Floors.SelectMany(f => f.Rooms)) {
+            foreach (var chest in room.StaticObjects.OfType<StaticRoomObject>().Where(o => o.Type == World.ObjectType.Chest)) {
+                if (kind((ChestPrize)chest.Get<int>("Contents"))) {
+                    max++;
+                    if (Profile.ActiveProfile.IsChestOpen(zone.Name, room.Floor.Index, room.Index))
+                        found++;
+                }
             }
         }
     }
 
-    private static IEnumerable<KeyValuePair<RoomSetupData, StaticRoomObject>> Chests(IEnumerable<Zone> zones) {
-        return zones.SelectMany(z => z.Floors).SelectMany(f => f.Rooms).SelectMany(r => r.StaticObjects.OfType<StaticRoomObject>()
-            .Where(o => o.Type == ObjectType.Chest).Select(o => new KeyValuePair<RoomSetupData, StaticRoomObject>(r, o)));
-    }
-
-    private static bool IsOpen(RoomSetupData room) {
-        return Profile.ActiveProfile.IsChestOpen(room.Floor.Zone.Name, room.Floor.Index, room.Index);
+    /// <summary>A step already reached keeps the time it was first reached at.</summary>
+    private static Profile.Progress Reached(Profile profile, Profile.Progress step) {
+        return step.Value ? step : new Profile.Progress(true, profile.SecondsPlayed);
     }
 }
