@@ -1,5 +1,4 @@
-// The sound, music and sprite managers as the game uses them through Services. Out of the build until
-// Services.cs compiles (see Game.Tests.csproj).
+// The sound, music and sprite managers as the game uses them through Services.
 using System;
 using System.Collections.Generic;
 using System.Linq;
