@@ -92,7 +92,7 @@ namespace World
 		{
 			var room = CreateRoom(data);
 			room.LoadAll();
-			LastUsedEntryObject = new TransportationObject(data, TransportationObjectType.Door, Core.Utility.Position.ToWorldPosition(tile));
+			LastUsedEntryObject = new TransportationObject(data, TransportationObjectType.Door, Core.Utility.Position.ToWorldFeetPosition(tile));
 			spawner.SpawnPlayer(tile, room);
 			room.EnterTransitionBegin(LastUsedEntryObject);
 			room.EnterTransitionTick(1f);
