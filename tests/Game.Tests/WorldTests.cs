@@ -335,6 +335,38 @@ public class WorldTests : IDisposable
         Assert.True(RunUntil(() => door.IsOpen, 300));
     }
 
+    [Fact]
+    public void ALevelFileBuildsItsRoomsFromTheMeshesCollisionTextsAndAtlasOfItsFolder()
+    {
+        string level = Path.Combine(folder, "level.lvl"), dir = Path.Combine(folder, "level");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(level, "{ \"zones\": [ { \"name\": \"MAINPATH\", \"floors\": [ { \"rooms\": [ { \"index\": [0, 0], \"objects\": [ { \"type\": \"Player_Spawn\", \"tile\": [3, 4] } ] } ] } ] } ] }");
+        File.WriteAllText(Path.Combine(dir, "col_room1-1.txt"), "Wall 0 0 17 1\nWall 6 4 2 2\n");
+        File.WriteAllText(Path.Combine(dir, "room1-1.obj"), "v 0 0 0\nv 17 0 0\nv 0 13 0\nvt 0 0\nvt 1 0\nvt 0 1\nf 1/1 2/2 3/3\n");
+        File.WriteAllText(Path.Combine(dir, "room1-1fx.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 0 1\nf 1/1 2/2 3/3\n");
+        File.WriteAllBytes(Path.Combine(dir, "level_atlas.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, 64, 0, 0, 0, 32 });
+
+        // The menu clears the level path on starting; it is set while the Load scene shows.
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Load"));
+        Load.Path = level;
+        try
+        {
+            Assert.True(RunUntil(() => Services.Player != null));
+            Assert.Equal(new Vector2(3, 4), (Vector2)Services.Player.GetComponent<Position2D>().Position);
+            var mesh = Services.World.ActiveRoom.Transform.Find("Mesh1-1");
+            Assert.Equal(3, mesh.GetComponent<MeshFilter>().mesh.vertices.Length);
+            Assert.Equal(64, mesh.renderer.material.mainTexture.width);
+            Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(7, 5)));
+            Run(5);
+            Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(6.5f, 4.5f)));
+        }
+        finally
+        {
+            Load.Path = null;
+        }
+    }
+
     class Recorder : IWorldObject
     {
         readonly System.Collections.Generic.List<string> calls;
