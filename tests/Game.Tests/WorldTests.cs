@@ -198,22 +198,22 @@ public class WorldTests : IDisposable
     }
 
     [Fact]
-    public void EdgesDoorsAndStairsChangeRoomAndZone()
+    public void RoomChangesScrollOnAFloorAndFadeAcrossZonesTellingEveryWorldObject()
     {
-        SaveSlot("MAINPATH", 0, 0, 0, new Point(14, 6));
+        SaveSlot("MAINPATH", 0, 1, 1, new Point(30, 19));
         Play();
         var calls = new System.Collections.Generic.List<string>();
         Services.World.AddObject(new Recorder(calls));
 
-        // Walking off the edge scrolls to the next room of the floor.
-        WalkTo(20, Feet.y);
+        // A door to a room of the same floor: the pre-transition, then the room scroll.
+        WalkTo(34f, 19.5f);
         WaitForRoomChange();
-        Assert.Equal("MAINPATH0 1-0", RoomName);
+        Assert.Equal("MAINPATH0 2-1", RoomName);
         Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "RoomTransitionBegin", "RoomTransitionEnd" }, calls.Where(c => !c.EndsWith("Tick")).ToArray());
+        Assert.Null(GameObject.Find("Room mainpath1 1-1"));
 
-        // Stairs change zone and floor with a fade; the game saves at the end of the fade out.
-        calls.Clear();
-        Services.World.ChangeRoom(UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().First(d => d.Direction == Direction.South).Me.Target.Target);
+        // Stairs to another zone: the pre-transition, then a fade out and in; the game saves at the end of the fade out.
+        WalkTo(33.5f, 19.5f);
         WaitForRoomChange();
         calls.Clear();
         WalkTo(25.5f, 19.5f);
@@ -222,6 +222,24 @@ public class WorldTests : IDisposable
         Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "ZoneTransitionBegin", "ZoneTransitionFadeOutEnd", "ZoneTransitionFadeInBegin", "ZoneTransitionEnd" },
             calls.Where(c => !c.EndsWith("Tick")).ToArray());
         Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.CurrentRoom.ZoneID == "CAVE", 60));
+    }
+
+    [Fact]
+    public void WalkingOffAnEdgeScrollsToTheNextRoomAndBackOnlyWhenFacingOut()
+    {
+        SaveSlot("MAINPATH", 0, 0, 0, new Point(14, 6));
+        Play();
+        WalkTo(20f, Feet.y);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 1-0", RoomName);
+        // The player lands on the edge of the new room, facing in: that does not scroll back.
+        Assert.True(Feet.x < 18.5f);
+        Run(60);
+        Assert.False(Services.World.TransitionActive);
+
+        WalkTo(10f, Feet.y);
+        WaitForRoomChange();
+        Assert.Equal("MAINPATH0 0-0", RoomName);
     }
 
     static T Find<T>(Func<T, bool> which) where T : UnityEngine.Object
@@ -308,7 +326,13 @@ public class WorldTests : IDisposable
         Assert.Contains(Services.ProfileManager.ActiveProfile.CreateListOfUnlockedTriggers(),
             t => t.ZoneID == "MAINPATH" && t.RoomX == 1 && t.RoomY == 0 && t.GroupID == door.TriggerGroup.GroupID);
 
-        // The door can be walked through now.
+        // Saved and quit to the title: started again, the group is open from the start.
+        Services.ProfileManager.SaveActive(true);
+        PauseMenuController.RunCommand("quit");
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Intro05"));
+        Play();
+        door = Find<NewDoor>(d => d.Direction == Direction.South);
+        Assert.True(door.IsOpen);
         WalkTo(25.5f, 10.5f);
         WalkTo(25.5f, 13f);
         WaitForRoomChange();
