@@ -1,7 +1,11 @@
 using System;
 using System.Collections;
 using System.IO;
+using Core.Collision;
 using UnityEngine;
+using World;
+using World.Factories;
+using World.Interfaces;
 using Xunit;
 
 /// <summary>Save slots and the global profile through the desktop storage, and achievements.</summary>
@@ -31,7 +35,7 @@ public class SaveTests : IDisposable
     public void Dispose()
     {
         EngineHook.Reset();
-        Directory.Delete(folder, true);
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
     }
 
     /// <summary>The scene's profile manager: it picks the storage of the platform and loads the global profile.</summary>
@@ -155,5 +159,33 @@ public class SaveTests : IDisposable
 
         Assert.Equal(Achivement.Wanderer, Assert.Single(global.Achivements));
         Assert.Equal("GPG_ACHIEVEMENT_ID_05", Assert.Single(NerdGPG.UnlockedAchievements.GetRange(before, NerdGPG.UnlockedAchievements.Count - before)));
+    }
+    [Fact]
+    public void PurchaseGateRefusesWhileUnpaid()
+    {
+        Platform.Current = Platform.Platforms.Android;
+        int roomChanges = 0;
+        typeof(Services).GetProperty("World").SetValue(null, Fake.Of<IWorld>(("ActiveZone", Fake.Of<IZone>(("Name", "FIRE"))),
+            ("ActiveRoomID", Fake.Of<IRoomID>(("Data", new RoomSetupData { Index = new Core.Point(3, 5) }))),
+            ("ChangeRoom", (Action<ITransportationObject>)(_ => roomChanges++))));
+        typeof(Services).GetProperty("AnimationManager").SetValue(null, UnityEngine.Object.Instantiate(Resources.Load("Managers/AnimationManager", typeof(AnimationManager))));
+        EngineHook.Step();
+        var door = (NewDoor)UnityEngine.Object.Instantiate(Resources.Load("World/Prefabs/Door", typeof(NewDoor)));
+        door.TriggerGroup = Fake.Of<ITriggerGroup>(("PortalObjects", new System.Collections.Generic.List<GameObject>()));
+        door.Me = Fake.Of<ITransportationObject>(("TransportationType", TransportationObjectType.DoorOnly));
+        door.CreateVisuals(new Core.Point(3, 3), null);
+        door.EnterTransitionEnd();
+        var player = new GameObject("Player").AddComponent<RectCollider>();
+        player.transform.position = door.transform.position;
+        player.Width = player.Height = 1f;
+        player.ChangeTags(CollisionTags.PlayerBody, CollisionTags.None);
+        player.Register();
+
+        for (int i = 0; i < 240; i++) EngineHook.Step();
+        Assert.Equal(0, roomChanges);
+        ZallavoInAppAndroid.Purchased.Add("unlock_game");
+        for (int i = 0; i < 240; i++) EngineHook.Step();
+        ZallavoInAppAndroid.Purchased.Clear();
+        Assert.Equal(1, roomChanges);
     }
 }
