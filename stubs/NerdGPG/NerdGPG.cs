@@ -1,8 +1,9 @@
 // Stand-in for the Google Play Games plug-in for Android (NerdGPG): a local service. init answers
 // at once, sign-in succeeds at once, and unlocks and scores (sent only while signed in) are kept in
-// memory for tests to read. Shown screens are counted.
+// memory for tests to read, and logged. Shown screens are counted.
 using System.Collections.Generic;
 using NerdGPGPlugin;
+using UnityEngine;
 
 namespace NerdGPGPlugin
 {
@@ -41,8 +42,8 @@ public class NerdGPG
         if (OnSignedOut != null) OnSignedOut();
     }
 
-    public void unlockAchievement(string id) { if (signedIn) UnlockedAchievements.Add(id); }
-    public void submitScore(string leaderboardId, long score) { if (signedIn) Scores.Add(new KeyValuePair<string, long>(leaderboardId, score)); }
-    public void showAchievements() { AchievementsShown++; }
-    public void showAllLeaderBoards() { LeaderboardsShown++; }
+    public void unlockAchievement(string id) { if (signedIn) { UnlockedAchievements.Add(id); Debug.Log("GPG: achievement " + id + " unlocked"); } }
+    public void submitScore(string leaderboardId, long score) { if (signedIn) { Scores.Add(new KeyValuePair<string, long>(leaderboardId, score)); Debug.Log("GPG: score " + score + " on " + leaderboardId); } }
+    public void showAchievements() { AchievementsShown++; Debug.Log("GPG: achievements shown"); }
+    public void showAllLeaderBoards() { LeaderboardsShown++; Debug.Log("GPG: leaderboards shown"); }
 }

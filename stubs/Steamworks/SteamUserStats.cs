@@ -1,5 +1,5 @@
 // Stand-in for Steam's user stats (the Steamworks API: SteamUserStats): achievements and stats are
-// kept in memory, stored by StoreStats, and readable by tests.
+// kept in memory, stored (and logged) by StoreStats, and readable by tests.
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -25,6 +25,7 @@ namespace Steamworks
             pendingAchievements.Clear();
             pendingStats.Clear();
             StoreCount++;
+            UnityEngine.Debug.Log("Steam: stats stored (" + Achievements.Count + " achievements, " + Stats.Count + " stats)");
             return true;
         }
     }
