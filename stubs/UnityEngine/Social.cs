@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms, the Game Center platform): a local in-memory platform.
+// Stand-in for the Unity engine's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms, the Game Center platform): a local in-memory platform that logs what it is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,12 +67,14 @@ namespace UnityEngine.SocialPlatforms
         {
             double before;
             if (!Achievements.TryGetValue(achievementID, out before) || progress > before) Achievements[achievementID] = progress;
+            Debug.Log("Game Center: achievement " + achievementID + " at " + progress + "%");
             callback?.Invoke(true);
         }
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             Scores.Add(new KeyValuePair<string, long>(board, score));
+            Debug.Log("Game Center: score " + score + " on " + board);
             callback?.Invoke(true);
         }
 
@@ -81,8 +83,8 @@ namespace UnityEngine.SocialPlatforms
             callback?.Invoke(Achievements.Select(p => (IAchievement)new Achievement { id = p.Key, percentCompleted = p.Value }).ToArray());
         }
 
-        public void ShowAchievementsUI() { AchievementsUIShown++; }
-        public void ShowLeaderboardUI() { LeaderboardUIShown++; }
+        public void ShowAchievementsUI() { AchievementsUIShown++; Debug.Log("Game Center: achievements shown"); }
+        public void ShowLeaderboardUI() { LeaderboardUIShown++; Debug.Log("Game Center: leaderboards shown"); }
 
         sealed class LocalUser : ILocalUser
         {
