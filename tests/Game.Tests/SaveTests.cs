@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections;
 using System.IO;
@@ -44,9 +45,16 @@ public class SaveTests : IDisposable
         return new GameObject("Profile Manager").AddComponent<ProfileManager>();
     }
 
+    /// <summary>The folder the platform's storage writes to, found through the global profile it saves.</summary>
+    string SaveFolder(ProfileManager manager)
+    {
+        manager.SaveGlobal();
+        return Path.GetDirectoryName(Directory.GetFiles(folder, manager.GlobalProfile.File, SearchOption.AllDirectories).Single());
+    }
+
     string WriteSlot(ProfileManager manager, int slot)
     {
-        var path = Path.Combine(folder, "IttleDew", new Profile(slot, manager.GlobalProfile).File);
+        var path = Path.Combine(SaveFolder(manager), new Profile(slot, manager.GlobalProfile).File);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, Slot);
         return path;
@@ -136,8 +144,7 @@ public class SaveTests : IDisposable
     {
         var manager = StartProfileManager();
         manager.GlobalProfile.CurrentLang = "de";
-        manager.SaveGlobal();
-        var path = Path.Combine(folder, "IttleDew", manager.GlobalProfile.File);
+        var path = Path.Combine(SaveFolder(manager), manager.GlobalProfile.File);
         File.WriteAllText(path, File.ReadAllText(path).Replace("Version19", "Version18"));
 
         var loaded = StartProfileManager().GlobalProfile;
