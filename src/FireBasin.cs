@@ -12,7 +12,7 @@ using World.Settings;
 /// Fire basin switch: the fire sword puts it out, which activates its trigger; IsBurning is the
 /// inverse of that trigger state.
 /// </summary>
-class FireBasin : PrefabListItem, IRoomObjectTransitions, ITriggerObject
+class FireBasin : PrefabListItem, IRoomObjectTransitions, ITriggerObject, Torch
 {
     public override ObjectType Type { get { return ObjectType.FireBasin; } }
     public Vector3 SparklePosition { get { return transform.position + new Vector3(0.5f, -0.5f, 0f); } }
@@ -160,6 +160,7 @@ class FireBasin : PrefabListItem, IRoomObjectTransitions, ITriggerObject
         // Only a burning basin, whose emitter was started, can be hit.
         if (emitter.isPlaying)
         {
+            _triggerCollider.Tag = this;
             _triggerCollider.Register();
             _triggerCollider.CollisionCallback += Collided;
         }

@@ -585,7 +585,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
     {
         if (health <= 0)
         {
-            health = 8;
+            health = MaxHealth;
         }
         else if (health > MaxHealth)
         {
