@@ -79,7 +79,7 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, and the text of every visible TextMesh.</summary>
+    /// <summary>Prints the active objects with their positions, the text of every visible TextMesh and the animation each sprite shows.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -96,6 +96,9 @@ public static class Host
         var text = t.GetComponent<TextMesh>();
         if (text != null && (t.renderer == null || t.renderer.enabled))
             Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
+        var sprite = t.GetComponent<SpriteBase>();
+        if (sprite != null && sprite.GetCurAnim() != null)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
 }
