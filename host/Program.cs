@@ -79,7 +79,8 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, and the text of every visible TextMesh.</summary>
+    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
+    /// and the text of every visible TextMesh; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -92,9 +93,10 @@ public static class Host
     {
         if (!t.gameObject.activeInHierarchy) return;
         var p = t.position;
-        Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z));
+        bool hidden = t.renderer != null && !t.renderer.enabled;
+        Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z) + (hidden ? " hidden" : ""));
         var text = t.GetComponent<TextMesh>();
-        if (text != null && (t.renderer == null || t.renderer.enabled))
+        if (text != null && !hidden)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
