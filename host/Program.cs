@@ -12,13 +12,24 @@ public static class Host
     /// <summary>Each scene the code loads, and the prefabs (under Resources) that loading it instantiates.</summary>
     public static void RegisterScenes()
     {
-        EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Camera", "Scenes/Intro05/All", "Scenes/Intro05/Profile Manager", "Audio/MenuSounds", "Scenes/Intro05/IntroAmbiance", "Scenes/Intro05/Main Menu", "Scenes/Intro05/Version" };
+        // The first scene of the build (no code names it) holds the Profile Manager, which lives on
+        // through every scene; it goes on to the title menu (see Boot).
+        EngineHook.Scenes["Boot"] = new[] { "Scenes/Intro05/Profile Manager" };
+        EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Camera", "Scenes/Intro05/All", "Audio/MenuSounds", "Scenes/Intro05/IntroAmbiance", "Scenes/Intro05/Main Menu", "Scenes/Intro05/Version" };
         EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
         EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
         // Every cutscene the code starts by number and ending shows the one cutscene prefab.
         foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "34" })
             EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
+    }
+
+    /// <summary>The start of the build: its first scene, then the title menu.</summary>
+    public static void Boot()
+    {
+        RegisterScenes();
+        EngineHook.LoadScene("Boot");
+        EngineHook.LoadScene("Intro05");
     }
 
     public static int Main(string[] args)
@@ -37,8 +48,7 @@ public static class Host
             }
         }
         EngineHook.Logged += (text, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-        RegisterScenes();
-        EngineHook.LoadScene("Intro05");
+        Boot();
         var lines = script == null ? new string[0] : File.ReadAllLines(script);
         foreach (var raw in lines)
         {

@@ -300,7 +300,7 @@ public class PauseMenuController : MonoBehaviour {
 		case "quit":
 			IsShowing = false;
 			Pauser.Game();
-			Services.ProfileManager.SaveActive();
+			Services.ProfileManager.SaveActive(true);
 			MechaItan.ResetPhase();
 			GameObject.Destroy(GameObject.Find("Services"));
 			GameObject.Destroy(GameObject.Find("Rendering"));

@@ -9,7 +9,7 @@ namespace Core {
     /// last step get Initialize (in StartOrder), timers advance, the coroutine manager ticks, then every
     /// object on a layer that isn't paused gets Tick (in UpdateOrder), the collision pass runs, and the
     /// same objects get LateTick. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
-    /// whose GameObject is destroyed is removed the same way. The steps are run by a hidden object made
+    /// whose GameObject is destroyed is dropped without Cleanup. The steps are run by a hidden object made
     /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
     /// </summary>
     public static class UpdateManager {
@@ -140,8 +140,10 @@ namespace Core {
         }
 
         static void Step() {
-            foreach (var e in entries.Where(e => !e.Removed && Destroyed(e.Updatable)).ToList())
-                Remove(e);
+            // An object destroyed with its GameObject (a scene change) is dropped without Cleanup:
+            // what Cleanup would tear down is gone with it.
+            foreach (var e in entries.Where(e => !e.Removed && Destroyed(e.Updatable)))
+                e.Removed = true;
             CleanUp();
 
             List<Entry> fresh;

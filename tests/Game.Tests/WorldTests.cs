@@ -21,8 +21,7 @@ public class WorldTests : IDisposable
         EngineHook.Reset();
         EngineHook.PersistentDataPath = folder;
         Platform.Current = Platform.Platforms.Windows;
-        Host.RegisterScenes();
-        EngineHook.LoadScene("Intro05");
+        Host.Boot();
     }
 
     public void Dispose()
