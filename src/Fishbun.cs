@@ -248,7 +248,7 @@ public class Fishbun : Enemy {
 	
 	protected override void OnBodyCollision(RectCollider self, RectCollider other) {
 		base.OnBodyCollision(self, other);
-		if ((self.CollisionTags & CollisionTags.LivingBody) != 0 && (other.CollisionTags & CollisionTags.Wall) != 0) {
+		if ((self.CollisionTags & CollisionTags.LivingBody) != 0 && (other.CollisionTags & CollisionTags.PlayerBody) != 0) {
 			Vector2 knockForce = (other.Center - self.Center).normalized * Constants.Turnip.KnockBackForce;
 			Services.Player.Character.TakeDamage(Constants.Turnip.Damage, knockForce, DamageType.Bump);
 		}

@@ -285,14 +285,16 @@ namespace Core {
             MoveSpeed = 1f,
             MinWalkTime = 1f,
             MaxWalkTime = 3f,
+            CanFreeze = false,
         };
 
-        public static readonly Enemy Picerate = new Enemy { StartingHealth = 3 };
+        public static readonly Enemy Picerate = new Enemy { StartingHealth = 3, CanFreeze = false };
 
         public static readonly Enemies.Ghost Ghost = new Enemies.Ghost {
             MoveSpeed = 1.5f,
             StartingHealth = 3,
             IsKnockable = false,
+            CanFreeze = false,
             AttackHeight = 0.5f,
             AttackRiseSpeed = 2f,
             KillAreaMultiplier = 100f,

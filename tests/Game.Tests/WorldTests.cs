@@ -37,13 +37,13 @@ public class WorldTests : IDisposable
             Directory.Delete(folder, true);
     }
 
-    static void Run(int frames)
+    internal static void Run(int frames)
     {
         for (int i = 0; i < frames; i++)
             EngineHook.Step();
     }
 
-    static void Press(string button)
+    internal static void Press(string button)
     {
         EngineHook.SetButton(button, true);
         EngineHook.Step();
@@ -51,7 +51,7 @@ public class WorldTests : IDisposable
         EngineHook.Step();
     }
 
-    static void Hold(string axis, float value, int frames)
+    internal static void Hold(string axis, float value, int frames)
     {
         EngineHook.SetAxis(axis, value);
         Run(frames);
@@ -59,7 +59,7 @@ public class WorldTests : IDisposable
     }
 
     /// <summary>Until the condition holds, at most the given frames; false if it never did.</summary>
-    static bool RunUntil(Func<bool> condition, int frames = 600)
+    internal static bool RunUntil(Func<bool> condition, int frames = 600)
     {
         for (int i = 0; i < frames && !condition(); i++)
             EngineHook.Step();
@@ -76,7 +76,7 @@ public class WorldTests : IDisposable
     }
 
     /// <summary>Saves slot 1 in the given room, with the opening cutscene seen, through the game's own save code.</summary>
-    static void SaveSlot(string zone, int floor, int roomX, int roomY, Point tile, Action<Profile> edit = null)
+    internal static void SaveSlot(string zone, int floor, int roomX, int roomY, Point tile, Action<Profile> edit = null)
     {
         var manager = GameObject.Find("Profile Manager").GetComponent<ProfileManager>();
         var profile = new Profile(1, manager.GlobalProfile);
@@ -89,7 +89,7 @@ public class WorldTests : IDisposable
     }
 
     /// <summary>Starts slot 1 and waits until the player stands in the world and can move.</summary>
-    static Player Play()
+    internal static Player Play()
     {
         SelectFirstSlot();
         Assert.True(RunUntil(() => Services.Player != null && Services.Player.Animator != null && !Services.Player.IgnoreMoveInput
@@ -98,12 +98,12 @@ public class WorldTests : IDisposable
         return Services.Player;
     }
 
-    static Vector2 Feet { get { return Services.Player.Character.FeetPosition; } }
+    internal static Vector2 Feet { get { return Services.Player.Character.FeetPosition; } }
 
     static string RoomName { get { var data = Services.World.ActiveRoomID.Data; return data.Floor.Zone.Name + data.Floor.Index + " " + data.Index.X + "-" + data.Index.Y; } }
 
     /// <summary>Walks toward a point of the world (y down), one axis after the other.</summary>
-    static void WalkTo(float x, float y)
+    internal static void WalkTo(float x, float y)
     {
         WalkAxis("Horizontal", () => x - Feet.x);
         WalkAxis("Vertical", () => Feet.y - y);
@@ -242,7 +242,7 @@ public class WorldTests : IDisposable
         Assert.Equal("MAINPATH0 0-0", RoomName);
     }
 
-    static T Find<T>(Func<T, bool> which) where T : UnityEngine.Object
+    internal static T Find<T>(Func<T, bool> which) where T : UnityEngine.Object
     {
         return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().First(which);
     }
