@@ -90,7 +90,7 @@ public static class Host
     }
 
     /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
-    /// and the text of every visible TextMesh; inactive objects are left out.</summary>
+    /// the text of every visible TextMesh and the animation each sprite shows; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -108,6 +108,9 @@ public static class Host
         var text = t.GetComponent<TextMesh>();
         if (text != null && !hidden)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
+        var sprite = t.GetComponent<SpriteBase>();
+        if (sprite != null && sprite.GetCurAnim() != null)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
 }
