@@ -6,9 +6,9 @@ using UnityEngine;
 namespace Core {
     /// <summary>
     /// The game's frame driver, at the fixed step Constants.Elapsed. Each step: objects added since the
-    /// last step get Initialize (in StartOrder), timers advance, the coroutine manager ticks, then every
-    /// object on a layer that isn't paused gets Tick (in UpdateOrder), the collision pass runs, and the
-    /// same objects get LateTick. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
+    /// last step get Initialize (in StartOrder), timers advance, every object on a layer that isn't
+    /// paused gets Tick (in UpdateOrder), the coroutine manager ticks (as Unity resumes coroutines
+    /// after Update), the collision pass runs, and the same objects get LateTick. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
     /// whose GameObject is destroyed is dropped without Cleanup. The steps are run by a hidden object made
     /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
     /// </summary>
@@ -160,16 +160,15 @@ namespace Core {
             foreach (var timer in timers.ToList())
                 timer.Advance();
 
-            if (coroutines != null && !Destroyed(coroutines))
-                coroutines.Tick();
-            CleanUp();
-
             var ticking = entries.Where(e => e.Initialized && !e.Removed).OrderBy(e => e.Updatable.UpdateOrder).ToList();
             foreach (var e in ticking)
                 if (!e.Removed && !GetPause(e.Layer)) {
                     e.Updatable.Tick();
                     CleanUp();
                 }
+            if (coroutines != null && !Destroyed(coroutines))
+                coroutines.Tick();
+            CleanUp();
             if (CollisionPass != null)
                 CollisionPass();
             CleanUp();

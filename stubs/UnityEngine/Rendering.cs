@@ -237,7 +237,8 @@ namespace UnityEngine
     public class Font : Object
     {
         public Font() { }
-        public Material material { get; set; }
+        /// <summary>As in Unity, a font comes with its material.</summary>
+        public Material material { get; set; } = new Material();
     }
 
     public class Camera : Behaviour
