@@ -85,4 +85,65 @@ public class PlayerTests : IDisposable
         player.SetHealth(999);
         Assert.Equal(8, player.Health);
     }
+
+    static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+
+    [Fact]
+    public void TheFireSwordReplacesTheStickAndPutsOutAFireBasin()
+    {
+        Save(5, 1, 90, 16, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        var player = Play();
+        Assert.Same(player.FireSword, player.CurrentWeapon);
+        var basin = All<MonoBehaviour>().OfType<Torch>().Single();
+        Assert.True(basin.IsBurning);
+        WalkTo(89.5f, 16.5f);
+        Hold("Horizontal", -1f, 2);
+        Press("Attack");
+        Assert.True(RunUntil(() => !basin.IsBurning, 20));
+    }
+
+    [Fact]
+    public void TheIceWandShotTurnsAWallIntoAnIceMirror()
+    {
+        Save(0, 0, 4, 6, p => p.IceWandUnlocked = new Profile.Progress(true));
+        Play();
+        Hold("Vertical", 1f, 2);
+        Press("IceWand");
+        Assert.True(RunUntil(() => All<IceMirror>().Length == 1, 120));
+    }
+
+    [Fact]
+    public void APortalBlockInflatesOnceSteppedOffAndAPortalShotSwapsAnEnemyOntoIt()
+    {
+        Save(2, 0, 38, 6, p => p.PortalWandUnlocked = new Profile.Progress(true));
+        var player = Play();
+        Press("TeleportTarget");
+        Assert.True(RunUntil(() => player.ActiveTeleportTarget != null, 30));
+        var block = player.ActiveTeleportTarget;
+        Run(30);
+        Assert.False(block.CanTeleport);
+        Hold("Horizontal", -1f, 30);
+        Assert.True(RunUntil(() => block.CanTeleport, 60));
+
+        Run(40);
+        var enemy = Enemies[0].Character;
+        Vector2 shot = Feet + new Vector2(0f, 3f);
+        Hold("Vertical", -1f, 2);
+        Press("TeleportBullet");
+        // The enemy is held in the shot's way until the swap takes it.
+        Assert.True(RunUntil(() => { if (block.CanTeleport) enemy.SetFeetPosition(shot); return !block.CanTeleport; }, 60));
+        Assert.Equal(38.5f, enemy.FeetPosition.x, 0);
+        Assert.Equal(6.5f, enemy.FeetPosition.y, 0);
+    }
+
+    [Fact]
+    public void WalkingIntoABlockForAWhilePushesIt()
+    {
+        Save(4, 0, 71, 7);
+        Play();
+        var block = All<PushBlock>().Single(b => Mathf.Abs(b.transform.position.x - 73f) < 0.5f);
+        float x = block.transform.position.x;
+        Hold("Horizontal", 1f, 60);
+        Assert.True(RunUntil(() => block.transform.position.x >= x + 1f, 60));
+    }
 }
