@@ -79,7 +79,7 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, and the text of every visible TextMesh.</summary>
+    /// <summary>Prints the active objects with their positions, and the text of every visible TextMesh, and each sound that plays.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -96,6 +96,9 @@ public static class Host
         var text = t.GetComponent<TextMesh>();
         if (text != null && (t.renderer == null || t.renderer.enabled))
             Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
+        var audio = t.GetComponent<AudioSource>();
+        if (audio != null && audio.isPlaying)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "playing");
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
 }

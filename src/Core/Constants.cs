@@ -348,10 +348,12 @@ namespace Core {
 
         // Bosses
 
-        public static readonly Enemy Fishbunjin = Boss(10);
+        // Fishbunjin's phases end at 10 and 5 health (its _phase1Hp and _phase2Hp), so it starts
+        // above both; the Ruby takes one bomb hit per round and drops minions at 3, 2 and 1 health.
+        public static readonly Enemy Fishbunjin = Boss(15);
         public static readonly Enemy TheLichousTurnip = Boss(10);
         public static readonly Enemy DeerJenny = Boss(12);
-        public static readonly Enemy TheRuby = Boss(12);
+        public static readonly Enemy TheRuby = Boss(4);
 
         public static readonly Enemies.MechaItan MechaItan = new Enemies.MechaItan {
             MoveSpeed = 3f,
