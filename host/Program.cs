@@ -90,7 +90,7 @@ public static class Host
     }
 
     /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
-    /// the text of every visible TextMesh and the animation each sprite shows; inactive objects are left out.</summary>
+    /// the text of every visible TextMesh, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -111,6 +111,9 @@ public static class Host
         var sprite = t.GetComponent<SpriteBase>();
         if (sprite != null && sprite.GetCurAnim() != null)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
+        var audio = t.GetComponent<AudioSource>();
+        if (audio != null && audio.isPlaying)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "playing");
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
 }
