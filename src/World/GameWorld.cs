@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Core;
+using Core.Utility;
 using UnityEngine;
 using World.Factories;
 using World.Interfaces;
@@ -11,7 +12,9 @@ namespace World
 	/// The built world: the active zone, floor and room, and the room change protocol. A change first
 	/// runs the pre-transition on every world object and the old room, then either scrolls to the new
 	/// room on the same floor or fades out, swaps floor and room and fades in; the old room is then
-	/// destroyed. Rooms stream their objects in time-boxed batches while this runs.
+	/// destroyed. Rooms stream their objects in time-boxed batches while this runs. A door that leads
+	/// nowhere is the door of Itan's shop: the shop runs until the player leaves it, and he comes out
+	/// where it sends him.
 	/// </summary>
 	public class GameWorld : IWorld
 	{
@@ -20,7 +23,7 @@ namespace World
 		const float FadeOutTime = 0.4f;
 		const float FadeInTime = 0.5f;
 
-		enum Phase { None, Pre, Scroll, FadeOut, Load, FadeIn }
+		enum Phase { None, Pre, Scroll, FadeOut, Load, FadeIn, Shop, ShopOutro }
 
 		private readonly WorldFactorySettings settings;
 		private readonly List<IWorldObject> worldObjects = new List<IWorldObject>();
@@ -36,6 +39,7 @@ namespace World
 		private ITransportationObject entryObject;
 		private IRoom oldRoom;
 		private IRoom newRoom;
+		private StaticRoomObject shopDoor;
 
 		public GameWorld(WorldFactorySettings settings, List<Zone> zones)
 		{
@@ -101,8 +105,47 @@ namespace World
 
 		public void ChangeRoom(ITransportationObject triggeredObject)
 		{
-			if (!TransitionActive)
+			if (TransitionActive)
+				return;
+			if (triggeredObject.Target != null) {
 				Begin(triggeredObject, triggeredObject.Target, false, false);
+				return;
+			}
+			// The door on a room's west wall has the shop on its west side: the player walks in from the right.
+			shopDoor = FindShopExit((zone, room, obj) => obj.Transport == triggeredObject);
+			ItansShoppe.CameFromTeleportRoom = shopDoor.Get<Direction>("Direction") == Direction.West;
+			StartPhase(Phase.Shop);
+			ItansShoppe.Initialize();
+			ItansShoppe.Intro();
+		}
+
+		/// <summary>
+		/// Where the player comes out of the shop: in front of the first door of a temple's first room,
+		/// or of the shop door on the side he walked off.
+		/// </summary>
+		private TransportationObject ShopExit(ETeleportDestinations destination)
+		{
+			string zone = destination == ETeleportDestinations.Fire ? "FIRE"
+				: destination == ETeleportDestinations.Ice ? "ICE"
+				: destination == ETeleportDestinations.Portal ? "PORTAL" : null;
+			Direction side = destination == ETeleportDestinations.PokemonGround ? Direction.East : Direction.West;
+			var door = zone != null ? FindShopExit((z, room, obj) => z.Name == zone && room.Index.X == 0 && room.Index.Y == 0 && obj.Transport != null)
+				: destination == ETeleportDestinations.PokemonGround || destination == ETeleportDestinations.SpecialRoom
+				? FindShopExit((z, room, obj) => obj.Transport != null && obj.Transport.Target == null && obj.Get<Direction>("Direction") == side)
+				: shopDoor;
+			Vector2 front = door.Tile.ToWorldFeetPosition() - door.Get<Direction>("Direction").GetVectorFromDirection();
+			return new TransportationObject(door.Transport.RoomID, TransportationObjectType.Door, front);
+		}
+
+		private StaticRoomObject FindShopExit(System.Func<Zone, RoomSetupData, StaticRoomObject, bool> match)
+		{
+			foreach (var zone in Zones)
+				foreach (var floor in zone.Floors)
+				foreach (RoomSetupData room in floor.Rooms)
+					foreach (StaticRoomObject obj in room.StaticObjects)
+						if (match(zone, room, obj))
+							return obj;
+			return null;
 		}
 
 		/// <summary>Replays the entry into the active room; immediately skips the waits (the screen is already black).</summary>
@@ -147,6 +190,24 @@ namespace World
 			var objects = worldObjects.ToArray();
 
 			switch (phase) {
+				case Phase.Shop:
+					if (ItansShoppe.Tick()) {
+						ItansShoppe.Outro();
+						StartPhase(Phase.ShopOutro);
+					}
+					break;
+
+				case Phase.ShopOutro:
+					if (!ItansShoppe.IsAnimating) {
+						phase = Phase.None;
+						ItansShoppe.Cleanup();
+						if (!ItansShoppe.QuitToOutro) {
+							var exit = ShopExit(ItansShoppe.TeleportDestination);
+							Begin(exit, exit, true, false);
+						}
+					}
+					break;
+
 				case Phase.Pre:
 					foreach (var obj in objects)
 						obj.PreRoomTransitionTick(f);

@@ -17,11 +17,20 @@ namespace World.Interfaces
 		Deuterogamy = Portal,
 	}
 
-	/// <summary>Itan's shop, held by the world.</summary>
+	/// <summary>Itan's shop, held by the world, which runs it from Initialize to Cleanup while the player is inside.</summary>
 	public interface IItansShoppe
 	{
 		bool IsInItan { get; }
-		bool CameFromTeleportRoom { get; }
+		bool CameFromTeleportRoom { get; set; }
 		Camera Camera { get; }
+		bool IsAnimating { get; }
+		bool QuitToOutro { get; }
+		ETeleportDestinations TeleportDestination { get; }
+		void Initialize();
+		void Intro();
+		/// <summary>True once the player leaves the shop.</summary>
+		bool Tick();
+		void Outro();
+		void Cleanup();
 	}
 }
