@@ -99,7 +99,7 @@ public class WorldTests : IDisposable
 
     internal static Vector2 Feet { get { return Services.Player.Character.FeetPosition; } }
 
-    static string RoomName { get { var data = Services.World.ActiveRoomID.Data; return data.Floor.Zone.Name + data.Floor.Index + " " + data.Index.X + "-" + data.Index.Y; } }
+    internal static string RoomName { get { var data = Services.World.ActiveRoomID.Data; return data.Floor.Zone.Name + data.Floor.Index + " " + data.Index.X + "-" + data.Index.Y; } }
 
     /// <summary>Walks toward a point of the world (y down), one axis after the other.</summary>
     internal static void WalkTo(float x, float y)
@@ -118,7 +118,7 @@ public class WorldTests : IDisposable
         EngineHook.SetAxis(axis, 0f);
     }
 
-    static void WaitForRoomChange()
+    internal static void WaitForRoomChange()
     {
         Assert.True(RunUntil(() => Services.World.TransitionActive, 60));
         Assert.True(RunUntil(() => !Services.World.TransitionActive && !Services.Player.IgnoreMoveInput));
