@@ -146,4 +146,125 @@ public class PlayerTests : IDisposable
         Hold("Horizontal", 1f, 60);
         Assert.True(RunUntil(() => block.transform.position.x >= x + 1f, 60));
     }
+
+    [Fact]
+    public void AnEnemysTouchHurtsAndKnocksThePlayerBackWhoIsThenInvincibleForAWhile()
+    {
+        Save(2, 0, 38, 6);
+        var player = Play();
+        Run(40);
+        var enemy = Enemies[0].Character;
+        Vector2 at = Feet;
+        Assert.True(RunUntil(() => { enemy.SetFeetPosition(Feet + new Vector2(0.5f, 0f)); return player.Health < 4; }, 30));
+        Assert.True(player.Character.IsInvincible);
+        int health = player.Health;
+        Run(10);
+        Assert.True(Feet.x < at.x - 0.3f);
+        player.Character.TakeDamage(1, Vector2.zero, DamageType.Sword);
+        Assert.Equal(health, player.Health);
+        Assert.True(RunUntil(() => !player.Character.IsInvincible, 70));
+        player.Character.TakeDamage(1, Vector2.zero, DamageType.Spike);
+        Assert.Equal(health - 1, player.Health);
+    }
+
+    [Fact]
+    public void AtNoHealthThePlayerDiesAndTheRoomRestartsWithFullHealth()
+    {
+        Save(2, 0, 38, 6);
+        var player = Play();
+        player.Character.TakeDamage(4, Vector2.zero, DamageType.Fire);
+        Assert.True(player.IsDying);
+        Assert.Equal(Input.Layer.Void, RunUntil(() => Input.Manager.CurrentLayer == Input.Layer.Void, 10) ? Input.Layer.Void : Input.Manager.CurrentLayer);
+        Assert.True(RunUntil(() => !player.IsDying, 600));
+        Assert.Equal(4, player.Health);
+        Assert.Equal("MAINPATH0 2-0", RoomName);
+        Assert.True(RunUntil(() => Input.Manager.CurrentLayer == Input.Layer.Game, 120));
+    }
+
+    [Fact]
+    public void AHeartOnTheFloorGivesFourHealthUpToTheMaximum()
+    {
+        Save(0, 0, 4, 6, p => p.PaperPieces = 4);
+        var player = Play();
+        player.Character.Health = 3;
+        // A heart as a dying enemy drops it (the class is the game's own, out of the tests' reach).
+        var heart = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("World/Prefabs/Parts/Heart", typeof(GameObject)))).GetComponents<MonoBehaviour>().Single(c => c.GetType().Name == "Heart");
+        heart.GetType().GetMethod("Create").Invoke(heart, new object[] { player.transform.position + new Vector3(0.4f, -0.4f, 0f), 1f });
+        Assert.True(RunUntil(() => player.Health > 3, 120));
+        Assert.Equal(7, player.Health);
+    }
+
+    [Fact]
+    public void AGoldChestPaysItsGoldInCoinsAndSaves()
+    {
+        Save(3, 0, 59, 6);
+        var player = Play();
+        Hold("Vertical", 1f, 60);
+        Press("Attack");
+        Assert.True(RunUntil(() => player.Coins == 100, 120));
+        Assert.Equal(100, Services.ProfileManager.ActiveProfile.Gold);
+        Assert.True(RunUntil(() => Coins > 0, 60));
+        Assert.True(RunUntil(() => player.HasOpenedMoneyChestRecently && !Services.ProfileManager.IsSaving && Coins == 0, 600));
+    }
+
+    static int Coins { get { return All<GameObject>().Count(g => g.name == "Coin(Clone)"); } }
+
+    [Theory]
+    [InlineData(4, 0, 80, 10, ChestPrize.Fire)]
+    [InlineData(1, 0, 29, 5, ChestPrize.HeartPiece)]
+    [InlineData(2, 1, 39, 24, ChestPrize.Worm)]
+    public void AnItemChestGivesItsPrize(int roomX, int roomY, int x, int y, ChestPrize prize)
+    {
+        // The player stands two tiles under the chest.
+        Save(roomX, roomY, x, y);
+        var player = Play();
+        var chest = All<Chest>().Single();
+        Assert.Equal(prize, chest.Prize);
+        Hold("Vertical", 1f, 20);
+        Press("Attack");
+        Assert.True(RunUntil(() => chest.IsOpened, 30));
+        var profile = Services.ProfileManager.ActiveProfile;
+        Assert.True(RunUntil(() => Input.Manager.CurrentLayer == Input.Layer.Chest, 10));
+        Assert.True(RunUntil(() => profile.IsChestOpen(Services.World.ActiveRoom), 100));
+        if (prize == ChestPrize.Worm)
+        {
+            // The first card; its pop-up is the card screen's.
+            Assert.Contains(0, profile.OwnedCards);
+            return;
+        }
+        // The item pop-up ends with Attack, and the game goes on.
+        Assert.True(RunUntil(() => { Press("Attack"); return Input.Manager.CurrentLayer == Input.Layer.Game; }, 300));
+        if (prize == ChestPrize.Fire)
+            Assert.Same(player.FireSword, player.CurrentWeapon);
+        else
+            Assert.True(RunUntil(() => profile.PaperPieces == 1 && player.MaxHealth == 4, 300));
+    }
+
+    [Fact]
+    public void ToolsLostInTheSaveStayBlockedUntilFound()
+    {
+        Save(0, 0, 4, 6, p => { p.IceWandUnlocked = new Profile.Progress(true); p.LostIceWand = true; });
+        var player = Play();
+        Assert.True(player.IceWand.TemporaryBlock);
+        Press("IceWand");
+        Assert.False(player.IceWand.InUse);
+        player.FoundTools();
+        Assert.False(Services.ProfileManager.ActiveProfile.LostIceWand);
+        Press("IceWand");
+        Assert.True(player.IceWand.InUse);
+    }
+
+    [Fact]
+    public void StandingBesideARemarkableThingAndFacingItShowsTheRemark()
+    {
+        Save(0, 0, 8, 10);
+        var player = Play();
+        var bubble = player.GetComponentInChildren<SpeechBubble>();
+        Assert.False(bubble.IsActivated);
+        WalkTo(9.5f, 10.5f);
+        Hold("Horizontal", 1f, 1);
+        Assert.True(RunUntil(() => bubble.IsActivated, 10));
+        Hold("Horizontal", -1f, 20);
+        Assert.True(RunUntil(() => !bubble.IsActivated, 10));
+    }
 }
