@@ -89,7 +89,7 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
+    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer or camera is off,
     /// the text of every visible TextMesh and the animation each sprite shows; inactive objects are left out.</summary>
     static void Dump()
     {
@@ -103,7 +103,7 @@ public static class Host
     {
         if (!t.gameObject.activeInHierarchy) return;
         var p = t.position;
-        bool hidden = t.renderer != null && !t.renderer.enabled;
+        bool hidden = t.renderer != null && !t.renderer.enabled || t.camera != null && !t.camera.enabled;
         Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z) + (hidden ? " hidden" : ""));
         var text = t.GetComponent<TextMesh>();
         if (text != null && !hidden)

@@ -143,6 +143,11 @@ namespace World
 					obj.Group = group ?? new TriggerGroup(-1, true);
 				if (prefab is IGate)
 					group.HaveLinkedGates = true;
+				// The HUD map's tiles (read by Map.ClearMap): chests, stairs and doors locked by a group, at
+				// their tile's map spot, one border tile in and y mirrored, as NewDoor changes them.
+				int mapTile = type == ObjectType.Chest ? 61 : prefab is IStair ? 62 : prefab.Type == ObjectType.Door && group != null ? (int)UI.HUD.MapTile.DCV_Horizontal_Locked : 0;
+				if (mapTile != 0)
+					floor.MapTiles[obj.Tile.X + 1, 117 - obj.Tile.Y] = (UI.HUD.MapTile)mapTile;
 
 				if (prefab is IDoor || prefab is IStair || prefab is IEdgeScroll) {
 					var transport = o.TryGetProperty("transport", out var tt) ? Enum.Parse<TransportationObjectType>(tt.GetString())
