@@ -20,7 +20,7 @@ public static class Host
         EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
         // Every cutscene the code starts by number and ending shows the one cutscene prefab.
-        foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "34" })
+        foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "22a", "22b", "22c", "23", "23a", "23b", "23c", "24", "25", "26", "29", "30", "33", "34" })
             EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
     }
 
@@ -89,7 +89,7 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
+    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer or camera is off,
     /// the text of every visible TextMesh, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
     static void Dump()
     {
@@ -103,7 +103,7 @@ public static class Host
     {
         if (!t.gameObject.activeInHierarchy) return;
         var p = t.position;
-        bool hidden = t.renderer != null && !t.renderer.enabled;
+        bool hidden = t.renderer != null && !t.renderer.enabled || t.camera != null && !t.camera.enabled;
         Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z) + (hidden ? " hidden" : ""));
         var text = t.GetComponent<TextMesh>();
         if (text != null && !hidden)
