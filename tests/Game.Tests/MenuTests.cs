@@ -245,6 +245,7 @@ public class MenuTests : IDisposable
     public void ItemsHideByPlatformAndSignInAndTheLeaderboardsOpen()
     {
         Platform.Current = Platform.Platforms.Android;
+        PlatformSignIn.SignOut();
         Boot();
         Assert.Equal(new[] { "Start", "Options", "Extras", "SignInGoogle" }, ShownItems("Start"));
         Move("Vertical", -1f);
