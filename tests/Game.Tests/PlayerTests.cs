@@ -41,6 +41,26 @@ public class PlayerTests : IDisposable
     }
 
     [Fact]
+    public void StepsSoundOfTheTileUnderfoot()
+    {
+        Save(0, 0, 4, 6);
+        Play();
+        var heard = new System.Collections.Generic.HashSet<string>();
+        EngineHook.SetAxis("Horizontal", 1f);
+        for (int i = 0; i < 120; i++)
+        {
+            EngineHook.Step();
+            // Each sound plays from a copy under the listener, the world camera.
+            foreach (Transform t in Services.WorldCamera.transform)
+                heard.Add(t.name + (Services.World.GetTileTypeAt(Services.Player.TilePosition) == World.TileType.Sand ? " on sand" : ""));
+        }
+        EngineHook.SetAxis("Horizontal", 0f);
+        Assert.Contains("_grassStepSounds", heard);
+        Assert.Contains("_sandStepSounds on sand", heard);
+        Assert.DoesNotContain("_grassStepSounds on sand", heard);
+    }
+
+    [Fact]
     public void TheStickHitsAnEnemyWithKnockback()
     {
         Save(2, 0, 38, 6);
