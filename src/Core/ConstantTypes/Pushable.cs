@@ -8,7 +8,9 @@ namespace Core.ConstantTypes {
     [Serializable]
     public class Pushable {
         public CollisionTags CollisionTags = CollisionTags.Pushable | CollisionTags.PushBlock | CollisionTags.Solid;
-        public CollisionTags CollidesWithTags = CollisionTags.Player | CollisionTags.Fire | CollisionTags.Weapon;
+        // Walls, solid objects and the tiles other blocks have claimed stop a push or a slide.
+        public CollisionTags CollidesWithTags = CollisionTags.Player | CollisionTags.Fire | CollisionTags.Weapon
+            | CollisionTags.Wall | CollisionTags.Solid | CollisionTags.Block | CollisionTags.PushBlockReserve;
         public float MoveSpeed = 4f;
         public bool PushesDownPlates = true;
         public string ParticleHorizontalDust = "PushBlockDustHorizontal";
