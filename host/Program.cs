@@ -89,8 +89,8 @@ public static class Host
         }
     }
 
-    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer is off,
-    /// the text of every visible TextMesh and the animation each sprite shows; inactive objects are left out.</summary>
+    /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer or camera is off,
+    /// the text of every visible TextMesh, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -103,7 +103,7 @@ public static class Host
     {
         if (!t.gameObject.activeInHierarchy) return;
         var p = t.position;
-        bool hidden = t.renderer != null && !t.renderer.enabled;
+        bool hidden = t.renderer != null && !t.renderer.enabled || t.camera != null && !t.camera.enabled;
         Console.WriteLine(new string(' ', depth * 2) + t.name + string.Format(CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", p.x, p.y, p.z) + (hidden ? " hidden" : ""));
         var text = t.GetComponent<TextMesh>();
         if (text != null && !hidden)
@@ -111,6 +111,9 @@ public static class Host
         var sprite = t.GetComponent<SpriteBase>();
         if (sprite != null && sprite.GetCurAnim() != null)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
+        var audio = t.GetComponent<AudioSource>();
+        if (audio != null && audio.isPlaying)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "playing");
         for (int i = 0; i < t.childCount; i++) Dump(t.GetChild(i), depth + 1);
     }
 }
