@@ -20,7 +20,7 @@ public static class Host
         EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
         // Every cutscene the code starts by number and ending shows the one cutscene prefab.
-        foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "34" })
+        foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "33", "34" })
             EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
     }
 

@@ -346,6 +346,8 @@ namespace Core {
             ExplosionDamage = 2,
             FireCooldown = 3f,
             FireDistanceSquared = 36f,
+            // Not tile based, so the feet stay above the tile's middle and the rail checks read its own row.
+            FeetOffset = new Vector2(0.5f, 0.45f),
         };
 
         // Bosses
