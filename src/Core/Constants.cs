@@ -353,7 +353,8 @@ namespace Core {
         // Fishbunjin's phases end at 10 and 5 health (its _phase1Hp and _phase2Hp), so it starts
         // above both; the Ruby takes one bomb hit per round and drops minions at 3, 2 and 1 health.
         public static readonly Enemy Fishbunjin = Boss(15);
-        public static readonly Enemy TheLichousTurnip = Boss(10);
+        // Ice puts out the Lichous Turnip's burning orbs (its Freeze), so ice reaches it.
+        public static readonly Enemy TheLichousTurnip = Boss(10, true);
         public static readonly Enemy DeerJenny = Boss(12);
         public static readonly Enemy TheRuby = Boss(4);
 
@@ -430,12 +431,12 @@ namespace Core {
             EnemyExplosionKnockBackForce = 1.5f,
         };
 
-        private static Enemy Boss(int health) {
+        private static Enemy Boss(int health, bool canFreeze = false) {
             return new Enemy {
                 StartingHealth = health,
                 Damage = 2,
                 IsKnockable = false,
-                CanFreeze = false,
+                CanFreeze = canFreeze,
                 FreezeTime = 0f,
                 PercentageOfHeartDrops = 0f,
                 DeathShakeStrength = 1f,

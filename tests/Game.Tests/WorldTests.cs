@@ -66,7 +66,7 @@ public class WorldTests : IDisposable
     }
 
     /// <summary>Slot 1 of the title menu: Start, then the first file.</summary>
-    static void SelectFirstSlot()
+    internal static void SelectFirstSlot()
     {
         Run(30);
         Press("MenuAccept");

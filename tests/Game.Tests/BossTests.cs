@@ -1,0 +1,229 @@
+using System;
+using System.Linq;
+using Core;
+using UnityEngine;
+using World;
+using Xunit;
+using static WorldTests;
+
+/// <summary>
+/// The bosses in their rooms of the shipped world, continued from a save: the fight's shared rules
+/// (boss music, no room restart, the camera cutscenes, the saved beating) and each boss's own rules.
+/// </summary>
+public class BossTests : IDisposable
+{
+    readonly WorldTests world = new WorldTests();
+
+    public void Dispose()
+    {
+        world.Dispose();
+        MechaItan.ResetPhase();
+    }
+
+    /// <summary>Continues slot 1, saved in the boss room of the zone with the given tools, until the boss's fight has begun.</summary>
+    static T Fight<T>(string zone, int floor, int roomX, int roomY, Point tile, bool fire = true, bool portal = true, bool ice = true) where T : Enemy
+    {
+        SaveSlot(zone, floor, roomX, roomY, tile, profile =>
+        {
+            profile.FireSwordUnlocked = new Profile.Progress(fire);
+            profile.PortalWandUnlocked = new Profile.Progress(portal);
+            profile.IceWandUnlocked = new Profile.Progress(ice);
+        });
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(T)) != null));
+        var boss = (T)UnityEngine.Object.FindObjectOfType(typeof(T));
+        Assert.Same(boss, Enemy.CurrentBoss);
+        // The intro's camera cutscene runs until the boss's own intro is done; its dialogue closes with Attack.
+        Assert.True(RunUntil(() => Services.WorldCamera.IsInCutscene));
+        // Mecha Itan's intro waits for its dialogue to be closed.
+        for (int i = 0; i < 80 && !(Services.Player.IgnoreRestartRoom && !Services.WorldCamera.IsInCutscene); i++)
+        {
+            Press("Attack");
+            Run(28);
+        }
+        Assert.True(Services.Player.IgnoreRestartRoom && !Services.WorldCamera.IsInCutscene);
+        for (int i = 0; i < 4; i++)
+            Press("Attack");
+        return boss;
+    }
+
+    /// <summary>Closes the dialogue of a cutscene that is showing, as the player does with Attack.</summary>
+    static void CloseDialogue()
+    {
+        for (int i = 0; i < 40 && GameObject.Find("Cutscene") != null; i++)
+        {
+            Press("Attack");
+            Run(28);
+        }
+    }
+
+    static bool Playing(string track)
+    {
+        var tracks = Services.AudioManager.MusicPlayer.Tracks;
+        return tracks.ContainsKey(track) && tracks[track].IsPlaying;
+    }
+
+    static NewDoor MonsterDoor { get { return UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().Single(d => d.DoorType == DoorType.Monster); } }
+
+    /// <summary>The boss dies: the death camera and animation run, its music gives way to the zone's, restarts are allowed and the room's monster door opens for good.</summary>
+    static void AssertBeaten(Enemy boss, string zone, string bossTrack)
+    {
+        Assert.True(RunUntil(() => Services.WorldCamera.IsInCutscene, 120));
+        Assert.Null(Enemy.CurrentBoss);
+        Assert.True(((IBoss)boss).DeathAnimationIsRunning || RunUntil(() => ((IBoss)boss).DeathAnimationIsRunning, 300));
+        Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene && MonsterDoor.IsOpen, 1200));
+        Assert.False(Playing(bossTrack));
+        Assert.True(Playing(zone));
+        Assert.Contains(Profile.ActiveProfile.CreateListOfUnlockedTriggers(), t => t.ZoneID == zone && t.GroupID == 0);
+    }
+
+    [Fact]
+    public void DuringAFightTheBossMusicPlaysAndTheRoomIsNotRestartedAndABlockedHitDoesNoHarm()
+    {
+        var jenny = Fight<DeerJenny>("PORTAL", 0, 0, 0, new Point(8, 10));
+        Assert.True(Playing("PORTALBOSS"));
+        Assert.False(Playing("PORTAL"));
+        Assert.False(MonsterDoor.IsOpen);
+
+        PauseMenuController.Reset();
+        Run(10);
+        Assert.Same(jenny, UnityEngine.Object.FindObjectOfType(typeof(DeerJenny)));
+        Assert.True(jenny.IsAlive);
+
+        int health = jenny.Character.Health;
+        Assert.True(jenny.CanBlock);
+        jenny.Block();
+        Assert.Equal(health, jenny.Character.Health);
+    }
+
+    [Fact]
+    public void DeerJennyIsHitByItsOwnMagicBallSentBackAtItAndDies()
+    {
+        var jenny = Fight<DeerJenny>("PORTAL", 0, 0, 0, new Point(8, 10));
+        Assert.True(RunUntil(() => GameObject.Find("MagicOrb(Clone)") != null, 900));
+        GameObject ball = null;
+        Assert.True(RunUntil(() => (ball = GameObject.Find("DeerJennyMagicBall(Clone)")) != null, 900));
+        int health = jenny.Character.Health;
+        // A portal sends the ball back onto the boss's tile; from there it hits the boss.
+        var center = jenny.Character.Collider.Center;
+        ball.GetComponents<MonoBehaviour>().OfType<Core.Collision.ITeleportable>().First().Teleport(new Point((int)center.x, (int)center.y));
+        Assert.True(RunUntil(() => jenny.Character.Health == health - 1, 60));
+
+        Run(120);
+        jenny.Character.TakeDamage(jenny.Character.Health, Vector2.zero, DamageType.Bump);
+        AssertBeaten(jenny, "PORTAL", "PORTALBOSS");
+    }
+
+    [Fact]
+    public void TheRubyIsHurtOnlyByItsBombFromThePadThenDropsMinionsAndLandsWhenTheyAreDead()
+    {
+        var ruby = Fight<TheRuby>("FIRE", 0, 0, 0, new Point(8, 10));
+        Assert.Equal(4, ruby.Character.Health);
+        Assert.True(Playing("FIREBOSS"));
+
+        Services.Player.Character.SetFeetPosition(new Vector2(3.5f, 10.5f));
+        Bomb bomb = null;
+        Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
+        bomb.Light();
+        // The lit bomb is carried along with the boss until it explodes on it.
+        Assert.True(RunUntil(() =>
+        {
+            if (bomb != null && !bomb.IsExploding)
+            {
+                var center = ruby.Character.Collider.Center;
+                bomb.Teleport(new Point((int)center.x, (int)center.y));
+            }
+            return ruby.Character.Health == 3;
+        }, 300));
+        Assert.True(RunUntil(() => ruby.IsJumping, 30));
+
+        Enemy[] minions = null;
+        Assert.True(RunUntil(() => (minions = UnityEngine.Object.FindObjectsOfType(typeof(Enemy)).Cast<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive).ToArray()).Length == 3, 600));
+        Run(120);
+        Assert.True(ruby.IsJumping);
+        foreach (var minion in minions)
+            minion.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => !ruby.IsJumping, 600));
+
+        ruby.Character.TakeDamage(3, Vector2.zero, DamageType.Explosion);
+        AssertBeaten(ruby, "FIRE", "FIREBOSS");
+    }
+
+    static int SunCharges(TheLichousTurnip turnip)
+    {
+        return (int)typeof(TheLichousTurnip).GetField("sunCharges", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(turnip);
+    }
+
+    [Fact]
+    public void TheLichousTurnipBurnsAfterAHitUntilIceHasPutOutItsThreeOrbs()
+    {
+        var turnip = Fight<TheLichousTurnip>("ICE", 0, 0, 0, new Point(8, 10));
+        Assert.True(Playing("ICEBOSS"));
+        // A magic ball sent back by an ice mirror hits it for one.
+        turnip.Character.TakeDamage(1, Vector2.zero, DamageType.Bump);
+        Assert.True(RunUntil(() => SunCharges(turnip) == 3, 60));
+        // Each touch of ice puts out one orb, once the flicker of the last one has passed.
+        for (int orbs = 3; orbs > 0; orbs--)
+        {
+            Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
+            turnip.Freeze();
+            Assert.Equal(orbs - 1, SunCharges(turnip));
+            Run(60);
+        }
+        Assert.Equal(0, SunCharges(turnip));
+        Assert.Equal(9, turnip.Character.Health);
+
+        turnip.Character.TakeDamage(9, Vector2.zero, DamageType.Bump);
+        AssertBeaten(turnip, "ICE", "ICEBOSS");
+    }
+
+    [Fact]
+    public void FishbunjinDropsFishbunsInItsSecondPhaseAndDies()
+    {
+        var fishbunjin = Fight<Fishbunjin>("MASTER", 0, 0, 0, new Point(8, 10));
+        Assert.Equal(15, fishbunjin.Character.Health);
+        Assert.True(Playing("MASTERBOSS"));
+        Run(300);
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>(), f => f.SpawnedByBoss && f.IsAlive);
+
+        fishbunjin.Character.TakeDamage(5, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>().Any(f => f.SpawnedByBoss), 1800));
+
+        Run(120);
+        fishbunjin.Character.TakeDamage(10, Vector2.zero, DamageType.Sword);
+        AssertBeaten(fishbunjin, "MASTER", "MASTERBOSS");
+    }
+
+    [Fact]
+    public void MechaItanFightsInThePhasesOfTheToolsOwnedAndShootsInTheArtifactChestAndTheExitStair()
+    {
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45), portal: false, ice: false);
+        Assert.True(Playing("FINALBOSS"));
+        Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
+        // The room's artifact chest and exit stair stay hidden until the boss shoots them in.
+        Assert.Equal(ChestPrize.Artifact, MechaItan.Chest.Prize);
+        Assert.Empty(MechaItan.Chest.GetComponentsInChildren<PackedSprite>());
+        Assert.Empty(MechaItan.Stairs.GetComponentsInChildren<PackedSprite>());
+
+        itan.Character.TakeDamage(itan.Character.Health, Vector2.zero, DamageType.Explosion);
+        Assert.True(RunUntil(() => Enemy.CurrentBoss == null, 1800));
+        // Its death dialogue (cutscene 21a with the fire sword alone) closes with Attack.
+        Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null, 600));
+        CloseDialogue();
+        Assert.True(RunUntil(() => MechaItan.Chest.GetComponentsInChildren<PackedSprite>().Any() && !Services.WorldCamera.IsInCutscene, 3000));
+        Assert.Empty(MechaItan.Stairs.GetComponentsInChildren<PackedSprite>());
+
+        // The stair comes once the player has opened the chest, which saves the beating.
+        Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput, 600));
+        WalkTo(Feet.x, 48.5f);
+        WalkTo(77.5f, 48.5f);
+        Hold("Vertical", 1f, 30);
+        Press("Attack");
+        Assert.True(RunUntil(() => Profile.ActiveProfile.GotArtifact.Value, 600));
+        Assert.True(Profile.ActiveProfile.DefeatedCastleBoss.Value);
+        Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null, 300));
+        CloseDialogue();
+        Assert.True(RunUntil(() => MechaItan.Stairs.GetComponentsInChildren<PackedSprite>().Any(), 1200));
+        Assert.False(Playing("FINALBOSS"));
+    }
+}
