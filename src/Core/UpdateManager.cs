@@ -8,7 +8,7 @@ namespace Core {
     /// The game's frame driver, at the fixed step Constants.Elapsed. Each step: objects added since the
     /// last step get Initialize (in StartOrder), timers advance, every object on a layer that isn't
     /// paused gets Tick (in UpdateOrder), the coroutine manager ticks (as Unity resumes coroutines
-    /// after Update), the collision pass runs, and the same objects get LateTick. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
+    /// after Update), the collision pass runs, and the same objects get LateTick; a disabled behaviour gets neither. Remove leads to Cleanup once the removing call returns and is safe during a step; an object
     /// whose GameObject is destroyed is dropped without Cleanup. The steps are run by a hidden object made
     /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
     /// </summary>
@@ -160,7 +160,9 @@ namespace Core {
             foreach (var timer in timers.ToList())
                 timer.Advance();
 
-            var ticking = entries.Where(e => e.Initialized && !e.Removed).OrderBy(e => e.Updatable.UpdateOrder).ToList();
+            // A disabled behaviour is not ticked, as the engine does not update it.
+            var ticking = entries.Where(e => e.Initialized && !e.Removed && !(e.Updatable is Behaviour && !((Behaviour)e.Updatable).enabled))
+                .OrderBy(e => e.Updatable.UpdateOrder).ToList();
             foreach (var e in ticking)
                 if (!e.Removed && !GetPause(e.Layer)) {
                     e.Updatable.Tick();
