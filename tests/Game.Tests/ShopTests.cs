@@ -87,7 +87,9 @@ public class ShopTests : IDisposable
     public void AToolNeedsItsPriceInCoins()
     {
         EnterShop(399);
+        var outside = Feet;
         Select(ItansShoppe.EItemSelected.Ice);
+        Assert.Equal(outside, Feet);
         Press("Attack");
         Assert.False(Shop.IsDecidingToBuy);
 
