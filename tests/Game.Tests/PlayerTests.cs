@@ -231,8 +231,8 @@ public class PlayerTests : IDisposable
 
     [Theory]
     [InlineData(4, 0, 80, 10, ChestPrize.Fire)]
-    [InlineData(1, 0, 29, 5, ChestPrize.HeartPiece)]
-    [InlineData(2, 1, 39, 24, ChestPrize.Worm)]
+    [InlineData(1, 1, 21, 18, ChestPrize.HeartPiece)]
+    [InlineData(3, 2, 64, 34, ChestPrize.Worm)]
     public void AnItemChestGivesItsPrize(int roomX, int roomY, int x, int y, ChestPrize prize)
     {
         // The player stands two tiles under the chest.
