@@ -353,12 +353,13 @@ namespace Core {
         // Bosses
 
         // Fishbunjin's phases end at 10 and 5 health (its _phase1Hp and _phase2Hp), so it starts
-        // above both; the Ruby takes one bomb hit per round and drops minions at 3, 2 and 1 health.
+        // above both. The Ruby leaps after each bomb, hit or missed, and drops the minions of its
+        // health then: 3 (a miss at full health), 2 and 1.
         public static readonly Enemy Fishbunjin = Boss(15);
         // Ice puts out the Lichous Turnip's burning orbs (its Freeze), so ice reaches it.
         public static readonly Enemy TheLichousTurnip = Boss(10, true);
         public static readonly Enemy DeerJenny = Boss(12);
-        public static readonly Enemy TheRuby = Boss(4);
+        public static readonly Enemy TheRuby = Boss(3);
 
         public static readonly Enemies.MechaItan MechaItan = new Enemies.MechaItan {
             MoveSpeed = 3f,

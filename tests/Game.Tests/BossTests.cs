@@ -115,27 +115,40 @@ public class BossTests : IDisposable
     }
 
     [Fact]
-    public void TheRubyIsHurtOnlyByItsBombFromThePadThenDropsMinionsAndLandsWhenTheyAreDead()
+    public void TheRubyLeapsAfterEachBombFromThePadAndDropsTheMinionsOfItsHealth()
     {
         var ruby = Fight<TheRuby>("FIRE", 0, 0, 0, new Point(8, 10));
-        Assert.Equal(4, ruby.Character.Health);
+        Assert.Equal(3, ruby.Character.Health);
         Assert.True(Playing("FIREBOSS"));
 
-        Services.Player.Character.SetFeetPosition(new Vector2(3.5f, 10.5f));
+        // A bomb that goes off away from the boss misses it; it leaps all the same and drops three fishbuns.
+        BombRound(ruby, new Vector2(3.5f, 10.5f), false);
+        Assert.Equal(3, ruby.Character.Health);
+        // The next bomb is carried along with the boss until it explodes on it: a pancake comes with two fishbuns.
+        var minions = BombRound(ruby, new Vector2(13.5f, 10.5f), true);
+        Assert.Equal(2, ruby.Character.Health);
+        Assert.Single(minions.OfType<Pancake>());
+
+        ruby.Character.TakeDamage(2, Vector2.zero, DamageType.Explosion);
+        AssertBeaten(ruby, "FIRE", "FIREBOSS");
+    }
+
+    /// <summary>Steps on a pad, lights the bomb it brings and, once the boss has dropped its minions, kills them so that it lands.</summary>
+    static Enemy[] BombRound(TheRuby ruby, Vector2 pad, bool onTheBoss)
+    {
+        Services.Player.Character.SetFeetPosition(pad);
         Bomb bomb = null;
-        Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
+        Assert.True(RunUntil(() => (bomb = UnityEngine.Object.FindObjectsOfType(typeof(Bomb)).Cast<Bomb>().FirstOrDefault(b => !b.IsExploding)) != null, 120));
         bomb.Light();
-        // The lit bomb is carried along with the boss until it explodes on it.
         Assert.True(RunUntil(() =>
         {
-            if (bomb != null && !bomb.IsExploding)
+            if (onTheBoss && !bomb.IsExploding)
             {
                 var center = ruby.Character.Collider.Center;
                 bomb.Teleport(new Point((int)center.x, (int)center.y));
             }
-            return ruby.Character.Health == 3;
+            return ruby.IsJumping;
         }, 300));
-        Assert.True(RunUntil(() => ruby.IsJumping, 30));
 
         Enemy[] minions = null;
         Assert.True(RunUntil(() => (minions = UnityEngine.Object.FindObjectsOfType(typeof(Enemy)).Cast<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive).ToArray()).Length == 3, 600));
@@ -144,9 +157,7 @@ public class BossTests : IDisposable
         foreach (var minion in minions)
             minion.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
         Assert.True(RunUntil(() => !ruby.IsJumping, 600));
-
-        ruby.Character.TakeDamage(3, Vector2.zero, DamageType.Explosion);
-        AssertBeaten(ruby, "FIRE", "FIREBOSS");
+        return minions;
     }
 
     static int SunCharges(TheLichousTurnip turnip)
