@@ -237,4 +237,36 @@ public class BossTests : IDisposable
         Assert.True(RunUntil(() => MechaItan.Stairs.GetComponentsInChildren<PackedSprite>().Any(), 1200));
         Assert.False(Playing("FINALBOSS"));
     }
+
+    [Fact]
+    public void ThePlayersDeathEndsTheFightsMusicAndTheBossComesBackWithAQuickIntro()
+    {
+        var fishbunjin = Fight<Fishbunjin>("MASTER", 0, 0, 0, new Point(8, 10));
+        Services.Player.Character.TakeDamage(100, Vector2.zero, DamageType.Bump);
+        Assert.True(RunUntil(() => !Playing("MASTERBOSS"), 600));
+        Fishbunjin again = null;
+        Assert.True(RunUntil(() => (again = (Fishbunjin)UnityEngine.Object.FindObjectOfType(typeof(Fishbunjin))) != fishbunjin && again != null, 600));
+        Assert.Same(again, Enemy.CurrentBoss);
+        // No fishbun comes first to summon it, and its music is back four seconds later.
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)));
+        Assert.True(RunUntil(() => Services.WorldCamera.IsInCutscene, 60));
+        Assert.True(RunUntil(() => Playing("MASTERBOSS"), 240));
+        Assert.True(RunUntil(() => Services.Player.IgnoreRestartRoom && !Services.WorldCamera.IsInCutscene, 900));
+    }
+
+    [Fact]
+    public void MechaItansPhaseGoesOnToTheNextToolOwnedAndOutlastsThePlayersDeath()
+    {
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45));
+        Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
+        itan.Character.TakeDamage(itan.Character.Health, Vector2.zero, DamageType.Explosion);
+        Assert.True(RunUntil(() => itan.CurrentPhase == MechaItan.Phases.Portal, 60));
+        Assert.Equal(6, itan.Character.Health);
+        Assert.Same(itan, Enemy.CurrentBoss);
+
+        Services.Player.Character.TakeDamage(100, Vector2.zero, DamageType.Bump);
+        MechaItan again = null;
+        Assert.True(RunUntil(() => (again = (MechaItan)UnityEngine.Object.FindObjectOfType(typeof(MechaItan))) != itan && again != null, 900));
+        Assert.Equal(MechaItan.Phases.Portal, again.CurrentPhase);
+    }
 }
