@@ -16,6 +16,9 @@ public static class Host
         EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
         EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
+        // The first scenes of the iOS build (Game Center sign-in) and of the GDC demo build (straight to the world).
+        EngineHook.Scenes["IOSStartup"] = new[] { "Scenes/IOSStartup/IOSStartup" };
+        EngineHook.Scenes["GDC"] = new[] { "Scenes/Intro05/Profile Manager", "Audio/MenuSounds", "Scenes/GDC/GDC" };
         // Every cutscene the code starts by number and ending shows the one cutscene prefab.
         foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "23", "24", "25", "26", "29", "30", "34" })
             EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
@@ -25,6 +28,7 @@ public static class Host
     {
         string script = null;
         int frames = -1;
+        string scene = null;
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -33,12 +37,13 @@ public static class Host
                 case "--platform": Platform.Current = Enum.Parse<Platform.Platforms>(args[++i], true); break;
                 case "--language": EngineHook.Language = Enum.Parse<SystemLanguage>(args[++i], true); break;
                 case "--frames": frames = int.Parse(args[++i]); break;
+                case "--scene": scene = args[++i]; break;
                 default: script = args[i]; break;
             }
         }
         EngineHook.Logged += (text, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
         RegisterScenes();
-        EngineHook.LoadScene("Intro05");
+        EngineHook.LoadScene(scene ?? (Platform.Current == Platform.Platforms.IOS ? "IOSStartup" : "Intro05"));
         var lines = script == null ? new string[0] : File.ReadAllLines(script);
         foreach (var raw in lines)
         {

@@ -9,6 +9,7 @@ public class GDC : MonoBehaviour
     public IEnumerator Start()
     {
         yield return null;
+        GameObject.Find("Profile Manager").GetComponent<ProfileManager>().Restart();
         Application.LoadLevel("World");
     }
 }

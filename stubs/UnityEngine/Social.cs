@@ -91,7 +91,7 @@ namespace UnityEngine.SocialPlatforms
             public string userName { get { return "Local User"; } }
             public string id { get { return "0"; } }
             public bool authenticated { get; private set; }
-            public void Authenticate(Action<bool> callback) { authenticated = true; callback?.Invoke(true); }
+            public void Authenticate(Action<bool> callback) { authenticated = true; Debug.Log("Game Center: " + userName + " signed in"); callback?.Invoke(true); }
         }
 
         sealed class Achievement : IAchievement
