@@ -14,7 +14,8 @@ public static class Host
     {
         EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Camera", "Scenes/Intro05/All", "Scenes/Intro05/Profile Manager", "Audio/MenuSounds", "Scenes/Intro05/IntroAmbiance", "Scenes/Intro05/Main Menu", "Scenes/Intro05/Version" };
         EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
-        EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
+        // Touch builds hold the HUD with its first-run controller choice.
+        EngineHook.Scenes["World"] = new[] { Platform.HasTouch ? "Scenes/World/Touch/Services" : "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
         // The first scenes of the iOS build (Game Center sign-in) and of the GDC demo build (straight to the world).
         EngineHook.Scenes["IOSStartup"] = new[] { "Scenes/IOSStartup/IOSStartup" };

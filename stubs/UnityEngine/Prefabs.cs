@@ -2,7 +2,8 @@
 // Resources (objects, components by type name, serialized field values, references).
 //   { "name", "active", "tag", "layer", "position": [x,y,z], "rotation": [x,y,z] (Euler), "scale": [x,y,z],
 //     "components": [ { "type": "Name", "enabled": true, "fields": { "_field": value, ... } } ],
-//     "children": [ { ...the same... } or { "prefab": "Path", "name", "position", "active", ... } ] }
+//     "children": [ { ...the same... } or { "prefab": "Path", "name", "position", "active", ... } ],
+//     "modifications" (of a prefab instance): { "Child/Path": [ { "type": "Name", "fields": { ... } } ] } }
 // A value is a number, string (also an enum name), bool, array (also a Vector2/3, Color or Rect),
 // an object (a serializable class), or a reference: { "ref": "Child/Path" } (inside the prefab,
 // "" is its root), { "prefab": "Path" } (another prefab), { "asset": "Path" } (Resources.Load).
@@ -83,6 +84,18 @@ namespace UnityEngine
                 }
             if (e.TryGetProperty("children", out var children))
                 foreach (var ch in children.EnumerateArray()) Build(ch, go.transform, "GameObject", pending);
+            // A prefab instance's modifications, as a scene holds them: "Child/Path": [ { "type", "fields" } ].
+            if (e.TryGetProperty("modifications", out var mods))
+                foreach (var m in mods.EnumerateObject())
+                {
+                    var target = go.transform.Find(m.Name) ?? throw new ArgumentException("No " + m.Name + " in " + go.name);
+                    foreach (var ce in m.Value.EnumerateArray())
+                    {
+                        var c = target.GetComponent(Lifecycle.FindType(ce.GetProperty("type").GetString()));
+                        var values = ce.GetProperty("fields").Clone();
+                        pending.Add(root => { foreach (var f in values.EnumerateObject()) SetMember(c, f.Name, f.Value, root); });
+                    }
+                }
             return go;
         }
 
