@@ -50,6 +50,29 @@ public class CutsceneTests : IDisposable
     }
 
     [Fact]
+    public void EveryCutsceneItsCallersStartLoadsItsScene()
+    {
+        SaveSlot("MAINPATH", 0, 0, 0, new Point(4, 6));
+        Play();
+        var cuts = new[] {
+            Tuple.Create(1, "a"), Tuple.Create(1, "b"), Tuple.Create(29, ""), Tuple.Create(8, ""), Tuple.Create(9, ""),
+            Tuple.Create(10, ""), Tuple.Create(World.Rooms.Cutscene.JennyRichClose, ""), Tuple.Create(World.Rooms.Cutscene.JennyRichMed, ""),
+            Tuple.Create(CutsceneType.MoneyBag, ""), Tuple.Create(CutsceneManager.ECutscene.TITAN_FLYING, ""), Tuple.Create(16, ""),
+            Tuple.Create(17, ""), Tuple.Create(NonPersistentSaveID.IceBossHasSpawned, ""), Tuple.Create(ExitTrigger.Type.BOSS, ""),
+            Tuple.Create(20, ""), Tuple.Create(21, "a"), Tuple.Create(21, "b"), Tuple.Create(21, "c"), Tuple.Create(22, "a"),
+            Tuple.Create(22, "b"), Tuple.Create(22, "c"), Tuple.Create(23, "a"), Tuple.Create(23, "b"), Tuple.Create(23, "c"),
+            Tuple.Create(24, ""), Tuple.Create(25, ""), Tuple.Create(26, ""), Tuple.Create(30, ""), Tuple.Create(33, ""), Tuple.Create(34, "") };
+        foreach (var cut in cuts)
+        {
+            Profile.SetCutsceneWatched(cut.Item1 - 1, false);
+            Services.CutsceneManager.Trigger(cut.Item1, null, cut.Item2);
+            Assert.True(RunUntil(() => Cutscene != null), "Cut" + cut.Item1 + cut.Item2);
+            SitThrough();
+            Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput));
+        }
+    }
+
+    [Fact]
     public void TheFoundToolsTriggerPlaysItsCutsceneAndGivesTheLostToolBack()
     {
         SaveSlot("MAINPATH", 0, 4, 2, new Point(69, 32), p =>
