@@ -112,7 +112,7 @@ namespace World
 				return;
 			}
 			// The door on a room's west wall has the shop on its west side: the player walks in from the right.
-			shopDoor = FindShopExit((zone, room, obj) => obj.Transport == triggeredObject);
+			shopDoor = FindObject((zone, room, obj) => obj.Transport == triggeredObject);
 			ItansShoppe.CameFromTeleportRoom = shopDoor.Get<Direction>("Direction") == Direction.West;
 			StartPhase(Phase.Shop);
 			ItansShoppe.Initialize();
@@ -129,15 +129,15 @@ namespace World
 				: destination == ETeleportDestinations.Ice ? "ICE"
 				: destination == ETeleportDestinations.Portal ? "PORTAL" : null;
 			Direction side = destination == ETeleportDestinations.PokemonGround ? Direction.East : Direction.West;
-			var door = zone != null ? FindShopExit((z, room, obj) => z.Name == zone && room.Index.X == 0 && room.Index.Y == 0 && obj.Transport != null)
+			var door = zone != null ? FindObject((z, room, obj) => z.Name == zone && room.Index.X == 0 && room.Index.Y == 0 && obj.Transport != null)
 				: destination == ETeleportDestinations.PokemonGround || destination == ETeleportDestinations.SpecialRoom
-				? FindShopExit((z, room, obj) => obj.Transport != null && obj.Transport.Target == null && obj.Get<Direction>("Direction") == side)
+				? FindObject((z, room, obj) => obj.Transport != null && obj.Transport.Target == null && obj.Get<Direction>("Direction") == side)
 				: shopDoor;
 			Vector2 front = door.Tile.ToWorldFeetPosition() - door.Get<Direction>("Direction").GetVectorFromDirection();
 			return new TransportationObject(door.Transport.RoomID, TransportationObjectType.Door, front);
 		}
 
-		private StaticRoomObject FindShopExit(System.Func<Zone, RoomSetupData, StaticRoomObject, bool> match)
+		private StaticRoomObject FindObject(System.Func<Zone, RoomSetupData, StaticRoomObject, bool> match)
 		{
 			foreach (var zone in Zones)
 				foreach (var floor in zone.Floors)
