@@ -17,25 +17,30 @@ public static class Host
         EngineHook.Scenes["Boot"] = new[] { "Scenes/Intro05/Profile Manager" };
         EngineHook.Scenes["Intro05"] = new[] { "Scenes/Intro05/Camera", "Scenes/Intro05/All", "Audio/MenuSounds", "Scenes/Intro05/IntroAmbiance", "Scenes/Intro05/Main Menu", "Scenes/Intro05/Version" };
         EngineHook.Scenes["Load"] = new[] { "Scenes/Load/Load" };
-        EngineHook.Scenes["World"] = new[] { "Scenes/World/Services" };
+        // Touch builds hold the HUD with its first-run controller choice.
+        EngineHook.Scenes["World"] = new[] { Platform.HasTouch ? "Scenes/World/Touch/Services" : "Scenes/World/Services" };
         EngineHook.Scenes["Outro01"] = new string[0];
+        // The first scenes of the iOS build (Game Center sign-in) and of the GDC demo build (straight to the world).
+        EngineHook.Scenes["IOSStartup"] = new[] { "Scenes/IOSStartup/IOSStartup" };
+        EngineHook.Scenes["GDC"] = new[] { "Audio/MenuSounds", "Scenes/GDC/GDC" };
         // Every cutscene the code starts by number and ending shows the one cutscene prefab.
         foreach (var cut in new[] { "1a", "1b", "8", "9", "10", "11", "12", "13", "14", "16", "17", "18", "19", "20", "21a", "21b", "21c", "22", "22a", "22b", "22c", "23", "23a", "23b", "23c", "24", "25", "26", "29", "30", "33", "34" })
             EngineHook.Scenes["Cut" + cut] = new[] { "Scenes/Cutscene/Cutscene" };
     }
 
-    /// <summary>The start of the build: its first scene, then the title menu.</summary>
-    public static void Boot()
+    /// <summary>The start of the build: its first scene, then the title menu (or the iOS startup scene, or the GDC demo's).</summary>
+    public static void Boot(string first = "Intro05")
     {
         RegisterScenes();
         EngineHook.LoadScene("Boot");
-        EngineHook.LoadScene("Intro05");
+        EngineHook.LoadScene(first);
     }
 
     public static int Main(string[] args)
     {
         string script = null;
         int frames = -1;
+        string scene = null;
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -44,11 +49,12 @@ public static class Host
                 case "--platform": Platform.Current = Enum.Parse<Platform.Platforms>(args[++i], true); break;
                 case "--language": EngineHook.Language = Enum.Parse<SystemLanguage>(args[++i], true); break;
                 case "--frames": frames = int.Parse(args[++i]); break;
+                case "--scene": scene = args[++i]; break;
                 default: script = args[i]; break;
             }
         }
         EngineHook.Logged += (text, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-        Boot();
+        Boot(scene ?? (Platform.Current == Platform.Platforms.IOS ? "IOSStartup" : "Intro05"));
         var lines = script == null ? new string[0] : File.ReadAllLines(script);
         foreach (var raw in lines)
         {
