@@ -90,7 +90,7 @@ public static class Host
     }
 
     /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer or camera is off,
-    /// the text of every visible TextMesh, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
+    /// the text of every visible TextMesh, the picture (texture) a visible renderer shows, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -108,6 +108,9 @@ public static class Host
         var text = t.GetComponent<TextMesh>();
         if (text != null && !hidden)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "text \"" + text.text + "\"");
+        var picture = t.renderer != null && t.renderer.sharedMaterial != null ? t.renderer.sharedMaterial.mainTexture : null;
+        if (picture != null && !hidden)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + "picture \"" + picture.name + "\"");
         var sprite = t.GetComponent<SpriteBase>();
         if (sprite != null && sprite.GetCurAnim() != null)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
