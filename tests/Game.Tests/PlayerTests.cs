@@ -133,6 +133,53 @@ public class PlayerTests : IDisposable
     }
 
     [Fact]
+    public void TheIceWandShotFreezesAnEnemyAndVanishes()
+    {
+        Save(2, 0, 38, 6, p => p.IceWandUnlocked = new Profile.Progress(true));
+        Play();
+        Run(40);
+        var enemy = Enemies[0];
+        Vector2 shot = Feet + new Vector2(3f, 0f);
+        Hold("Horizontal", 1f, 1);
+        Press("IceWand");
+        // The enemy is held in the shot's way until it freezes.
+        Assert.True(RunUntil(() => { if (!enemy.IsFrozen) enemy.Character.SetFeetPosition(shot); return enemy.IsFrozen; }, 60));
+        Assert.Empty(All<IceMirror>());
+    }
+
+    [Fact]
+    public void ABlockingEnemyTakesNoHarmFromTheStick()
+    {
+        Save(0, 0, 8, 6, zone: "CAVE");
+        Play();
+        Run(40);
+        var enemy = Enemies.Single(e => e is PetalSlug);
+        var slug = enemy.Character;
+        Hold("Horizontal", 1f, 1);
+        int health = slug.Health, children = enemy.transform.childCount;
+        slug.SetFeetPosition(Feet + new Vector2(1f, 0f));
+        Press("Attack");
+        // It blocks with a spark.
+        Assert.True(RunUntil(() => { slug.SetFeetPosition(Feet + new Vector2(1f, 0f)); return enemy.transform.childCount > children; }, 20));
+        Assert.Equal(health, slug.Health);
+    }
+
+    [Fact]
+    public void OneToolAtATimeAndNoneBeforeTheLastCanBeCancelled()
+    {
+        Save(0, 0, 4, 6, p => p.IceWandUnlocked = new Profile.Progress(true));
+        var player = Play();
+        Press("Attack");
+        Assert.True(player.Stick.InUse);
+        Press("IceWand");
+        Assert.False(player.IceWand.InUse);
+        Run(15);
+        Press("IceWand");
+        Assert.True(player.IceWand.InUse);
+        Assert.False(player.Stick.InUse);
+    }
+
+    [Fact]
     public void APortalBlockInflatesOnceSteppedOffAndAPortalShotSwapsAnEnemyOntoIt()
     {
         Save(2, 0, 38, 6, p => p.PortalWandUnlocked = new Profile.Progress(true));
