@@ -1,0 +1,241 @@
+using System;
+using System.Linq;
+using Core;
+using UnityEngine;
+using World.Interfaces;
+using Xunit;
+using static WorldTests;
+
+/// <summary>
+/// Room objects and puzzles on the shipped world, from a save continued in the title menu: trigger
+/// groups and what they open, bombs, blocks, mirrors, light, signs, obstacles, effects and the camera.
+/// </summary>
+public class PuzzleTests : IDisposable
+{
+    readonly WorldTests world = new WorldTests();
+
+    public void Dispose() { world.Dispose(); }
+
+    static void Save(int roomX, int roomY, int x, int y, Action<Profile> edit = null, string zone = "MAINPATH")
+    {
+        SaveSlot(zone, 0, roomX, roomY, new Point(x, y), p => { for (int i = 0; i < 40; i++) p.SetCutsceneWatched(i, true); if (edit != null) edit(p); });
+    }
+
+    static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+
+    static string Shows(Component owner) { return owner.GetComponentInChildren<SpriteBase>().GetCurAnim().name; }
+
+    static void Face(string axis, float value) { Hold(axis, value, 2); }
+
+    class Executor : ITriggeredEventExecutor
+    {
+        public int Runs;
+        public void Execute(string command, ITriggerGroup triggerGroup) { Runs++; }
+    }
+
+    [Fact]
+    public void AGroupOpensOnlyWhenAllItsTriggersAreOnAndAPadReleasesWhenLeft()
+    {
+        Save(5, 1, 94, 16);
+        Play();
+        var executor = new Executor();
+        EventManager.Add("open_shortcut", executor);
+        var pad = All<PressurePad>().Single(p => p.Trigger.Group.GroupID == 2);
+        var crystal = All<Crystal>().Single();
+
+        WalkTo(96.2f, 16.5f);
+        Assert.True(pad.Trigger.IsActivated);
+        WalkTo(94.5f, 16.5f);
+        Assert.False(pad.Trigger.IsActivated);
+
+        // The crystal alone does not open the group, and sleeps again after its active time.
+        WalkTo(97.6f, 16.5f);
+        Face("Horizontal", 1f);
+        Press("Attack");
+        Assert.True(RunUntil(() => crystal.Trigger.IsActivated, 30));
+        Assert.False(crystal.Trigger.IsGroupActivated);
+        Assert.True(RunUntil(() => !crystal.Trigger.IsActivated, 7 * 60));
+        Assert.Equal(0, executor.Runs);
+
+        // Crystal and pad on together: the group opens and its event runs once.
+        Press("Attack");
+        Assert.True(RunUntil(() => crystal.Trigger.IsActivated, 30));
+        WalkTo(96.2f, 16.5f);
+        Assert.True(RunUntil(() => executor.Runs == 1, 30));
+        Assert.Equal("Locked", Shows(crystal));
+        Assert.Equal("PadLocked", Shows(pad));
+    }
+
+    [Fact]
+    public void PuttingOutTheBasinOpensTheGateOfItsGroupWithASparkleTrail()
+    {
+        Save(5, 1, 93, 21, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Play();
+        var gate = All<Gate>().Single();
+        Hold("Vertical", -1f, 30);
+        Assert.True(Feet.y < 22f);
+
+        WalkTo(90.5f, 21.5f);
+        WalkTo(89.5f, 16.5f);
+        Face("Horizontal", -1f);
+        Press("Attack");
+        Assert.True(RunUntil(() => gate.IsOpen, 20));
+        Assert.NotEmpty(All<Sparkle>());
+        WalkTo(92f, 21.5f);
+        WalkTo(93.5f, 21.5f);
+        WalkTo(93.5f, 23.5f);
+        Assert.True(Feet.y > 23f, Feet.ToString());
+    }
+
+    [Fact]
+    public void TheWesternMainGateOpensOnceTheFireSwordIsBought()
+    {
+        Save(5, 1, 93, 16, p => p.FireSwordBought = new Profile.Progress(true));
+        Play();
+        Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.WesternGateOpen.Value, 90));
+        WalkTo(93.5f, 20.5f);
+        Assert.True(Feet.y > 20f);
+    }
+
+    [Fact]
+    public void ABombOpensABombableDoorOnlyInRangeAndBlowsUpTheBombBlockButNotTheBlock()
+    {
+        Save(4, 0, 77, 3, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Play();
+        var door = All<NewDoor>().Single(d => d.DoorType == World.DoorType.Bombable);
+        var bombs = All<Bomb>().OrderBy(b => b.transform.position.x).ToArray();
+        Hold("Horizontal", -1f, 10);
+        Press("Attack");
+        Hold("Vertical", -1f, 60);
+        Assert.True(RunUntil(() => bombs[0].IsDestroying, 180));
+        Run(30);
+        Assert.False(door.IsOpen);
+        // The bomb block has gone, the plain block beside it stays.
+        WalkTo(76.5f, 3.5f);
+        WalkTo(72f, 3.5f);
+        Assert.InRange(Feet.x, 74f, 74.6f);
+
+        bombs[1].Teleport(new Point(93, 11));
+        bombs[1].Light();
+        Assert.True(RunUntil(() => door.IsOpen, 180));
+    }
+
+    [Fact]
+    public void PushedBlocksStopAtWallsAndTheIceBlockSlidesOn()
+    {
+        Save(4, 0, 73, 5);
+        Play();
+        var blocks = All<PushBlock>().OrderBy(b => b.transform.position.x).ToArray();
+        Hold("Vertical", -1f, 400);
+        Assert.Equal(new Vector2(73, -11), (Vector2)blocks[0].transform.position);
+
+        WalkTo(86.5f, 10.5f);
+        WalkTo(86.5f, 7.5f);
+        Hold("Horizontal", 1f, 40);
+        Run(120);
+        Assert.Equal(new Vector2(100, -7), (Vector2)blocks[1].transform.position);
+    }
+
+    [Fact]
+    public void StatuesTreesAndBlockingAnimatedTilesStopThePlayerAndOtherTilesDoNot()
+    {
+        Save(0, 0, 2, 11);
+        Play();
+        Hold("Vertical", 1f, 60);
+        Assert.True(Feet.y > 10f);
+        WalkTo(4.5f, 10.5f);
+        WalkTo(9f, 10.5f);
+        Assert.True(Feet.x > 8.5f, Feet.ToString());
+        WalkTo(5f, 10.5f);
+        WalkTo(5f, 8.9f);
+        WalkTo(10f, 8.9f);
+        Assert.True(Feet.x < 8f);
+        WalkTo(7.5f, 7.5f);
+        WalkTo(13.5f, 7.5f);
+        Hold("Vertical", 1f, 90);
+        Assert.InRange(Feet.y, 3.2f, 3.8f);
+        Assert.Contains(All<World.Settings.AnimatedTile>(), t => t.GetComponentInChildren<SpriteBase>().IsAnimating());
+    }
+
+    [Fact]
+    public void AMirrorTurnsAnIceShot()
+    {
+        Save(5, 1, 92, 22, p => p.IceWandUnlocked = new Profile.Progress(true));
+        Play();
+        Face("Horizontal", -1f);
+        Press("IceWand");
+        Assert.True(RunUntil(() => All<IceMirror>().Any(), 120));
+        Assert.Equal(new Vector2(88, -25), (Vector2)All<IceMirror>().Single().transform.position);
+    }
+
+    [Fact]
+    public void TheLightMapIsLitAroundALightBlockAndDarkFarFromIt()
+    {
+        Save(0, 0, 4, 6);
+        Play();
+        var light = ((Room)Services.World.ActiveRoom).LightMap;
+        Assert.True(light.GetColorAt(new Point(14, 9)).r > 0.1f);
+        Assert.Equal(0f, light.GetColorAt(new Point(3, 3)).r);
+    }
+
+    [Fact]
+    public void ASignShowsItsMessageToThePlayerBelowItFacingUp()
+    {
+        Save(0, 0, 3, 5);
+        Play();
+        Func<SpeechBubble> shown = () => All<SpeechBubble>().FirstOrDefault(b => b.gameObject.active && b.GetComponentInChildren<TextMesh>().text == "Walk right to go on.");
+        Assert.Null(shown());
+        WalkTo(3.5f, 3f);
+        Run(5);
+        Assert.NotNull(shown());
+        Face("Vertical", -1f);
+        Run(60);
+        Assert.Null(shown());
+    }
+
+    [Fact]
+    public void TrackPiecesShowTheShapeOfTheirVersion()
+    {
+        Save(5, 1, 93, 16);
+        Play();
+        Assert.Equal(new[] { "Horizontal", "RightTurn" }, All<Track>().OrderBy(t => t.transform.position.x).Select(t => Shows(t)));
+    }
+
+    [Fact]
+    public void EffectTilesSpawnParticlesOnThem()
+    {
+        Save(0, 0, 4, 6);
+        Play();
+        var particles = All<WorldParticle>().Single().GetComponentsInChildren<UnityEngine.ParticleSystem>();
+        Assert.NotEmpty(particles);
+        Assert.All(particles, p => Assert.Contains(p.transform.position.x, new[] { 10.5f, 11.5f }));
+    }
+
+    [Fact]
+    public void TheCameraFollowsThePlayerInsideTheRoomAndShakesAtABlast()
+    {
+        Save(4, 0, 76, 5, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Play();
+        var camera = Services.WorldCamera.transform;
+        WalkTo(84f, 5.5f);
+        Assert.Equal(84.5f, camera.position.x, 0);
+        WalkTo(99f, 5.5f);
+        Assert.Equal(102f - Services.WorldCamera.WidthInTiles / 2f, camera.position.x, 1);
+
+        WalkTo(76.3f, 5.5f);
+        WalkTo(76.3f, 3.5f);
+        Face("Horizontal", -1f);
+        Press("Attack");
+        float y = camera.position.y;
+        Assert.True(RunUntil(() => Mathf.Abs(camera.position.y - y) > 0.05f, 200));
+    }
+
+    [Fact]
+    public void LeavingForTheOverworldWithTwoHeartsOrLessPlaysCutscene17()
+    {
+        SaveSlot("MAINPATH", 0, 5, 1, new Point(93, 23), p => p.CurrentHealth = 2);
+        Play();
+        WalkTo(93.5f, 26f);
+        Assert.True(RunUntil(() => RoomName == "WESTERN0 5-2" && GameObject.Find("Cutscene") != null, 300), RoomName);
+    }
+}
