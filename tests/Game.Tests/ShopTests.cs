@@ -100,6 +100,28 @@ public class ShopTests : IDisposable
     }
 
     [Fact]
+    public void OnTouchATapOnIttleAsksAndTheAcceptButtonBuys()
+    {
+        Platform.Current = Platform.Platforms.Android;
+        Manager.GlobalProfile.HasSetTouchMode = true;
+        EnterShop(500);
+        Select(ItansShoppe.EItemSelected.Ice);
+        Tap(Shop.Camera.WorldToScreenPoint(Shop.Ittle.transform.position));
+        Assert.True(Shop.IsDecidingToBuy);
+        Run(150);
+        Tap(Shop.Camera.WorldToScreenPoint(GameObject.Find("AcceptRoot").transform.position));
+        Assert.True(RunUntil(() => Shop.DidBuy));
+    }
+
+    static void Tap(Vector3 screen)
+    {
+        EngineHook.SetMouse(screen, true);
+        EngineHook.Step();
+        EngineHook.SetMouse(screen, false);
+        EngineHook.Step();
+    }
+
+    [Fact]
     public void WalkingOffTheShopsRightEdgeLeavesByTheDoorOfRoom4_2()
     {
         EnterShop(0);
