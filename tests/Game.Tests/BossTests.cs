@@ -103,7 +103,10 @@ public class BossTests : IDisposable
         Assert.True(RunUntil(() => GameObject.Find("MagicOrb(Clone)") != null, 900));
         GameObject ball = null;
         Assert.True(RunUntil(() => (ball = GameObject.Find("DeerJennyMagicBall(Clone)")) != null, 900));
+        // Its shot flies off at the player, not into the boss.
+        Run(20);
         int health = jenny.Character.Health;
+        Assert.Equal(12, health);
         // A portal sends the ball back onto the boss's tile; from there it hits the boss.
         var center = jenny.Character.Collider.Center;
         ball.GetComponents<MonoBehaviour>().OfType<Core.Collision.ITeleportable>().First().Teleport(new Point((int)center.x, (int)center.y));
