@@ -44,7 +44,7 @@ namespace UnityEngine
         static void Write(object message, LogType type, string stackTrace = null)
         {
             var text = message == null ? "Null" : message.ToString();
-            EngineHook.Log(text, type); if (type == LogType.Exception && Environment.GetEnvironmentVariable("STACK") != null) Console.Error.WriteLine(stackTrace);
+            EngineHook.Log(text, type);
             Application.logCallback?.Invoke(text, stackTrace ?? Environment.StackTrace, type);
         }
     }
