@@ -107,9 +107,14 @@ public class BossTests : IDisposable
         Run(20);
         int health = jenny.Character.Health;
         Assert.Equal(12, health);
-        // A portal sends the ball back onto the boss's tile; from there it hits the boss.
+        // A portal sends the ball to the tile before the boss on its way; from there it flies into the boss.
+        var collider = ball.GetComponentInChildren<Core.Collision.RectCollider>();
+        var from = collider.Center;
+        Run(1);
+        var way = collider.Center - from;
         var center = jenny.Character.Collider.Center;
-        ball.GetComponents<MonoBehaviour>().OfType<Core.Collision.ITeleportable>().First().Teleport(new Point((int)center.x, (int)center.y));
+        ball.GetComponents<MonoBehaviour>().OfType<Core.Collision.ITeleportable>().First().Teleport(
+            new Point((int)center.x - Math.Sign(Mathf.Round(way.x * 100)), (int)center.y - Math.Sign(Mathf.Round(way.y * 100))));
         Assert.True(RunUntil(() => jenny.Character.Health == health - 1, 60));
 
         Run(120);
