@@ -166,4 +166,188 @@ public class HudTests : IDisposable
         Assert.True(Shown(Hud("PauseMenu/Options/Time/Check")));
         Assert.Matches(@"^00:00:\d\d$", Services.HUDCamera.transform.Find("Time/Text").GetComponent<TextMesh>().text);
     }
+
+    /// <summary>Explores the first rooms of the active floor's top row.</summary>
+    static void ExploreRow(int rooms)
+    {
+        foreach (var room in ((World.Factories.Floor)Services.World.ActiveFloor).Rooms.Where(r => r.Index.Y == 0 && r.Index.X < rooms))
+            Services.ProfileManager.ActiveProfile.ExploreRoom(room);
+    }
+
+    [Fact]
+    public void TheHealthPaperShowsTheHeartsOfThePaperAndThePlayersHealth()
+    {
+        PlayAt(0, 0, 4, 6, p => p.PaperPieces = 4);
+        Assert.Equal(2, Hud("HealthPaper(Clone)").GetComponentsInChildren<PackedSprite>().Count(h => h.name == "HealthHeart(Clone)" && h.gameObject.active));
+        Services.Player.Character.TakeDamage(3, Vector2.zero, DamageType.Spike);
+        Run(2);
+        Assert.Equal(Services.Player.Character.Health, Services.HUD.Health);
+        Assert.True(Services.HUD.Health < 8);
+    }
+
+    [Fact]
+    public void TheCoinCounterUnfoldsForGoldThenFoldsAndShowsAgainWhilePaused()
+    {
+        PlayAt(3, 0, 59, 6);
+        Hold("Vertical", 1f, 20);
+        Press("Attack");
+        Assert.True(RunUntil(() => Shown("CoinPaper(Clone)"), 120));
+        Assert.True(RunUntil(() => !Shown("CoinPaper(Clone)"), 900));
+        Assert.Equal(100, Services.Player.Coins);
+        Press("Pause");
+        Assert.True(Shown("CoinPaper(Clone)"));
+        Assert.Equal(new[] { "1", "0", "0" }, Hud("CoinPaper(Clone)").GetComponentsInChildren<PackedSprite>().Where(n => n.name == "CoinNumber(Clone)").Select(n => n.GetCurAnim().name));
+    }
+
+    [Fact]
+    public void ToolButtonsShowTheUnlockedToolsAndEmptySlots()
+    {
+        PlayAt(0, 0, 4, 6, p => { p.FireSwordUnlocked = new Profile.Progress(true); p.IceWandUnlocked = new Profile.Progress(true); });
+        Assert.True(Shown("ToolButtons/Weapon/Sword"));
+        Assert.False(Shown("ToolButtons/Weapon/Stick"));
+        Assert.True(Shown("ToolButtons/IceWand/IceWand"));
+        Assert.False(Shown("ToolButtons/IceWand/Empty"));
+        Assert.True(Shown("ToolButtons/TeleportWand/Empty"));
+        Assert.False(Shown("ToolButtons/TeleportWand/PortalWand"));
+    }
+
+    [Fact]
+    public void TheSavingSpinnerShowsWhileTheGameSaves()
+    {
+        PlayAt(0, 0, 4, 6);
+        Assert.False(Shown("Saving/Spinner"));
+        Services.ProfileManager.SaveActive();
+        Assert.True(RunUntil(() => Shown("Saving/Spinner"), 5));
+        Assert.True(RunUntil(() => !Shown("Saving/Spinner"), 30));
+    }
+
+    [Fact]
+    public void AfterDyingInABossFightTippsiesIconBlinksForAWhile()
+    {
+        Enemy.CurrentBoss = null;
+        SaveSlot("ICE", 0, 0, 0, new Point(8, 10));
+        Run(30);
+        Press("MenuAccept");
+        Run(30);
+        Press("MenuAccept");
+        Assert.True(RunUntil(() => Enemy.CurrentBoss != null && Services.Player != null && Input.Manager.CurrentLayer == Input.Layer.Game, 1500));
+        Services.Player.Character.TakeDamage(20, Vector2.zero, DamageType.Fire);
+        Assert.True(RunUntil(() => Services.HUD.BlinkTippsie, 900));
+        Assert.True(RunUntil(() => !Shown("TippsieIcon"), 60));
+        Assert.True(RunUntil(() => Shown("TippsieIcon"), 60));
+        Assert.True(RunUntil(() => !Services.HUD.BlinkTippsie, 600));
+        Assert.True(Shown("TippsieIcon"));
+    }
+
+    [Fact]
+    public void HidingTheHudForACutsceneBringsBackOnlyWhatWasShown()
+    {
+        PlayAt(0, 0, 4, 6);
+        Services.HUD.HideMapIcon();
+        var state = Services.HUD.HideAll();
+        Assert.False(Shown("TippsieIcon"));
+        Assert.False(Shown("HealthPaper(Clone)"));
+        Services.HUD.Show(state);
+        Assert.True(Shown("TippsieIcon"));
+        Assert.True(Shown("HealthPaper(Clone)"));
+        Assert.False(Shown("MapIcon"));
+    }
+
+    [Fact]
+    public void TheMapUncoversTheExploredRoomsZoomsAndCloses()
+    {
+        PlayAt(3, 0, 55, 6, p => p.NumMaps = 1);
+        ExploreRow(4);
+        Press("Map");
+        Assert.True(Shown("Map/Border"));
+        Assert.Equal(Input.Layer.Pause, Input.Manager.CurrentLayer);
+        Assert.Equal("Main path", Text("Map/Name"));
+        // Room x-y is explored when its cover tile (row 6 - y) is off.
+        Assert.False(Shown("Map/Map Quad/Hide Objects/Room-3-6"));
+        Assert.True(Shown("Map/Map Quad/Hide Objects/Room-4-6"));
+        var markers = Hud("Map/Map Quad").GetComponentsInChildren<PackedSprite>().Where(m => m.gameObject.activeInHierarchy).Select(m => m.GetCurAnim().name).ToList();
+        Assert.Contains("Chest", markers);
+        Assert.Contains("Ittle", markers);
+        int found, max;
+        ProgressionTracker.CountNumPapersInCurrentZone(out found, out max);
+        Assert.True(max > 0);
+        Assert.Equal(max.ToString(), Hud("Map/Number1").GetComponent<PackedSprite>().GetCurAnim().name);
+
+        var zoom = Hud("Map/ZoomCamera");
+        Press("MapMode");
+        Assert.True(zoom.camera.enabled);
+        float x = zoom.localPosition.x;
+        Hold("Horizontal", 1f, 10);
+        Assert.True(zoom.localPosition.x > x);
+        Press("Map");
+        Assert.False(Shown("Map/Border"));
+        Assert.Equal(Input.Layer.Game, Input.Manager.CurrentLayer);
+    }
+
+    [Fact]
+    public void ThePlayersMarkerFlashesWhileTheMapIsOpen()
+    {
+        PlayAt(0, 0, 4, 6);
+        Press("Map");
+        var ittle = Hud("Map/Map Quad").GetComponentsInChildren<PackedSprite>().Single(m => m.GetCurAnim().name == "Ittle");
+        var alphas = new HashSet<float>();
+        for (int i = 0; i < 20; i++)
+        {
+            Run(1);
+            alphas.Add(ittle.renderer.material.color.a);
+        }
+        Assert.True(alphas.Count > 5);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void TippsiesTipOpensPausedWithTheAdviceForTheProgressAndClosesAgain()
+    {
+        PlayAt(0, 0, 4, 6);
+        Press("Tippsie");
+        Assert.Equal(Input.Layer.Tippsie, Input.Manager.CurrentLayer);
+        var text = Services.WorldCamera.InfoScreen.TippsiesTips.transform.Find("Text").GetComponent<TextMesh>().text;
+        Assert.Equal("Let's look around! The path goes on to the right.", text);
+        Press("Pause");
+        Assert.False(PauseMenuController.IsShowing && Shown("PauseMenu/Start/Resume"));
+        Press("Tippsie");
+        Assert.False(Services.WorldCamera.InfoScreen.TippsiesTips.Visible);
+        Assert.Equal(Input.Layer.Game, Input.Manager.CurrentLayer);
+    }
+
+    [Theory]
+    [InlineData("MAINPATH", false, "TippsieAfterTutorial")]
+    [InlineData("CAVE", false, "TippsieCave")]
+    [InlineData("FIRE", false, "TippsieInFireTemple")]
+    [InlineData("FIRE", true, "TippsieInFireTempleAfterItem")]
+    public void TheTipFollowsTheZoneAndTheProgress(string zone, bool fireSword, string tip)
+    {
+        PlayAt(0, 0, 4, 6, p =>
+        {
+            p.EnteredTutorial = p.CompletedTutorial = new Profile.Progress(true);
+            if (fireSword)
+                p.FireSwordUnlocked = new Profile.Progress(true);
+        });
+        ProgressionTracker.ForceSetCurrentZone(zone);
+        var tips = Services.WorldCamera.InfoScreen.TippsiesTips;
+        var chosen = (string)typeof(TippsiesTips).GetMethod("GetTip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tips, null);
+        Assert.Equal(tip, chosen);
+    }
+
+    [Fact]
+    public void APaperPieceFromAChestPopsUpThenFliesToTheHealthPaper()
+    {
+        PlayAt(1, 0, 29, 6);
+        Hold("Vertical", 1f, 30);
+        Press("Attack");
+        var text = Services.WorldCamera.InfoScreen.transform.Find("Text");
+        Assert.True(RunUntil(() => Shown(text), 300));
+        Assert.Equal("Four paper pieces make a heart.", text.GetComponent<TextMesh>().text);
+        Press("Pause");
+        Assert.False(Shown("PauseMenu/Start/Resume"));
+        Press("Attack");
+        Assert.False(Shown(text));
+        Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.PaperPieces == 1, 300));
+        Assert.Equal(1, Services.HUD.Paper);
+    }
 }
