@@ -230,7 +230,8 @@ public class HudTests : IDisposable
         Press("MenuAccept");
         Run(30);
         Press("MenuAccept");
-        Assert.True(RunUntil(() => Enemy.CurrentBoss != null && Services.Player != null && Input.Manager.CurrentLayer == Input.Layer.Game, 1500));
+        Assert.True(RunUntil(() => Enemy.CurrentBoss != null && Services.Player != null && Services.Player.Animator != null
+            && !Services.Player.IgnoreMoveInput && Input.Manager.CurrentLayer == Input.Layer.Game, 1500));
         Services.Player.Character.TakeDamage(20, Vector2.zero, DamageType.Fire);
         Assert.True(RunUntil(() => Services.HUD.BlinkTippsie, 900));
         Assert.True(RunUntil(() => !Shown("TippsieIcon"), 60));
