@@ -338,7 +338,7 @@ public class HudTests : IDisposable
     [Fact]
     public void APaperPieceFromAChestPopsUpThenFliesToTheHealthPaper()
     {
-        PlayAt(1, 0, 29, 6);
+        PlayAt(1, 1, 21, 19);
         Hold("Vertical", 1f, 30);
         Press("Attack");
         var text = Services.WorldCamera.InfoScreen.transform.Find("Text");
