@@ -72,10 +72,10 @@ namespace UnityEngine
                     mb.started = true;
                     if (Lifecycle.Send(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine);
                 }
-            foreach (var mb in Live()) if (mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "FixedUpdate");
-            foreach (var mb in Live()) if (mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "Update");
+            foreach (var mb in Live()) if (mb.started && mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "FixedUpdate");
+            foreach (var mb in Live()) if (mb.started && mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "Update");
             foreach (var r in Routines.ToList()) if (r.lastFrame != FrameCount) r.Resume();
-            foreach (var mb in Live()) if (mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "LateUpdate");
+            foreach (var mb in Live()) if (mb.started && mb.enabledState && !mb.destroyed) Lifecycle.Send(mb, "LateUpdate");
             foreach (var d in Destroys.Where(d => d.at <= Time.time).ToList())
             {
                 Destroys.Remove(d);
