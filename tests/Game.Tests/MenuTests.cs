@@ -265,6 +265,7 @@ public class MenuTests : IDisposable
         Move("Vertical", -1f);
         Press("MenuAccept");
         Assert.Contains("OpenURL http://studio.example/m/more/?android=1&game=id", log);
+        Assert.DoesNotContain(log, l => l.Contains("Exception"));
     }
 
     [Fact]
