@@ -204,6 +204,22 @@ public class PlayerTests : IDisposable
     }
 
     [Fact]
+    public void AnIceShotFreezesAnInflatedPortalBlock()
+    {
+        Save(0, 0, 4, 6, p => { p.PortalWandUnlocked = new Profile.Progress(true); p.IceWandUnlocked = new Profile.Progress(true); });
+        var player = Play();
+        Press("TeleportTarget");
+        Assert.True(RunUntil(() => player.ActiveTeleportTarget != null, 30));
+        var block = player.ActiveTeleportTarget;
+        Run(30);
+        Hold("Horizontal", -1f, 30);
+        Assert.True(RunUntil(() => block.CanTeleport, 60));
+        Hold("Horizontal", 1f, 1);
+        Press("IceWand");
+        Assert.True(RunUntil(() => block.IsFrozen, 60));
+    }
+
+    [Fact]
     public void WalkingIntoABlockForAWhilePushesIt()
     {
         Save(4, 0, 71, 7);
