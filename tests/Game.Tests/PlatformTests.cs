@@ -165,6 +165,7 @@ public class PlatformTests : IDisposable
         for (int i = 0; i < 20 && Input.Manager.CurrentLayer != Input.Layer.Game; i++) { Press("Attack"); Run(30); }
         Assert.NotNull(GameObject.Find("Services/HUD/Map/InstructionsOuya"));
         Assert.Null(GameObject.Find("Services/HUD/Map/InstructionsKeyboard"));
+        Assert.Equal(576, Services.HUDCamera.RenderTexture.height);
         EngineHook.SetKey(KeyCode.Menu, true);
         Run(1);
         EngineHook.SetKey(KeyCode.Menu, false);
@@ -234,7 +235,7 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
-    public void TouchScreenMovesWalkTowardAHeldTouchAndATapFarAwayShootsAPortal()
+    public void TouchScreenMovesWalkTowardAHeldTouchASwipeAttacksAndATapFarAwayShootsAPortal()
     {
         PlayTouch(GlobalProfile.TouchMode.TouchScreen, p => p.PortalWandUnlocked = new Profile.Progress(true));
         var camera = Services.PlayerCamera.camera;
@@ -242,6 +243,12 @@ public class PlatformTests : IDisposable
         float x = Feet.x;
         Touch(right.x, right.y, 40);
         Assert.True(Feet.x > x + 1f);
+        // A quick straight swipe, over two frames, swings the stick.
+        Vector3 swipe = camera.WorldToScreenPoint(new Vector3(Feet.x - 3f, -Feet.y + 2f, 0f));
+        for (int i = 0; i < 3; i++) { EngineHook.SetMouse(swipe + new Vector3(150f * i, 0f, 0f), true); Run(1); }
+        Assert.True(RunUntil(() => Services.Player.CurrentWeapon.InUse, 5));
+        EngineHook.SetMouse(swipe, false);
+        Run(30);
         Vector3 far = camera.WorldToScreenPoint(new Vector3(Feet.x - 5f, -Feet.y, 0f));
         Touch(far.x, far.y);
         Assert.True(RunUntil(() => GameObject.Find("TeleportBullet(Clone)") != null, 30));
@@ -308,5 +315,25 @@ public class PlatformTests : IDisposable
         typeof(TextTester).GetField("_updateLang", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tester, true);
         Run(1);
         Assert.Equal("de", loader.CurrentLanguage);
+    }
+
+    [Fact]
+    public void TheLayoutHelpersAnchorToTheScreenAndKeepTheAuthoredAspect()
+    {
+        EngineHook.SetScreen(1024, 768);
+        var cam = new GameObject("Cam").AddComponent<Camera>();
+        cam.gameObject.AddComponent<InfoCam>();
+        var scaler = cam.gameObject.AddComponent<CameraScaler>();
+        typeof(CameraScaler).GetField("_originalAspect", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scaler, new Vector2(16f, 9f));
+        var anchor = new GameObject("Anchored").AddComponent<GuiAnchor>();
+        typeof(GuiAnchor).GetField("_anchor", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(anchor, GuiAnchor.Anchor.Right);
+        typeof(GuiAnchor).GetField("_cam", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(anchor, cam);
+        Run(1);
+        float corner = cam.ViewportToWorldPoint(new Vector3(1f, 0f, 0f)).x;
+        EngineHook.SetScreen(1280, 720);
+        Assert.Equal(3.75f, cam.orthographicSize);
+        // 16:9 content on a 4:3 screen keeps three quarters of the height.
+        Assert.Equal(0.75f, cam.rect.height, 3);
+        Assert.Equal(corner, anchor.transform.position.x, 3);
     }
 }
