@@ -231,6 +231,19 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void TheDeerJennysBeamsShowOnceTheFightBeginsAndHurtThePlayerTheySweepOver()
+    {
+        SaveSlot("PORTAL", 0, 0, 0, new Point(8, 11));
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Services.Player != null));
+        Assert.DoesNotContain(All<Transform>(), t => t.name == "rotateObject");
+        for (int i = 0; i < 30; i++) { Press("Attack"); Run(28); }
+        Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 1200));
+        int health = Services.Player.Health;
+        Assert.True(RunUntil(() => Services.Player.Health < health, 1200));
+    }
+
+    [Fact]
     public void LeavingForTheOverworldWithTwoHeartsOrLessPlaysCutscene17()
     {
         SaveSlot("MAINPATH", 0, 5, 1, new Point(93, 23), p => p.CurrentHealth = 2);
