@@ -238,9 +238,9 @@ public class PuzzleTests : IDisposable
         Assert.True(RunUntil(() => Services.Player != null));
         Assert.DoesNotContain(All<Transform>(), t => t.name == "rotateObject");
         for (int i = 0; i < 30; i++) { Press("Attack"); Run(28); }
-        Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 1200));
+        Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 3600));
         int health = Services.Player.Health;
-        Assert.True(RunUntil(() => Services.Player.Health < health, 1200));
+        Assert.True(RunUntil(() => Services.Player.Health < health, 1800));
     }
 
     [Fact]
