@@ -137,6 +137,21 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void AnIceShotFreezesAPushBlockAndTheFireSwordMeltsIt()
+    {
+        Save(4, 0, 76, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
+        Play();
+        var block = All<PushBlock>().OrderBy(b => b.transform.position.x).First();
+        Hold("Horizontal", -1f, 10);
+        Press("IceWand");
+        Assert.True(RunUntil(() => Shows(block) == "IceBlock", 60));
+        WalkTo(75f, 7.5f);
+        Hold("Horizontal", -1f, 30);
+        Press("Attack");
+        Assert.True(RunUntil(() => Shows(block) == "MeltIceBlock", 60));
+    }
+
+    [Fact]
     public void StatuesTreesAndBlockingAnimatedTilesStopThePlayerAndOtherTilesDoNot()
     {
         Save(0, 0, 2, 11);
