@@ -393,9 +393,10 @@ namespace Core {
         public static readonly Projectile TeleportWandBullet = new Projectile { Speed = 8f, LiveTime = 2f };
         public static readonly Projectile MagicOrbBullet = new Projectile { Speed = 4f };
         public static readonly Projectile FishbunjinDumbbell = new Projectile { Speed = 8f, LiveTime = 2f, Damage = 2 };
-        public static readonly Projectile DeerJennyMagicBall = new Projectile { Speed = 4f };
+        // The bosses' magic balls last long enough to cross a room and come back from a mirror.
+        public static readonly Projectile DeerJennyMagicBall = new Projectile { Speed = 4f, LiveTime = 10f };
         public static readonly Projectile TheLichousFireBall = new Projectile { Speed = 4f };
-        public static readonly Projectile TheLichousMagicBall = new Projectile { Speed = 4f };
+        public static readonly Projectile TheLichousMagicBall = new Projectile { Speed = 4f, LiveTime = 10f };
 
         // Pushables
 
