@@ -181,13 +181,26 @@ public class BossTests : IDisposable
         // A magic ball sent back by an ice mirror hits it for one.
         turnip.Character.TakeDamage(1, Vector2.zero, DamageType.Bump);
         Assert.True(RunUntil(() => SunCharges(turnip) == 3, 60));
-        // Each touch of ice puts out one orb, once the flicker of the last one has passed.
-        for (int orbs = 3; orbs > 0; orbs--)
+        // A shot of the ice wand that hits it puts out one orb.
+        Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
+        Run(60);
+        Services.Player.Character.SetFeetPosition(new Vector2(4.5f, 10.5f));
+        turnip.transform.position = new Vector3(12f, -3f, turnip.transform.position.z);
+        Hold("Horizontal", 1f, 2);
+        Press("IceWand");
+        GameObject shot = null;
+        Assert.True(RunUntil(() => (shot = GameObject.Find("IceBullet(Clone)")) != null, 30));
+        // The boss is brought into the shot's way, a tile and a half ahead of it.
+        var gap = shot.GetComponentInChildren<Core.Collision.RectCollider>().Center + new Vector2(1.5f, 0f) - turnip.transform.Find("hurtBox").GetComponent<Core.Collision.RectCollider>().Center;
+        turnip.transform.position += new Vector3(gap.x, -gap.y, 0f);
+        Assert.True(RunUntil(() => SunCharges(turnip) == 2, 40));
+        // Each later touch of ice puts out one more, once the flicker of the last one has passed.
+        for (int orbs = 2; orbs > 0; orbs--)
         {
             Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
+            Run(60);
             turnip.Freeze();
             Assert.Equal(orbs - 1, SunCharges(turnip));
-            Run(60);
         }
         Assert.Equal(0, SunCharges(turnip));
         Assert.Equal(9, turnip.Character.Health);
