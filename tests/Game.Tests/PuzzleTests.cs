@@ -137,6 +137,21 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void AnIceShotFreezesAPushBlockAndTheFireSwordMeltsIt()
+    {
+        Save(4, 0, 76, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
+        Play();
+        var block = All<PushBlock>().OrderBy(b => b.transform.position.x).First();
+        Hold("Horizontal", -1f, 10);
+        Press("IceWand");
+        Assert.True(RunUntil(() => Shows(block) == "IceBlock", 60));
+        WalkTo(75f, 7.5f);
+        Hold("Horizontal", -1f, 30);
+        Press("Attack");
+        Assert.True(RunUntil(() => Shows(block) == "MeltIceBlock", 60));
+    }
+
+    [Fact]
     public void StatuesTreesAndBlockingAnimatedTilesStopThePlayerAndOtherTilesDoNot()
     {
         Save(0, 0, 2, 11);
@@ -228,6 +243,19 @@ public class PuzzleTests : IDisposable
         Press("Attack");
         float y = camera.position.y;
         Assert.True(RunUntil(() => Mathf.Abs(camera.position.y - y) > 0.05f, 200));
+    }
+
+    [Fact]
+    public void TheDeerJennysBeamsShowOnceTheFightBeginsAndHurtThePlayerTheySweepOver()
+    {
+        SaveSlot("PORTAL", 0, 0, 0, new Point(8, 11));
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Services.Player != null));
+        Assert.DoesNotContain(All<Transform>(), t => t.name == "rotateObject");
+        for (int i = 0; i < 30; i++) { Press("Attack"); Run(28); }
+        Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 3600));
+        int health = Services.Player.Health;
+        Assert.True(RunUntil(() => Services.Player.Health < health, 1800));
     }
 
     [Fact]
