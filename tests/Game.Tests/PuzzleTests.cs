@@ -246,6 +246,20 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void TheCurtainsCloseOverAZoneChangeAndOpenAgain()
+    {
+        Save(2, 1, 42, 14);
+        Play();
+        var curtain = Services.WorldCamera.Curtains.Left;
+        Assert.Equal(0f, curtain.localScale.x);
+        EngineHook.SetAxis("Vertical", 1f);
+        Assert.True(RunUntil(() => curtain.localScale.x > 0f, 120));
+        EngineHook.SetAxis("Vertical", 0f);
+        Assert.True(RunUntil(() => RoomName == "FIRE0 0-0" && !Services.World.TransitionActive, 300));
+        Assert.Equal(0f, curtain.localScale.x);
+    }
+
+    [Fact]
     public void TheDeerJennysBeamsShowOnceTheFightBeginsAndHurtThePlayerTheySweepOver()
     {
         SaveSlot("PORTAL", 0, 0, 0, new Point(8, 11));
