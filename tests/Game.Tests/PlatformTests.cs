@@ -235,7 +235,7 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
-    public void TouchScreenMovesWalkTowardAHeldTouchASwipeAttacksAndATapFarAwayShootsAPortal()
+    public void TouchScreenMovesWalkTowardAHeldTouchASwipeAttacksATapFarAwayShootsAPortalAndATapOnThePlayerPlacesTheBlock()
     {
         PlayTouch(GlobalProfile.TouchMode.TouchScreen, p => p.PortalWandUnlocked = new Profile.Progress(true));
         var camera = Services.PlayerCamera.camera;
@@ -252,6 +252,11 @@ public class PlatformTests : IDisposable
         Vector3 far = camera.WorldToScreenPoint(new Vector3(Feet.x - 5f, -Feet.y, 0f));
         Touch(far.x, far.y);
         Assert.True(RunUntil(() => GameObject.Find("TeleportBullet(Clone)") != null, 30));
+        Run(60);
+        // A tap on the player's own feet places the portal block.
+        Vector3 self = camera.WorldToScreenPoint(Services.Player.transform.position + new Vector3(0.5f, -0.5f, 0f));
+        Touch(self.x, self.y);
+        Assert.True(RunUntil(() => Services.Player.TeleportTarget.InUse, 5));
     }
 
     [Fact]
