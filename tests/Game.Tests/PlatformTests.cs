@@ -213,6 +213,17 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
+    public void TitleMenuTapsOpenALayerAndSetAVolumeByWhereTheyLand()
+    {
+        Boot(Platform.Platforms.Android);
+        Run(30);
+        Touch(640, 446);
+        Run(30);
+        Touch(800, 504);
+        Assert.Equal(0.9f, AudioManager.SoundMultiplier, 3);
+    }
+
+    [Fact]
     public void TheDPadWalksAndThePauseIconOpensThePauseMenu()
     {
         PlayTouch(GlobalProfile.TouchMode.TouchIcons);
