@@ -246,6 +246,28 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void AnAutoSolidMonsterDoorShutsBehindThePlayerUntilTheRoomsEnemiesAreDead()
+    {
+        Save(6, 2, 115, 32, zone: "WESTERN");
+        Play();
+        WalkTo(121f, 32.5f);
+        WaitForRoomChange();
+        Assert.Equal("WESTERN0 7-2", RoomName);
+        var door = All<NewDoor>().Single(d => d.IsAutoSolid);
+        Hold("Horizontal", -1f, 60);
+        Assert.Equal("WESTERN0 7-2", RoomName);
+        Assert.False(Services.World.TransitionActive);
+
+        var enemy = ((Room)Services.World.ActiveRoom).Enemies.Single();
+        enemy.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => door.IsOpen, 300));
+        Run(60);
+        WalkTo(118f, Feet.y);
+        WaitForRoomChange();
+        Assert.Equal("WESTERN0 6-2", RoomName);
+    }
+
+    [Fact]
     public void TheCurtainsCloseOverAZoneChangeAndOpenAgain()
     {
         Save(2, 1, 42, 14);
