@@ -215,11 +215,22 @@ public class BossTests : IDisposable
         var fishbunjin = Fight<Fishbunjin>("MASTER", 0, 0, 0, new Point(8, 10));
         Assert.Equal(15, fishbunjin.Character.Health);
         Assert.True(Playing("MASTERBOSS"));
-        Run(300);
+        // It jumps about its arena, inside the room, and drops no fishbuns yet.
+        for (int i = 0; i < 600; i++)
+        {
+            Services.Player.Character.Health = 8; // the dumbbells don't end the test
+            EngineHook.Step();
+            var at = fishbunjin.Character.Position;
+            if (!fishbunjin.Character.Collider.enabled)
+                continue; // in the air
+            Assert.InRange(at.x, 1f, 16f);
+            Assert.InRange(at.y, 1f, 12f);
+        }
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>(), f => f.SpawnedByBoss && f.IsAlive);
 
         fishbunjin.Character.TakeDamage(5, Vector2.zero, DamageType.Sword);
-        Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>().Any(f => f.SpawnedByBoss), 1800));
+        Assert.True(RunUntil(() => { Services.Player.Character.Health = 8; return UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>().Any(f => f.SpawnedByBoss); }, 1800));
+        Assert.Same(fishbunjin, Enemy.CurrentBoss);
 
         Run(120);
         fishbunjin.Character.TakeDamage(10, Vector2.zero, DamageType.Sword);
