@@ -266,6 +266,8 @@ public class PuzzleTests : IDisposable
         SelectFirstSlot();
         Assert.True(RunUntil(() => Services.Player != null));
         Assert.DoesNotContain(All<Transform>(), t => t.name == "rotateObject");
+        // The boss's shots before its beams don't end the test.
+        Services.Player.Character.Health = 40;
         for (int i = 0; i < 30; i++) { Press("Attack"); Run(28); }
         Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 3600));
         int health = Services.Player.Health;
