@@ -324,6 +324,21 @@ public class PlayerTests : IDisposable
     }
 
     [Fact]
+    public void TheArtifactChestShowsWhenTheCastlesBossFallsAndEndsTheBossTime()
+    {
+        Save(3, 2, 77, 48, zone: "CASTLE", floor: 1);
+        Play();
+        // The boss's death shows its chest and activates it.
+        MechaItan.Chest.Sprite.GameObject.SetActiveRecursively(true);
+        MechaItan.Chest.Activate();
+        Hold("Vertical", 1f, 20);
+        Assert.True(RunUntil(() => { Press("Attack"); return MechaItan.Chest.IsOpened; }, 600));
+        var profile = Services.ProfileManager.ActiveProfile;
+        Assert.True(RunUntil(() => profile.GotArtifact.Value, 120));
+        Assert.True(profile.DefeatedCastleBoss.Value);
+    }
+
+    [Fact]
     public void ToolsLostInTheSaveStayBlockedUntilFound()
     {
         Save(0, 0, 4, 6, p => { p.IceWandUnlocked = new Profile.Progress(true); p.LostIceWand = true; });
