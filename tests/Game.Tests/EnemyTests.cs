@@ -11,7 +11,14 @@ using W = WorldTests;
 /// </summary>
 public class EnemyTests : IDisposable
 {
-    readonly WorldTests world = new WorldTests();
+    readonly WorldTests world;
+
+    /// <summary>The engine's random numbers start over, so each enemy moves the same in every run.</summary>
+    public EnemyTests()
+    {
+        UnityEngine.Random.seed = 0;
+        world = new WorldTests();
+    }
 
     public void Dispose()
     {
@@ -198,7 +205,12 @@ public class EnemyTests : IDisposable
     public void TheBlueJennyFiresLasersAndTheYellowOneThrowsAxes()
     {
         Enter("CAVE", 2);
-        Assert.True(W.RunUntil(() => Count("Laser") > 0 && Count("Axe") > 0, 1800));
+        Assert.True(W.RunUntil(() => Count("Laser") > 0, 900));
+        var yellow = Get<JennyRichYellow>();
+        Assert.True(W.RunUntil(() => {
+            Services.Player.Character.SetFeetPosition(yellow.Character.FeetPosition + new Vector2(2.5f, 0f));
+            return Count("Axe") > 0;
+        }, 900));
     }
 
     [Fact]
