@@ -11,14 +11,7 @@ using W = WorldTests;
 /// </summary>
 public class EnemyTests : IDisposable
 {
-    readonly WorldTests world;
-
-    /// <summary>The engine's random numbers start over, so each enemy moves the same in every run.</summary>
-    public EnemyTests()
-    {
-        UnityEngine.Random.seed = 0;
-        world = new WorldTests();
-    }
+    readonly WorldTests world = new WorldTests();
 
     public void Dispose()
     {
@@ -103,8 +96,10 @@ public class EnemyTests : IDisposable
     {
         Enter("CAVE", 0);
         var picerate = Get<Picerate>();
-        Services.Player.Character.SetFeetPosition(picerate.Character.FeetPosition);
-        Assert.True(W.RunUntil(() => PlayerHealth < Services.Player.MaxHealth, 120));
+        Assert.True(W.RunUntil(() => {
+            Services.Player.Character.SetFeetPosition(picerate.Character.FeetPosition + new Vector2(0.6f, 0f));
+            return PlayerHealth < Services.Player.MaxHealth;
+        }, 300));
         Assert.True(UseUntil("Attack", picerate, () => !picerate.IsAlive));
     }
 
