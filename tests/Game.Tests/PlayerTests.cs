@@ -257,7 +257,7 @@ public class PlayerTests : IDisposable
         var player = Play();
         player.Character.TakeDamage(4, Vector2.zero, DamageType.Fire);
         Assert.True(player.IsDying);
-        Assert.Equal(Input.Layer.Void, RunUntil(() => Input.Manager.CurrentLayer == Input.Layer.Void, 10) ? Input.Layer.Void : Input.Manager.CurrentLayer);
+        Assert.True(RunUntil(() => Input.Manager.CurrentLayer == Input.Layer.Void, 10));
         Assert.True(RunUntil(() => !player.IsDying, 600));
         Assert.Equal(4, player.Health);
         Assert.Equal("MAINPATH0 2-0", RoomName);
