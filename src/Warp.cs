@@ -85,7 +85,7 @@ public class Warp : PrefabListItem, IUpdatable, IRoomObjectTransitions, IDoor
         Services.AudioManager.PlayOneShot(_warpSounds, AudioManager.AudioLayer.World);
         Services.World.ChangeRoom(Me);
 
-        Services.Player.Animator.LookDirection = Direction.None;
+        Services.Player.Animator.LookDirection = Direction.Down;
         Services.Player.Animator.State = PlayerAnimation.Standing;
 
         Transform particle = Services.ParticleSystemManager.CreateParticleSystem("WarpOutParticle");

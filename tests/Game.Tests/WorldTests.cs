@@ -305,6 +305,8 @@ public class WorldTests : IDisposable
         Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput && Input.Manager.CurrentLayer == Input.Layer.Game, 600));
 
         WalkTo(59.5f, 8.5f);
+        // Stepping on it shows the warp-out particle on the pad before the room changes.
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>(), t => t.parent == null && t.name == "Particle(Clone)" && t.position == warp.transform.position + new Vector3(0.5f, -0.5f, 0f));
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 0-1", RoomName);
         // The warp there is open too (the same warp id), and standing on it does not warp back.
