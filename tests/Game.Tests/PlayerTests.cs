@@ -250,6 +250,22 @@ public class PlayerTests : IDisposable
         Assert.Equal(health - 1, player.Health);
     }
 
+    [Theory]
+    [InlineData(DamageType.Fire, "_takeDamageFireballSounds")]
+    [InlineData(DamageType.Sword, "_takeDamageSwordSounds")]
+    [InlineData(DamageType.Spike, "_takeDamageSpikeSounds")]
+    [InlineData(DamageType.Bump, "_takeDamageBumpSounds")]
+    [InlineData(DamageType.Electricity, "_takeDamageElectricitySounds")]
+    public void EachKindOfDamageHasItsSound(DamageType type, string sound)
+    {
+        Save(0, 0, 4, 6);
+        var player = Play();
+        player.Character.TakeDamage(1, Vector2.zero, type);
+        Assert.Equal(3, player.Health);
+        // The sound plays from a copy under the listener, the world camera.
+        Assert.Contains(Services.WorldCamera.transform.Cast<Transform>(), t => t.name == sound);
+    }
+
     [Fact]
     public void AtNoHealthThePlayerDiesAndTheRoomRestartsWithFullHealth()
     {
