@@ -217,9 +217,9 @@ public class Services : MonoBehaviour, IUpdatable {
                 // main path room, chosen by the sign stored when saving.
                 if (ProfileManager.ActiveProfile.CurrentRoom.ZoneID == "ITAN") {
                     if (ProfileManager.ActiveProfile.CurrentRoom.RoomX < 0) {
-                        factory.SpawnPlayer("MAINPATH", 0, 3, 2, new Point(66, 32));
+                        factory.SpawnPlayer("MAINPATH", 0, 3, 2, new Point(79, 51));
                     } else {
-                        factory.SpawnPlayer("MAINPATH", 0, 4, 2, new Point(69, 32));
+                        factory.SpawnPlayer("MAINPATH", 0, 4, 2, new Point(87, 50));
                     }
                     factory = null;
                 }

@@ -129,7 +129,7 @@ namespace World
 							?? throw new ArgumentException(prefab.GetType().Name + " has no property " + property.Name);
 						properties[info] = Value(property.Value, info.PropertyType);
 					}
-				var obj = new StaticRoomObject(type, prefab, data, new Point(data.Index.X * 17 + tile[0], data.Index.Y * 13 + tile[1]), properties);
+				var obj = new StaticRoomObject(type, prefab, data, Core.Utility.Position.ToTilePositionFromRoom(data.Index) + new Point(tile[0], tile[1]), properties);
 				data.StaticObjects.Add(obj);
 				if (type == ObjectType.Player_Spawn && defaultSpawn == null)
 					defaultSpawn = obj;

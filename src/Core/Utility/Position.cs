@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Core.Utility {
     /// <summary>
     /// Conversions between tiles, rooms, world positions and directions. The world is the game's 2D
-    /// space: one unit per tile (Constants.Tile), y growing downward, rooms of 17 x 13 tiles from the
-    /// origin. A tile's world position is its top-left corner, its feet position its centre.
+    /// space: one unit per tile (Constants.Tile), y growing downward, rooms of 17 x 13 tiles, room index
+    /// (0, 0) one room from the origin (the map's grid has a border room all around). A tile's world position is its top-left corner, its feet position its centre.
     /// </summary>
     public static class Position {
         const int RoomWidth = 17;
@@ -25,7 +25,7 @@ namespace Core.Utility {
 
         /// <summary>The top-left tile of a room.</summary>
         public static Point ToTilePositionFromRoom(Point roomIndex) {
-            return new Point(roomIndex.X * RoomWidth, roomIndex.Y * RoomHeight);
+            return new Point((roomIndex.X + 1) * RoomWidth, (roomIndex.Y + 1) * RoomHeight);
         }
 
         public static Vector2 ToWorldPositionFromRoom(Point roomIndex) {
@@ -33,12 +33,12 @@ namespace Core.Utility {
         }
 
         public static Point ToRoomIndex(Point tile) {
-            return new Point(Mathf.FloorToInt((float)tile.X / RoomWidth), Mathf.FloorToInt((float)tile.Y / RoomHeight));
+            return new Point(Mathf.FloorToInt((float)tile.X / RoomWidth) - 1, Mathf.FloorToInt((float)tile.Y / RoomHeight) - 1);
         }
 
         public static Point ToRoomIndex(Vector2 position) {
-            return new Point(Mathf.FloorToInt(position.x / Constants.Tile.Width / RoomWidth),
-                Mathf.FloorToInt(position.y / Constants.Tile.Height / RoomHeight));
+            return new Point(Mathf.FloorToInt(position.x / Constants.Tile.Width / RoomWidth) - 1,
+                Mathf.FloorToInt(position.y / Constants.Tile.Height / RoomHeight) - 1);
         }
 
         /// <summary>The unit step of a direction in world axes (Up is -y); zero for None.</summary>

@@ -71,7 +71,7 @@ namespace World.Factories
 		{
 			var types = new TileType[ScreenWidth, ScreenHeight];
 			string[] lines = null;
-			string name = string.Format("col_room{0}-{1}", screen.X + 1, screen.Y + 1);
+			string name = string.Format("col_room{0}-{1}", screen.X, screen.Y);
 			if (levelDirectory != null) {
 				string file = Path.Combine(levelDirectory, name + ".txt");
 				if (File.Exists(file))

@@ -10,7 +10,8 @@ namespace World.Factories
 		{
 			var data = id.Data;
 			var floor = (Floor)data.Floor;
-			int left = data.Index.X * 17, top = data.Index.Y * 13;
+			Point origin = Core.Utility.Position.ToTilePositionFromRoom(data.Index);
+			int left = origin.X, top = origin.Y;
 			for (int x = left; x < left + data.Width; x++)
 				for (int y = top; y < top + data.Height; y++) {
 					if (Floor.IsWall(floor.GetTileType(new Point(x, y))))
