@@ -130,10 +130,10 @@ public class BossTests : IDisposable
         Assert.True(Playing("FIREBOSS"));
 
         // A bomb that goes off away from the boss misses it; it leaps all the same and drops three fishbuns.
-        BombRound(ruby, new Vector2(3.5f, 10.5f), false);
+        BombRound(ruby, new Vector2(20.5f, 23.5f), false);
         Assert.Equal(3, ruby.Character.Health);
         // The next bomb is carried along with the boss until it explodes on it: a pancake comes with two fishbuns.
-        var minions = BombRound(ruby, new Vector2(13.5f, 10.5f), true);
+        var minions = BombRound(ruby, new Vector2(30.5f, 23.5f), true);
         Assert.Equal(2, ruby.Character.Health);
         Assert.Single(minions.OfType<Pancake>());
 
@@ -216,7 +216,7 @@ public class BossTests : IDisposable
     [Fact]
     public void MechaItanFightsInThePhasesOfTheToolsOwnedAndShootsInTheArtifactChestAndTheExitStair()
     {
-        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45), portal: false, ice: false);
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(7, 6), portal: false, ice: false);
         Assert.True(Playing("FINALBOSS"));
         Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
         // The room's artifact chest and exit stair stay hidden until the boss shoots them in.
@@ -265,7 +265,7 @@ public class BossTests : IDisposable
     [Fact]
     public void MechaItansPhaseGoesOnToTheNextToolOwnedAndOutlastsThePlayersDeath()
     {
-        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45));
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(7, 6));
         Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
         itan.Character.TakeDamage(itan.Character.Health, Vector2.zero, DamageType.Explosion);
         Assert.True(RunUntil(() => itan.CurrentPhase == MechaItan.Phases.Portal, 60));

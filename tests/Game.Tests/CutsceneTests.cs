@@ -75,13 +75,13 @@ public class CutsceneTests : IDisposable
     [Fact]
     public void TheFoundToolsTriggerPlaysItsCutsceneAndGivesTheLostToolBack()
     {
-        SaveSlot("MAINPATH", 0, 4, 2, new Point(69, 32), p =>
+        SaveSlot("MAINPATH", 0, 4, 2, new Point(1, 6), p =>
         {
             p.IceWandUnlocked = new Profile.Progress(true);
             p.LostIceWand = true;
         });
         Play();
-        WalkTo(76.5f, Feet.y);
+        WalkTo(93.5f, Feet.y);
         Assert.True(RunUntil(() => Cutscene != null));
 
         Assert.False(Profile.LostIceWand);
@@ -92,7 +92,7 @@ public class CutsceneTests : IDisposable
     [Fact]
     public void ACardChestGivesItsCardWithTheCardScreenAndCutscene()
     {
-        SaveSlot("MAINPATH", 0, 3, 2, new Point(66, 32));
+        SaveSlot("MAINPATH", 0, 3, 2, new Point(15, 6));
         Play();
         Hold("Horizontal", -1f, 10);
         Press("Attack");

@@ -188,7 +188,7 @@ public class HudTests : IDisposable
     [Fact]
     public void TheCoinCounterUnfoldsForGoldThenFoldsAndShowsAgainWhilePaused()
     {
-        PlayAt(3, 0, 59, 6);
+        PlayAt(3, 0, 8, 6);
         Hold("Vertical", 1f, 20);
         Press("Attack");
         Assert.True(RunUntil(() => Shown("CoinPaper(Clone)"), 120));
@@ -257,7 +257,7 @@ public class HudTests : IDisposable
     [Fact]
     public void TheMapUncoversTheExploredRoomsZoomsAndCloses()
     {
-        PlayAt(3, 0, 55, 6, p => p.NumMaps = 1);
+        PlayAt(3, 0, 4, 6, p => p.NumMaps = 1);
         ExploreRow(4);
         Press("Map");
         Assert.True(Shown("Map/Border"));
@@ -338,7 +338,7 @@ public class HudTests : IDisposable
     [Fact]
     public void APaperPieceFromAChestPopsUpThenFliesToTheHealthPaper()
     {
-        PlayAt(1, 1, 21, 19);
+        PlayAt(1, 1, 4, 6);
         Hold("Vertical", 1f, 30);
         Press("Attack");
         var text = Services.WorldCamera.InfoScreen.transform.Find("Text");

@@ -63,7 +63,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void TheStickHitsAnEnemyWithKnockback()
     {
-        Save(2, 0, 38, 6);
+        Save(2, 0, 4, 6);
         Play();
         Run(40);
         var enemy = Enemies[0].Character;
@@ -81,11 +81,11 @@ public class PlayerTests : IDisposable
     [Fact]
     public void AStickHeldToABurningBasinBurnsForAWhile()
     {
-        Save(5, 1, 90, 16);
+        Save(5, 1, 5, 3);
         Play();
         var stick = (Stick)Services.Player.Stick;
         Assert.False(stick.IsBurning);
-        WalkTo(89.5f, 16.5f);
+        WalkTo(106.5f, 29.5f);
         Hold("Horizontal", -1f, 2);
         Press("Attack");
         Assert.True(RunUntil(() => stick.IsBurning, 20));
@@ -111,12 +111,12 @@ public class PlayerTests : IDisposable
     [Fact]
     public void TheFireSwordReplacesTheStickAndPutsOutAFireBasin()
     {
-        Save(5, 1, 90, 16, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Save(5, 1, 5, 3, p => p.FireSwordUnlocked = new Profile.Progress(true));
         var player = Play();
         Assert.Same(player.FireSword, player.CurrentWeapon);
         var basin = All<MonoBehaviour>().OfType<Torch>().Single();
         Assert.True(basin.IsBurning);
-        WalkTo(89.5f, 16.5f);
+        WalkTo(106.5f, 29.5f);
         Hold("Horizontal", -1f, 2);
         Press("Attack");
         Assert.True(RunUntil(() => !basin.IsBurning, 20));
@@ -135,7 +135,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void TheIceWandShotFreezesAnEnemyAndVanishes()
     {
-        Save(2, 0, 38, 6, p => p.IceWandUnlocked = new Profile.Progress(true));
+        Save(2, 0, 4, 6, p => p.IceWandUnlocked = new Profile.Progress(true));
         Play();
         Run(40);
         var enemy = Enemies[0];
@@ -182,7 +182,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void APortalBlockInflatesOnceSteppedOffAndAPortalShotSwapsAnEnemyOntoIt()
     {
-        Save(2, 0, 38, 6, p => p.PortalWandUnlocked = new Profile.Progress(true));
+        Save(2, 0, 4, 6, p => p.PortalWandUnlocked = new Profile.Progress(true));
         var player = Play();
         Press("TeleportTarget");
         Assert.True(RunUntil(() => player.ActiveTeleportTarget != null, 30));
@@ -199,16 +199,16 @@ public class PlayerTests : IDisposable
         Press("TeleportBullet");
         // The enemy is held in the shot's way until the swap takes it.
         Assert.True(RunUntil(() => { if (block.CanTeleport) enemy.SetFeetPosition(shot); return !block.CanTeleport; }, 60));
-        Assert.Equal(38.5f, enemy.FeetPosition.x, 0);
-        Assert.Equal(6.5f, enemy.FeetPosition.y, 0);
+        Assert.Equal(55.5f, enemy.FeetPosition.x, 0);
+        Assert.Equal(19.5f, enemy.FeetPosition.y, 0);
     }
 
     [Fact]
     public void WalkingIntoABlockForAWhilePushesIt()
     {
-        Save(4, 0, 71, 7);
+        Save(4, 0, 3, 7);
         Play();
-        var block = All<PushBlock>().Single(b => Mathf.Abs(b.transform.position.x - 73f) < 0.5f);
+        var block = All<PushBlock>().Single(b => Mathf.Abs(b.transform.position.x - 90f) < 0.5f);
         float x = block.transform.position.x;
         Hold("Horizontal", 1f, 60);
         Assert.True(RunUntil(() => block.transform.position.x >= x + 1f, 60));
@@ -217,7 +217,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void AnEnemysTouchHurtsAndKnocksThePlayerBackWhoIsThenInvincibleForAWhile()
     {
-        Save(2, 0, 38, 6);
+        Save(2, 0, 4, 6);
         var player = Play();
         Run(40);
         var enemy = Enemies[0].Character;
@@ -237,7 +237,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void AtNoHealthThePlayerDiesAndTheRoomRestartsWithFullHealth()
     {
-        Save(2, 0, 38, 6);
+        Save(2, 0, 4, 6);
         var player = Play();
         player.Character.TakeDamage(4, Vector2.zero, DamageType.Fire);
         Assert.True(player.IsDying);
@@ -264,7 +264,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void AGoldChestPaysItsGoldInCoinsAndSaves()
     {
-        Save(3, 0, 59, 6);
+        Save(3, 0, 8, 6);
         var player = Play();
         Hold("Vertical", 1f, 60);
         Press("Attack");
@@ -277,9 +277,9 @@ public class PlayerTests : IDisposable
     static int Coins { get { return All<GameObject>().Count(g => g.name == "Coin(Clone)"); } }
 
     [Theory]
-    [InlineData(4, 0, 80, 10, ChestPrize.Fire)]
-    [InlineData(1, 1, 21, 18, ChestPrize.HeartPiece)]
-    [InlineData(3, 2, 64, 34, ChestPrize.Worm)]
+    [InlineData(4, 0, 12, 10, ChestPrize.Fire)]
+    [InlineData(1, 1, 4, 5, ChestPrize.HeartPiece)]
+    [InlineData(3, 2, 13, 8, ChestPrize.Worm)]
     public void AnItemChestGivesItsPrize(int roomX, int roomY, int x, int y, ChestPrize prize)
     {
         // The player stands two tiles under the chest.
@@ -328,7 +328,7 @@ public class PlayerTests : IDisposable
         var player = Play();
         var bubble = player.GetComponentInChildren<SpeechBubble>();
         Assert.False(bubble.IsActivated);
-        WalkTo(9.5f, 10.5f);
+        WalkTo(26.5f, 23.5f);
         Hold("Horizontal", 1f, 1);
         Assert.True(RunUntil(() => bubble.IsActivated, 10));
         Hold("Horizontal", -1f, 20);

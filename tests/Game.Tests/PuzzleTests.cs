@@ -36,20 +36,20 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void AGroupOpensOnlyWhenAllItsTriggersAreOnAndAPadReleasesWhenLeft()
     {
-        Save(5, 1, 94, 16);
+        Save(5, 1, 9, 3);
         Play();
         var executor = new Executor();
         EventManager.Add("open_shortcut", executor);
         var pad = All<PressurePad>().Single(p => p.Trigger.Group.GroupID == 2);
         var crystal = All<Crystal>().Single();
 
-        WalkTo(96.2f, 16.5f);
+        WalkTo(113.2f, 29.5f);
         Assert.True(pad.Trigger.IsActivated);
-        WalkTo(94.5f, 16.5f);
+        WalkTo(111.5f, 29.5f);
         Assert.False(pad.Trigger.IsActivated);
 
         // The crystal alone does not open the group, and sleeps again after its active time.
-        WalkTo(97.6f, 16.5f);
+        WalkTo(114.6f, 29.5f);
         Face("Horizontal", 1f);
         Press("Attack");
         Assert.True(RunUntil(() => crystal.Trigger.IsActivated, 30));
@@ -60,7 +60,7 @@ public class PuzzleTests : IDisposable
         // Crystal and pad on together: the group opens and its event runs once.
         Press("Attack");
         Assert.True(RunUntil(() => crystal.Trigger.IsActivated, 30));
-        WalkTo(96.2f, 16.5f);
+        WalkTo(113.2f, 29.5f);
         Assert.True(RunUntil(() => executor.Runs == 1, 30));
         Assert.Equal("Locked", Shows(crystal));
         Assert.Equal("PadLocked", Shows(pad));
@@ -69,38 +69,38 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void PuttingOutTheBasinOpensTheGateOfItsGroupWithASparkleTrail()
     {
-        Save(5, 1, 93, 21, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Save(5, 1, 8, 8, p => p.FireSwordUnlocked = new Profile.Progress(true));
         Play();
         var gate = All<Gate>().Single();
         Hold("Vertical", -1f, 30);
-        Assert.True(Feet.y < 22f);
+        Assert.True(Feet.y < 35f);
 
-        WalkTo(90.5f, 21.5f);
-        WalkTo(89.5f, 16.5f);
+        WalkTo(107.5f, 34.5f);
+        WalkTo(106.5f, 29.5f);
         Face("Horizontal", -1f);
         Press("Attack");
         Assert.True(RunUntil(() => gate.IsOpen, 20));
         Assert.NotEmpty(All<Sparkle>());
-        WalkTo(92f, 21.5f);
-        WalkTo(93.5f, 21.5f);
-        WalkTo(93.5f, 23.5f);
-        Assert.True(Feet.y > 23f, Feet.ToString());
+        WalkTo(109f, 34.5f);
+        WalkTo(110.5f, 34.5f);
+        WalkTo(110.5f, 36.5f);
+        Assert.True(Feet.y > 36f, Feet.ToString());
     }
 
     [Fact]
     public void TheWesternMainGateOpensOnceTheFireSwordIsBought()
     {
-        Save(5, 1, 93, 16, p => p.FireSwordBought = new Profile.Progress(true));
+        Save(5, 1, 8, 3, p => p.FireSwordBought = new Profile.Progress(true));
         Play();
         Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.WesternGateOpen.Value, 90));
-        WalkTo(93.5f, 20.5f);
-        Assert.True(Feet.y > 20f);
+        WalkTo(110.5f, 33.5f);
+        Assert.True(Feet.y > 33f);
     }
 
     [Fact]
     public void ABombOpensABombableDoorOnlyInRangeAndBlowsUpTheBombBlockButNotTheBlock()
     {
-        Save(4, 0, 77, 3, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Save(4, 0, 9, 3, p => p.FireSwordUnlocked = new Profile.Progress(true));
         Play();
         var door = All<NewDoor>().Single(d => d.DoorType == World.DoorType.Bombable);
         var bombs = All<Bomb>().OrderBy(b => b.transform.position.x).ToArray();
@@ -111,11 +111,11 @@ public class PuzzleTests : IDisposable
         Run(30);
         Assert.False(door.IsOpen);
         // The bomb block has gone, the plain block beside it stays.
-        WalkTo(76.5f, 3.5f);
-        WalkTo(72f, 3.5f);
-        Assert.InRange(Feet.x, 74f, 74.6f);
+        WalkTo(93.5f, 16.5f);
+        WalkTo(89f, 16.5f);
+        Assert.InRange(Feet.x, 91f, 91.6f);
 
-        bombs[1].Teleport(new Point(93, 11));
+        bombs[1].Teleport(new Point(110, 24));
         bombs[1].Light();
         Assert.True(RunUntil(() => door.IsOpen, 180));
     }
@@ -123,17 +123,17 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void PushedBlocksStopAtWallsAndTheIceBlockSlidesOn()
     {
-        Save(4, 0, 73, 5);
+        Save(4, 0, 5, 5);
         Play();
         var blocks = All<PushBlock>().OrderBy(b => b.transform.position.x).ToArray();
         Hold("Vertical", -1f, 400);
-        Assert.Equal(new Vector2(73, -11), (Vector2)blocks[0].transform.position);
+        Assert.Equal(new Vector2(90, -24), (Vector2)blocks[0].transform.position);
 
-        WalkTo(86.5f, 10.5f);
-        WalkTo(86.5f, 7.5f);
+        WalkTo(103.5f, 23.5f);
+        WalkTo(103.5f, 20.5f);
         Hold("Horizontal", 1f, 40);
         Run(120);
-        Assert.Equal(new Vector2(100, -7), (Vector2)blocks[1].transform.position);
+        Assert.Equal(new Vector2(117, -20), (Vector2)blocks[1].transform.position);
     }
 
     [Fact]
@@ -142,30 +142,30 @@ public class PuzzleTests : IDisposable
         Save(0, 0, 2, 11);
         Play();
         Hold("Vertical", 1f, 60);
-        Assert.True(Feet.y > 10f);
-        WalkTo(4.5f, 10.5f);
-        WalkTo(9f, 10.5f);
-        Assert.True(Feet.x > 8.5f, Feet.ToString());
-        WalkTo(5f, 10.5f);
-        WalkTo(5f, 8.9f);
-        WalkTo(10f, 8.9f);
-        Assert.True(Feet.x < 8f);
-        WalkTo(7.5f, 7.5f);
-        WalkTo(13.5f, 7.5f);
+        Assert.True(Feet.y > 23f);
+        WalkTo(21.5f, 23.5f);
+        WalkTo(26f, 23.5f);
+        Assert.True(Feet.x > 25.5f, Feet.ToString());
+        WalkTo(22f, 23.5f);
+        WalkTo(22f, 21.9f);
+        WalkTo(27f, 21.9f);
+        Assert.True(Feet.x < 25f);
+        WalkTo(24.5f, 20.5f);
+        WalkTo(30.5f, 20.5f);
         Hold("Vertical", 1f, 90);
-        Assert.InRange(Feet.y, 3.2f, 3.8f);
+        Assert.InRange(Feet.y, 16.2f, 16.8f);
         Assert.Contains(All<World.Settings.AnimatedTile>(), t => t.GetComponentInChildren<SpriteBase>().IsAnimating());
     }
 
     [Fact]
     public void AMirrorTurnsAnIceShot()
     {
-        Save(5, 1, 92, 22, p => p.IceWandUnlocked = new Profile.Progress(true));
+        Save(5, 1, 7, 9, p => p.IceWandUnlocked = new Profile.Progress(true));
         Play();
         Face("Horizontal", -1f);
         Press("IceWand");
         Assert.True(RunUntil(() => All<IceMirror>().Any(), 120));
-        Assert.Equal(new Vector2(88, -25), (Vector2)All<IceMirror>().Single().transform.position);
+        Assert.Equal(new Vector2(105, -38), (Vector2)All<IceMirror>().Single().transform.position);
     }
 
     [Fact]
@@ -185,7 +185,7 @@ public class PuzzleTests : IDisposable
         Play();
         Func<SpeechBubble> shown = () => All<SpeechBubble>().FirstOrDefault(b => b.gameObject.active && b.GetComponentInChildren<TextMesh>().text == "Walk right to go on.");
         Assert.Null(shown());
-        WalkTo(3.5f, 3f);
+        WalkTo(20.5f, 16f);
         Run(5);
         Assert.NotNull(shown());
         Face("Vertical", -1f);
@@ -196,7 +196,7 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void TrackPiecesShowTheShapeOfTheirVersion()
     {
-        Save(5, 1, 93, 16);
+        Save(5, 1, 8, 3);
         Play();
         Assert.Equal(new[] { "Horizontal", "RightTurn" }, All<Track>().OrderBy(t => t.transform.position.x).Select(t => Shows(t)));
     }
@@ -208,22 +208,22 @@ public class PuzzleTests : IDisposable
         Play();
         var particles = All<WorldParticle>().Single().GetComponentsInChildren<UnityEngine.ParticleSystem>();
         Assert.NotEmpty(particles);
-        Assert.All(particles, p => Assert.Contains(p.transform.position.x, new[] { 10.5f, 11.5f }));
+        Assert.All(particles, p => Assert.Contains(p.transform.position.x, new[] { 27.5f, 28.5f }));
     }
 
     [Fact]
     public void TheCameraFollowsThePlayerInsideTheRoomAndShakesAtABlast()
     {
-        Save(4, 0, 76, 5, p => p.FireSwordUnlocked = new Profile.Progress(true));
+        Save(4, 0, 8, 5, p => p.FireSwordUnlocked = new Profile.Progress(true));
         Play();
         var camera = Services.WorldCamera.transform;
-        WalkTo(84f, 5.5f);
-        Assert.Equal(84.5f, camera.position.x, 0);
-        WalkTo(99f, 5.5f);
-        Assert.Equal(102f - Services.WorldCamera.WidthInTiles / 2f, camera.position.x, 1);
+        WalkTo(101f, 18.5f);
+        Assert.Equal(101f, camera.position.x, 0);
+        WalkTo(116f, 18.5f);
+        Assert.Equal(119f - Services.WorldCamera.WidthInTiles / 2f, camera.position.x, 1);
 
-        WalkTo(76.3f, 5.5f);
-        WalkTo(76.3f, 3.5f);
+        WalkTo(93.3f, 18.5f);
+        WalkTo(93.3f, 16.5f);
         Face("Horizontal", -1f);
         Press("Attack");
         float y = camera.position.y;
@@ -233,9 +233,9 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void LeavingForTheOverworldWithTwoHeartsOrLessPlaysCutscene17()
     {
-        SaveSlot("MAINPATH", 0, 5, 1, new Point(93, 23), p => p.CurrentHealth = 2);
+        SaveSlot("MAINPATH", 0, 5, 1, new Point(8, 10), p => p.CurrentHealth = 2);
         Play();
-        WalkTo(93.5f, 26f);
+        WalkTo(110.5f, 39f);
         Assert.True(RunUntil(() => RoomName == "WESTERN0 5-2" && GameObject.Find("Cutscene") != null, 300), RoomName);
     }
 }

@@ -34,9 +34,9 @@ public class ShopTests : IDisposable
     /// <summary>Plays slot 1 from beside the shop door, walks in and sits through the shop's intro cutscene.</summary>
     static void EnterShop(int gold, Action<Profile> edit = null)
     {
-        SaveSlot("MAINPATH", 0, 3, 2, new Point(66, 32), p => { p.Gold = gold; if (edit != null) edit(p); });
+        SaveSlot("MAINPATH", 0, 3, 2, new Point(15, 6), p => { p.Gold = gold; if (edit != null) edit(p); });
         Play();
-        WalkTo(68f, Feet.y);
+        WalkTo(85f, Feet.y);
         Assert.True(RunUntil(() => Shop.IsInItan));
         Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null));
         for (int i = 0; i < 10 && GameObject.Find("Cutscene") != null; i++)
@@ -129,7 +129,7 @@ public class ShopTests : IDisposable
         Assert.True(RunUntil(() => !Shop.IsInItan && !Services.World.TransitionActive));
 
         Assert.Equal("MAINPATH0 4-2", RoomName);
-        Assert.InRange(Feet.x, 69f, 70f);
+        Assert.InRange(Feet.x, 86f, 87f);
     }
 
     [Fact]

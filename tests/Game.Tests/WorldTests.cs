@@ -74,12 +74,12 @@ public class WorldTests : IDisposable
         Press("MenuAccept");
     }
 
-    /// <summary>Saves slot 1 in the given room, with the opening cutscene seen, through the game's own save code.</summary>
+    /// <summary>Saves slot 1 at a tile of the given room (counted from its top-left tile), with the opening cutscene seen, through the game's own save code.</summary>
     internal static void SaveSlot(string zone, int floor, int roomX, int roomY, Point tile, Action<Profile> edit = null)
     {
         var manager = GameObject.Find("Profile Manager").GetComponent<ProfileManager>();
         var profile = new Profile(1, manager.GlobalProfile);
-        profile.CurrentRoom = new RoomVariable<Point>(zone, floor, roomX, roomY, tile);
+        profile.CurrentRoom = new RoomVariable<Point>(zone, floor, roomX, roomY, Core.Utility.Position.ToTilePositionFromRoom(new Point(roomX, roomY)) + tile);
         profile.SetCutsceneWatched(0, true);
         if (edit != null)
             edit(profile);
@@ -131,7 +131,7 @@ public class WorldTests : IDisposable
         Assert.True(RunUntil(() => Application.loadedLevelName == "World"));
         Assert.True(RunUntil(() => Services.Player != null));
         Assert.Equal("MAINPATH0 0-0", RoomName);
-        Assert.Equal(new Vector3(4, -6, 0), new Vector3(Services.Player.transform.position.x, Services.Player.transform.position.y, 0));
+        Assert.Equal(new Vector3(21, -19, 0), new Vector3(Services.Player.transform.position.x, Services.Player.transform.position.y, 0));
 
         // The opening cutscene plays first; its steps go on with Attack.
         Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null));
@@ -150,7 +150,7 @@ public class WorldTests : IDisposable
     [Fact]
     public void TheWorldIsBuiltWithItsManagersAndTickedThroughIttleWorld()
     {
-        SaveSlot("MAINPATH", 0, 1, 0, new Point(20, 6));
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(3, 6));
         Play();
         Assert.NotNull(Services.AudioManager);
         Assert.NotNull(Services.HUD);
@@ -169,53 +169,53 @@ public class WorldTests : IDisposable
     [Fact]
     public void ThePlayerSpawnsWhereTheSaveLeftOff()
     {
-        SaveSlot("MAINPATH", 0, 3, 0, new Point(55, 6));
+        SaveSlot("MAINPATH", 0, 3, 0, new Point(4, 6));
         Play();
         Assert.Equal("MAINPATH0 3-0", RoomName);
-        Assert.Equal(55f, Services.Player.transform.position.x, 1);
-        Assert.Equal(-6f, Services.Player.transform.position.y, 1);
+        Assert.Equal(72f, Services.Player.transform.position.x, 1);
+        Assert.Equal(-19f, Services.Player.transform.position.y, 1);
     }
 
     [Fact]
     public void ARoomIsBuiltFromItsScreensCollisionTextsAndObjects()
     {
-        SaveSlot("MAINPATH", 0, 4, 0, new Point(70, 6));
+        SaveSlot("MAINPATH", 0, 4, 0, new Point(2, 6));
         Play();
         // A room two screens wide: a mesh and a collision text for each screen.
         var room = (Room)Services.World.ActiveRoom;
         Assert.Equal(34, room.Width);
         Assert.NotNull(room.Transform.Find("Mesh5-1"));
         Assert.NotNull(room.Transform.Find("Mesh6-1"));
-        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(68, 0)));
-        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(101, 3)));
-        Assert.Equal(TileType.Floor, Services.World.GetTileTypeAt(new Point(90, 6)));
-        Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(101, 3)));
+        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(85, 13)));
+        Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(118, 16)));
+        Assert.Equal(TileType.Floor, Services.World.GetTileTypeAt(new Point(107, 19)));
+        Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(118, 16)));
         // Shadows under the walls, and the room's objects where the data puts them.
         Assert.NotEmpty(room.GetComponentsInChildren<WallShadow>());
         var block = (World.Settings.Block)UnityEngine.Object.FindObjectsOfType(typeof(World.Settings.Block)).First(b => !(b is BombBlock));
-        Assert.Equal(new Vector2(73, 3), block.WorldPosition);
+        Assert.Equal(new Vector2(90, 16), block.WorldPosition);
     }
 
     [Fact]
     public void RoomChangesScrollOnAFloorAndFadeAcrossZonesTellingEveryWorldObject()
     {
-        SaveSlot("MAINPATH", 0, 1, 1, new Point(30, 19));
+        SaveSlot("MAINPATH", 0, 1, 1, new Point(13, 6));
         Play();
         var calls = new System.Collections.Generic.List<string>();
         Services.World.AddObject(new Recorder(calls));
 
         // A door to a room of the same floor: the pre-transition, then the room scroll.
-        WalkTo(34f, 19.5f);
+        WalkTo(51f, 32.5f);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 2-1", RoomName);
         Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "RoomTransitionBegin", "RoomTransitionEnd" }, calls.Where(c => !c.EndsWith("Tick")).ToArray());
         Assert.Null(GameObject.Find("Room mainpath1 1-1"));
 
         // Stairs to another zone: the pre-transition, then a fade out and in; the game saves at the end of the fade out.
-        WalkTo(33.5f, 19.5f);
+        WalkTo(50.5f, 32.5f);
         WaitForRoomChange();
         calls.Clear();
-        WalkTo(25.5f, 19.5f);
+        WalkTo(42.5f, 32.5f);
         WaitForRoomChange();
         Assert.Equal("CAVE0 0-0", RoomName);
         Assert.Equal(new[] { "PreRoomTransitionBegin", "PreRoomTransitionEnd", "ZoneTransitionBegin", "ZoneTransitionFadeOutEnd", "ZoneTransitionFadeInBegin", "ZoneTransitionEnd" },
@@ -228,15 +228,15 @@ public class WorldTests : IDisposable
     {
         SaveSlot("MAINPATH", 0, 0, 0, new Point(14, 6));
         Play();
-        WalkTo(20f, Feet.y);
+        WalkTo(37f, Feet.y);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 1-0", RoomName);
         // The player lands on the edge of the new room, facing in: that does not scroll back.
-        Assert.True(Feet.x < 18.5f);
+        Assert.True(Feet.x < 35.5f);
         Run(60);
         Assert.False(Services.World.TransitionActive);
 
-        WalkTo(10f, Feet.y);
+        WalkTo(27f, Feet.y);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 0-0", RoomName);
     }
@@ -249,7 +249,7 @@ public class WorldTests : IDisposable
     [Fact]
     public void AnOpenDoorLeadsToItsLinkedDoorAndALockedOneHoldsThePlayerBack()
     {
-        SaveSlot("MAINPATH", 0, 1, 0, new Point(25, 9));
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(8, 9));
         Play();
         // The south door waits for the room's pressure pad: the player walks into it and stays.
         var locked = Find<NewDoor>(d => d.Direction == Direction.South);
@@ -257,12 +257,12 @@ public class WorldTests : IDisposable
         Hold("Vertical", -1f, 90);
         Assert.False(Services.World.TransitionActive);
         Assert.Equal("MAINPATH0 1-0", RoomName);
-        Assert.True(Feet.y < 12f);
+        Assert.True(Feet.y < 25f);
 
         // The east door is open: walking through it puts the player in front of the door it links to.
         var open = Find<NewDoor>(d => d.Direction == Direction.East);
-        WalkTo(30.5f, 6.5f);
-        WalkTo(34f, 6.5f);
+        WalkTo(47.5f, 19.5f);
+        WalkTo(51f, 19.5f);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 2-0", RoomName);
         var arrival = Find<NewDoor>(d => d.Direction == Direction.West);
@@ -273,9 +273,9 @@ public class WorldTests : IDisposable
     [Fact]
     public void StairsTakeThePlayerToTheOtherFloorAndBackOnceSteppedOffAndOnAgain()
     {
-        SaveSlot("MAINPATH", 0, 1, 1, new Point(25, 22));
+        SaveSlot("MAINPATH", 0, 1, 1, new Point(8, 9));
         Play();
-        WalkTo(25.5f, 19.5f);
+        WalkTo(42.5f, 32.5f);
         WaitForRoomChange();
         Assert.Equal("CAVE0 0-0", RoomName);
         Assert.Equal(1, Services.World.ActiveZone.Name == "CAVE" ? 1 : 0);
@@ -283,8 +283,8 @@ public class WorldTests : IDisposable
         // Arriving on the stairs does not take the player straight back.
         Run(60);
         Assert.False(Services.World.TransitionActive);
-        WalkTo(Feet.x, 9.5f);
-        WalkTo(8.5f, 6.5f);
+        WalkTo(Feet.x, 22.5f);
+        WalkTo(25.5f, 19.5f);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 1-1", RoomName);
     }
@@ -292,7 +292,7 @@ public class WorldTests : IDisposable
     [Fact]
     public void AChestOpensTheWarpsOfItsRoomAndAWarpTakesThePlayerToItsLink()
     {
-        SaveSlot("MAINPATH", 0, 3, 0, new Point(59, 6));
+        SaveSlot("MAINPATH", 0, 3, 0, new Point(8, 6));
         Play();
         var warp = Find<Warp>(w => true);
         Assert.False(warp.IsOpen);
@@ -304,7 +304,7 @@ public class WorldTests : IDisposable
         Assert.True(Services.ProfileManager.ActiveProfile.IsWarpActive(warp.WarpID));
         Assert.True(RunUntil(() => !Services.Player.IgnoreMoveInput && Input.Manager.CurrentLayer == Input.Layer.Game, 600));
 
-        WalkTo(59.5f, 8.5f);
+        WalkTo(76.5f, 21.5f);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 0-1", RoomName);
         // The warp there is open too (the same warp id), and standing on it does not warp back.
@@ -316,11 +316,11 @@ public class WorldTests : IDisposable
     [Fact]
     public void APressurePadOpensTheDoorOfItsGroupAndTheSaveKeepsItOpen()
     {
-        SaveSlot("MAINPATH", 0, 1, 0, new Point(21, 7));
+        SaveSlot("MAINPATH", 0, 1, 0, new Point(4, 7));
         Play();
         var door = Find<NewDoor>(d => d.Direction == Direction.South);
         Assert.False(door.IsOpen);
-        WalkTo(21.5f, 9.5f);
+        WalkTo(38.5f, 22.5f);
         Assert.True(RunUntil(() => door.IsOpen, 30));
         Assert.Contains(Services.ProfileManager.ActiveProfile.CreateListOfUnlockedTriggers(),
             t => t.ZoneID == "MAINPATH" && t.RoomX == 1 && t.RoomY == 0 && t.GroupID == door.TriggerGroup.GroupID);
@@ -332,8 +332,8 @@ public class WorldTests : IDisposable
         Play();
         door = Find<NewDoor>(d => d.Direction == Direction.South);
         Assert.True(door.IsOpen);
-        WalkTo(25.5f, 10.5f);
-        WalkTo(25.5f, 13f);
+        WalkTo(42.5f, 23.5f);
+        WalkTo(42.5f, 26f);
         WaitForRoomChange();
         Assert.Equal("MAINPATH0 1-1", RoomName);
     }
@@ -341,7 +341,7 @@ public class WorldTests : IDisposable
     [Fact]
     public void TheMonsterDoorOpensWhenTheRoomsEnemiesAreDead()
     {
-        SaveSlot("MAINPATH", 0, 2, 0, new Point(36, 6));
+        SaveSlot("MAINPATH", 0, 2, 0, new Point(2, 6));
         Play();
         var door = Find<NewDoor>(d => d.DoorType == DoorType.Monster);
         var room = (Room)Services.World.ActiveRoom;
@@ -376,13 +376,13 @@ public class WorldTests : IDisposable
         try
         {
             Assert.True(RunUntil(() => Services.Player != null));
-            Assert.Equal(new Vector2(3, 4), (Vector2)Services.Player.GetComponent<Position2D>().Position);
+            Assert.Equal(new Vector2(20, 17), (Vector2)Services.Player.GetComponent<Position2D>().Position);
             var mesh = Services.World.ActiveRoom.Transform.Find("Mesh1-1");
             Assert.Equal(3, mesh.GetComponent<MeshFilter>().mesh.vertices.Length);
             Assert.Equal(64, mesh.renderer.material.mainTexture.width);
-            Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(7, 5)));
+            Assert.Equal(TileType.Wall, Services.World.GetTileTypeAt(new Point(24, 18)));
             Run(5);
-            Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(6.5f, 4.5f)));
+            Assert.False(Core.Collision.CollisionManager.CanColliderBeHere(Services.Player.Character.Collider, new Vector2(23.5f, 17.5f)));
         }
         finally
         {
