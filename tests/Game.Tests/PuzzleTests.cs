@@ -137,6 +137,21 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void AnIceShotFreezesAPushBlockAndTheFireSwordMeltsIt()
+    {
+        Save(4, 0, 76, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
+        Play();
+        var block = All<PushBlock>().OrderBy(b => b.transform.position.x).First();
+        Hold("Horizontal", -1f, 10);
+        Press("IceWand");
+        Assert.True(RunUntil(() => Shows(block) == "IceBlock", 60));
+        WalkTo(75f, 7.5f);
+        Hold("Horizontal", -1f, 30);
+        Press("Attack");
+        Assert.True(RunUntil(() => Shows(block) == "MeltIceBlock", 60));
+    }
+
+    [Fact]
     public void StatuesTreesAndBlockingAnimatedTilesStopThePlayerAndOtherTilesDoNot()
     {
         Save(0, 0, 2, 11);
@@ -228,6 +243,55 @@ public class PuzzleTests : IDisposable
         Press("Attack");
         float y = camera.position.y;
         Assert.True(RunUntil(() => Mathf.Abs(camera.position.y - y) > 0.05f, 200));
+    }
+
+    [Fact]
+    public void AnAutoSolidMonsterDoorShutsBehindThePlayerUntilTheRoomsEnemiesAreDead()
+    {
+        Save(6, 2, 115, 32, zone: "WESTERN");
+        Play();
+        WalkTo(121f, 32.5f);
+        WaitForRoomChange();
+        Assert.Equal("WESTERN0 7-2", RoomName);
+        var door = All<NewDoor>().Single(d => d.IsAutoSolid);
+        Hold("Horizontal", -1f, 60);
+        Assert.Equal("WESTERN0 7-2", RoomName);
+        Assert.False(Services.World.TransitionActive);
+
+        var enemy = ((Room)Services.World.ActiveRoom).Enemies.Single();
+        enemy.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+        Assert.True(RunUntil(() => door.IsOpen, 300));
+        Run(60);
+        WalkTo(118f, Feet.y);
+        WaitForRoomChange();
+        Assert.Equal("WESTERN0 6-2", RoomName);
+    }
+
+    [Fact]
+    public void TheCurtainsCloseOverAZoneChangeAndOpenAgain()
+    {
+        Save(2, 1, 42, 14);
+        Play();
+        var curtain = Services.WorldCamera.Curtains.Left;
+        Assert.Equal(0f, curtain.localScale.x);
+        EngineHook.SetAxis("Vertical", 1f);
+        Assert.True(RunUntil(() => curtain.localScale.x > 0f, 120));
+        EngineHook.SetAxis("Vertical", 0f);
+        Assert.True(RunUntil(() => RoomName == "FIRE0 0-0" && !Services.World.TransitionActive, 300));
+        Assert.Equal(0f, curtain.localScale.x);
+    }
+
+    [Fact]
+    public void TheDeerJennysBeamsShowOnceTheFightBeginsAndHurtThePlayerTheySweepOver()
+    {
+        SaveSlot("PORTAL", 0, 0, 0, new Point(8, 11));
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Services.Player != null));
+        Assert.DoesNotContain(All<Transform>(), t => t.name == "rotateObject");
+        for (int i = 0; i < 30; i++) { Press("Attack"); Run(28); }
+        Assert.True(RunUntil(() => All<Transform>().Count(t => t.name == "rotateObject") == 2, 3600));
+        int health = Services.Player.Health;
+        Assert.True(RunUntil(() => Services.Player.Health < health, 1800));
     }
 
     [Fact]
