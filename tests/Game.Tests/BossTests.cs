@@ -184,8 +184,8 @@ public class BossTests : IDisposable
         // A shot of the ice wand that hits it puts out one orb.
         Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
         Run(60);
-        Services.Player.Character.SetFeetPosition(new Vector2(4.5f, 10.5f));
-        turnip.transform.position = new Vector3(12f, -3f, turnip.transform.position.z);
+        Services.Player.Character.SetFeetPosition(new Vector2(21.5f, 23.5f));
+        turnip.transform.position = new Vector3(29f, -16f, turnip.transform.position.z);
         Hold("Horizontal", 1f, 2);
         Press("IceWand");
         GameObject shot = null;

@@ -139,13 +139,13 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void AnIceShotFreezesAPushBlockAndTheFireSwordMeltsIt()
     {
-        Save(4, 0, 76, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
+        Save(4, 0, 8, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
         Play();
         var block = All<PushBlock>().OrderBy(b => b.transform.position.x).First();
         Hold("Horizontal", -1f, 10);
         Press("IceWand");
         Assert.True(RunUntil(() => Shows(block) == "IceBlock", 60));
-        WalkTo(75f, 7.5f);
+        WalkTo(92f, 20.5f);
         Hold("Horizontal", -1f, 30);
         Press("Attack");
         Assert.True(RunUntil(() => Shows(block) == "MeltIceBlock", 60));
@@ -248,9 +248,9 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void AnAutoSolidMonsterDoorShutsBehindThePlayerUntilTheRoomsEnemiesAreDead()
     {
-        Save(6, 2, 115, 32, zone: "WESTERN");
+        Save(6, 2, 13, 6, zone: "WESTERN");
         Play();
-        WalkTo(121f, 32.5f);
+        WalkTo(138f, 45.5f);
         WaitForRoomChange();
         Assert.Equal("WESTERN0 7-2", RoomName);
         var door = All<NewDoor>().Single(d => d.IsAutoSolid);
@@ -262,7 +262,7 @@ public class PuzzleTests : IDisposable
         enemy.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
         Assert.True(RunUntil(() => door.IsOpen, 300));
         Run(60);
-        WalkTo(118f, Feet.y);
+        WalkTo(135f, Feet.y);
         WaitForRoomChange();
         Assert.Equal("WESTERN0 6-2", RoomName);
     }
@@ -270,7 +270,7 @@ public class PuzzleTests : IDisposable
     [Fact]
     public void TheCurtainsCloseOverAZoneChangeAndOpenAgain()
     {
-        Save(2, 1, 42, 14);
+        Save(2, 1, 8, 1);
         Play();
         var curtain = Services.WorldCamera.Curtains.Left;
         Assert.Equal(0f, curtain.localScale.x);
