@@ -223,8 +223,8 @@ public class BossTests : IDisposable
             var at = fishbunjin.Character.Position;
             if (!fishbunjin.Character.Collider.enabled)
                 continue; // in the air
-            Assert.InRange(at.x, 1f, 16f);
-            Assert.InRange(at.y, 1f, 12f);
+            Assert.InRange(at.x, 18f, 33f);
+            Assert.InRange(at.y, 14f, 25f);
         }
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>(), f => f.SpawnedByBoss && f.IsAlive);
 
