@@ -21,7 +21,7 @@ public class EnemyTests : IDisposable
     /// <summary>Starts in a room of the given zone's first floor with the given tools, every cutscene but those asked for seen.</summary>
     static Room Enter(string zone, int roomX, bool sword = false, bool ice = false, params int[] unwatched)
     {
-        W.SaveSlot(zone, 0, roomX, 0, new Point(17 * roomX + 8, 6), p => {
+        W.SaveSlot(zone, 0, roomX, 0, new Point(8, 6), p => {
             for (int i = 1; i < 40; i++)
                 p.SetCutsceneWatched(i, !unwatched.Contains(i + 1));
             p.FireSwordUnlocked = new Profile.Progress(sword);
@@ -108,7 +108,7 @@ public class EnemyTests : IDisposable
     {
         Enter("CAVE", 0);
         var pancake = Get<Pancake>();
-        Assert.True(W.RunUntil(() => pancake.Character.Position != pancake.Character.CalculatePosition(new Vector2(13.5f, 9.5f)), 300));
+        Assert.True(W.RunUntil(() => pancake.Character.Position != pancake.Character.CalculatePosition(new Vector2(30.5f, 22.5f)), 300));
         Assert.True(W.RunUntil(() => Mathf.Abs(pancake.Character.Position.x % 1f) < 0.01f && Mathf.Abs(pancake.Character.Position.y % 1f) < 0.01f, 120));
         Services.Player.Character.SetFeetPosition(pancake.Character.FeetPosition);
         Assert.True(W.RunUntil(() => PlayerHealth < Services.Player.MaxHealth, 60));
