@@ -326,7 +326,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void TheArtifactChestShowsWhenTheCastlesBossFallsAndEndsTheBossTime()
     {
-        Save(3, 2, 77, 48, zone: "CASTLE", floor: 1);
+        Save(3, 2, 9, 9, zone: "CASTLE", floor: 1);
         Play();
         // The boss's death shows its chest and activates it.
         MechaItan.Chest.Sprite.GameObject.SetActiveRecursively(true);
