@@ -96,7 +96,7 @@ public static class Host
     }
 
     /// <summary>Prints the active objects with their positions, "hidden" after those whose renderer or camera is off,
-    /// the text of every visible TextMesh, the picture (texture) a visible renderer shows, the animation each sprite shows and each sound that plays; inactive objects are left out.</summary>
+    /// the text of every visible TextMesh, the picture (texture) a visible renderer shows, the animation each sprite shows, the particles each emitter has alive and each sound that plays; inactive objects are left out.</summary>
     static void Dump()
     {
         Console.WriteLine("--- dump at frame " + EngineHook.FrameCount);
@@ -120,6 +120,9 @@ public static class Host
         var sprite = t.GetComponent<SpriteBase>();
         if (sprite != null && sprite.GetCurAnim() != null)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "sprite \"" + sprite.GetCurAnim().name + "\" frame " + sprite.GetCurAnim().GetCurPosition());
+        var emitter = t.GetComponent<ParticleEmitter>();
+        if (emitter != null && emitter.particleCount > 0)
+            Console.WriteLine(new string(' ', depth * 2 + 2) + emitter.particleCount + " particles");
         var audio = t.GetComponent<AudioSource>();
         if (audio != null && audio.isPlaying)
             Console.WriteLine(new string(' ', depth * 2 + 2) + "playing");

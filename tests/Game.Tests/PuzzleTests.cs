@@ -109,6 +109,8 @@ public class PuzzleTests : IDisposable
         Hold("Vertical", -1f, 60);
         Assert.True(RunUntil(() => bombs[0].IsDestroying, 180));
         Run(30);
+        // Its explosion bursts a ring of particles.
+        Assert.True(bombs[0].GetComponentInChildren<ShockwaveEmitter>().GetComponent<ParticleEmitter>().particleCount > 0);
         Assert.False(door.IsOpen);
         // The bomb block has gone, the plain block beside it stays.
         WalkTo(76.5f, 3.5f);
