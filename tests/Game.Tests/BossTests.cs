@@ -130,10 +130,10 @@ public class BossTests : IDisposable
         Assert.True(Playing("FIREBOSS"));
 
         // A bomb that goes off away from the boss misses it; it leaps all the same and drops three fishbuns.
-        BombRound(ruby, new Vector2(3.5f, 10.5f), false);
+        BombRound(ruby, new Vector2(20.5f, 23.5f), false);
         Assert.Equal(3, ruby.Character.Health);
         // The next bomb is carried along with the boss until it explodes on it: a pancake comes with two fishbuns.
-        var minions = BombRound(ruby, new Vector2(13.5f, 10.5f), true);
+        var minions = BombRound(ruby, new Vector2(30.5f, 23.5f), true);
         Assert.Equal(2, ruby.Character.Health);
         Assert.Single(minions.OfType<Pancake>());
 
@@ -184,8 +184,8 @@ public class BossTests : IDisposable
         // A shot of the ice wand that hits it puts out one orb.
         Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
         Run(60);
-        Services.Player.Character.SetFeetPosition(new Vector2(4.5f, 10.5f));
-        turnip.transform.position = new Vector3(12f, -3f, turnip.transform.position.z);
+        Services.Player.Character.SetFeetPosition(new Vector2(21.5f, 23.5f));
+        turnip.transform.position = new Vector3(29f, -16f, turnip.transform.position.z);
         Hold("Horizontal", 1f, 2);
         Press("IceWand");
         GameObject shot = null;
@@ -223,8 +223,8 @@ public class BossTests : IDisposable
             var at = fishbunjin.Character.Position;
             if (!fishbunjin.Character.Collider.enabled)
                 continue; // in the air
-            Assert.InRange(at.x, 1f, 16f);
-            Assert.InRange(at.y, 1f, 12f);
+            Assert.InRange(at.x, 18f, 33f);
+            Assert.InRange(at.y, 14f, 25f);
         }
         Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType(typeof(Fishbun)).Cast<Fishbun>(), f => f.SpawnedByBoss && f.IsAlive);
 
@@ -240,7 +240,7 @@ public class BossTests : IDisposable
     [Fact]
     public void MechaItanFightsInThePhasesOfTheToolsOwnedAndShootsInTheArtifactChestAndTheExitStair()
     {
-        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45), portal: false, ice: false);
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(7, 6), portal: false, ice: false);
         Assert.True(Playing("FINALBOSS"));
         Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
         // The room's artifact chest and exit stair stay hidden until the boss shoots them in.
@@ -289,7 +289,7 @@ public class BossTests : IDisposable
     [Fact]
     public void MechaItansPhaseGoesOnToTheNextToolOwnedAndOutlastsThePlayersDeath()
     {
-        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(75, 45));
+        var itan = Fight<MechaItan>("CASTLE", 1, 3, 2, new Point(7, 6));
         Assert.Equal(MechaItan.Phases.Fire, itan.CurrentPhase);
         itan.Character.TakeDamage(itan.Character.Health, Vector2.zero, DamageType.Explosion);
         Assert.True(RunUntil(() => itan.CurrentPhase == MechaItan.Phases.Portal, 60));
