@@ -65,7 +65,7 @@ public class BossTests : IDisposable
 
     static NewDoor MonsterDoor { get { return UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().Single(d => d.DoorType == DoorType.Monster); } }
 
-    /// <summary>The boss dies: the death camera and animation run, its music gives way to the zone's, restarts are allowed and the room's monster door opens for good.</summary>
+    /// <summary>The boss dies: the death camera and animation run, its music gives way to the zone's and the room's monster door opens for good.</summary>
     static void AssertBeaten(Enemy boss, string zone, string bossTrack)
     {
         Assert.True(RunUntil(() => Services.WorldCamera.IsInCutscene, 120));
@@ -174,7 +174,7 @@ public class BossTests : IDisposable
     }
 
     [Fact]
-    public void TheLichousTurnipBurnsAfterAHitUntilIceHasPutOutItsThreeOrbs()
+    public void TheLichousTurnipBurnsAfterAHitUntilIceHasPutOutItsThreeOrbsAndRagesAtOneHealth()
     {
         var turnip = Fight<TheLichousTurnip>("ICE", 0, 0, 0, new Point(8, 10));
         Assert.True(Playing("ICEBOSS"));
@@ -205,7 +205,15 @@ public class BossTests : IDisposable
         Assert.Equal(0, SunCharges(turnip));
         Assert.Equal(9, turnip.Character.Health);
 
-        turnip.Character.TakeDamage(9, Vector2.zero, DamageType.Bump);
+        // At one health left it burns again and also shoots rings of fire balls as it chases.
+        Run(120);
+        Assert.Null(GameObject.Find("TheLichousFireBall(Clone)"));
+        turnip.Character.TakeDamage(8, Vector2.zero, DamageType.Bump);
+        Assert.True(RunUntil(() => SunCharges(turnip) == 3 && GameObject.Find("TheLichousFireBall(Clone)") != null, 10));
+
+        Services.Player.Character.Health = 8; // its fire doesn't end the test
+        Run(60);
+        turnip.Character.TakeDamage(1, Vector2.zero, DamageType.Bump);
         AssertBeaten(turnip, "ICE", "ICEBOSS");
     }
 
