@@ -113,6 +113,7 @@ namespace UnityEngine
             Application.logCallback = null;
             QuitRequested = false;
             Time.Reset();
+            Random.seed = 0;
         }
 
         internal static void ScheduleDestroy(Object obj, float at) { Destroys.Add((obj, at)); }
