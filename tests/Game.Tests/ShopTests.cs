@@ -155,13 +155,19 @@ public class ShopTests : IDisposable
         Assert.Equal(-1, saved.RoomX);
     }
 
-    [Fact]
-    public void AShopSaveContinuesBesideTheShopDoorItWasEnteredBy()
+    [Theory]
+    [InlineData(-1, "MAINPATH0 3-2")]
+    [InlineData(1, "MAINPATH0 4-2")]
+    public void AShopSaveContinuesBesideTheShopDoorItWasEnteredBy(int roomX, string room)
     {
-        SaveSlot("ITAN", 0, 1, 0, Point.Zero);
+        SaveSlot("ITAN", 0, roomX, 0, Point.Zero);
         Play();
 
-        Assert.Equal("MAINPATH0 4-2", RoomName);
+        Assert.Equal(room, RoomName);
+        // The player stands free: he walks away from where he was put.
+        var at = Feet;
+        Hold("Horizontal", -1f, 20);
+        Assert.True(Feet.x < at.x - 0.5f);
     }
 
     [Fact]
