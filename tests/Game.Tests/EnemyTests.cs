@@ -250,6 +250,20 @@ public class EnemyTests : IDisposable
         Assert.False(cactus.GetComponentsInChildren<PackedSprite>(true).First(s => s.name.StartsWith("Cactus")).gameObject.active);
     }
 
+    [Fact]
+    public void APortalShotMovesAnEnemyOntoThePortalTarget()
+    {
+        W.SaveSlot("CAVE", 0, 0, 0, new Point(8, 6), p => p.PortalWandUnlocked = new Profile.Progress(true));
+        W.Play();
+        W.Run(40);
+        var cactus = Get<Cactus>();
+        W.Press("TeleportTarget");
+        W.Run(30);
+        Vector2 target = W.Feet;
+        Use("TeleportBullet", cactus.Character.FeetPosition, 2.1f);
+        Assert.True(W.RunUntil(() => (cactus.Character.FeetPosition - target).magnitude < 1f, 60));
+    }
+
     [Theory]
     [InlineData(0f, 0)]
     [InlineData(100f, 1)]
