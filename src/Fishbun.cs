@@ -148,9 +148,9 @@ public class Fishbun : Enemy {
 				}
 				int loopCounter = 0;
 				bool blocked = false;
-				// Walls are ignored during this test only; the tag is restored right after, on
-				// every path out of the loop.
-				Character.Collider.CollidesWithTags &= ~CollisionTags.Wall;
+				// The player is ignored during this test only, so standing next to it does not block
+				// the choice; the tag is restored right after, on every path out of the loop.
+				Character.Collider.CollidesWithTags &= ~CollisionTags.PlayerBody;
 				while (!CollisionManager.CanColliderBeHere(Character.Collider, Position + Core.Utility.Position.GetVectorFromDirection(newDirection))) {
 					// Turns through the directions downward, wrapping to 3, and gives up after all
 					// four are blocked so the loop never spins forever.
@@ -162,7 +162,7 @@ public class Fishbun : Enemy {
 						break;
 					}
 				}
-				Character.Collider.CollidesWithTags |= CollisionTags.Wall;
+				Character.Collider.CollidesWithTags |= CollisionTags.PlayerBody;
 				if (blocked) {
 					yield return null;
 					continue;

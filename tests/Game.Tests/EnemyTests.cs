@@ -213,6 +213,9 @@ public class EnemyTests : IDisposable
     {
         Enter("MAINPATH", 2);
         var door = UnityEngine.Object.FindObjectsOfType(typeof(NewDoor)).Cast<NewDoor>().First(d => d.DoorType == World.DoorType.Monster);
+        // The fishbun wanders tile by tile within the room's walls (the room starts at tile 51, 13).
+        Vector2 at = Vector2.zero;
+        Assert.False(W.RunUntil(() => (at = Get<Fishbun>().Position2D.Position).x < 51.5f || at.x > 66.5f || at.y < 13.5f || at.y > 24.5f, 2400), "left at " + at);
         foreach (Enemy enemy in new Enemy[] { Get<Fishbun>(), Get<Turnip>() })
         {
             int health = PlayerHealth;
