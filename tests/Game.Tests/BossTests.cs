@@ -97,6 +97,23 @@ public class BossTests : IDisposable
     }
 
     [Fact]
+    public void ThroughItsDoorThePlayerLandsFreeOfTheShutDoorAndMovesOnceTheIntroIsOver()
+    {
+        SaveSlot("MAINPATH", 0, 2, 1, new Point(8, 3));
+        Play();
+        Hold("Vertical", 1f, 60);
+        Assert.True(RunUntil(() => RoomName == "FIRE0 0-0" && Services.WorldCamera.IsInCutscene));
+        for (int i = 0; i < 40 && (Services.WorldCamera.IsInCutscene || Services.Player.IgnoreMoveInput || Input.Manager.CurrentLayer != Input.Layer.Game); i++)
+        {
+            Press("Attack");
+            Run(28);
+        }
+        var at = Feet;
+        Hold("Horizontal", -1f, 30);
+        Assert.True(Feet.x < at.x - 1f);
+    }
+
+    [Fact]
     public void DeerJennyIsHitByItsOwnMagicBallSentBackAtItAndDies()
     {
         var jenny = Fight<DeerJenny>("PORTAL", 0, 0, 0, new Point(8, 10));

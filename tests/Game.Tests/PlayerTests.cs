@@ -288,7 +288,7 @@ public class PlayerTests : IDisposable
         player.Character.Health = 3;
         // A heart as a dying enemy drops it (the class is the game's own, out of the tests' reach).
         var heart = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("World/Prefabs/Parts/Heart", typeof(GameObject)))).GetComponents<MonoBehaviour>().Single(c => c.GetType().Name == "Heart");
-        heart.GetType().GetMethod("Create").Invoke(heart, new object[] { player.transform.position + new Vector3(0.4f, -0.4f, 0f), 1f });
+        heart.GetType().GetMethod("Create").Invoke(heart, new object[] { player.transform.position + new Vector3(0.4f, -0.2f, 0f), 1f });
         Assert.True(RunUntil(() => player.Health > 3, 120));
         Assert.Equal(7, player.Health);
     }
