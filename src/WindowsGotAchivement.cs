@@ -12,6 +12,5 @@ public class WindowsGotAchivement : IGotAchivement
 
 	public void ReuploadAchivements(List<Achivement> achivements, achivementSystemDone callback)
 	{
-		throw new NotImplementedException();
 	}
 }

@@ -70,7 +70,7 @@ internal class WindowsProFileInterface : IProFileInterface
 			xmlTextWriter.Close();
 		}
 		string path = Path.Combine(this.savePath, globalProfile.File);
-		File.WriteAllText(path, str);
+		this.Write(path, str);
 	}
 
 	private IEnumerator Saving(Profile profile)
@@ -112,8 +112,21 @@ internal class WindowsProFileInterface : IProFileInterface
 			writer.Close();
 		}
 		string path = Path.Combine(this.savePath, profile.File);
-		File.WriteAllText(path, data);
+		this.Write(path, data);
 		yield break;
+	}
+
+	/// <summary>Writes a save file; desktop saves are plain XML.</summary>
+	protected virtual void Write(string path, string data)
+	{
+		File.WriteAllText(path, data);
+	}
+
+	/// <summary>Reads a save file into the document; returns whether the file was encrypted.</summary>
+	protected virtual bool Read(string path, XmlDocument xml)
+	{
+		xml.Load(path);
+		return false;
 	}
 
 	public bool SuccessfulLoad { get; private set; }
@@ -134,10 +147,9 @@ internal class WindowsProFileInterface : IProFileInterface
 				// With no resolver, loading never fetches external entities or DTDs named in the
 				// file.
 				xml.XmlResolver = null;
-				xml.Load(path);
 				// Any parse or profile error is swallowed and reported only through SuccessfulLoad
 				// being false.
-				profile.Load(xml, false);
+				profile.Load(xml, this.Read(path, xml));
 				this.SuccessfulLoad = true;
 			}
 			catch
@@ -161,10 +173,9 @@ internal class WindowsProFileInterface : IProFileInterface
 			{
 				XmlDocument xml = new XmlDocument();
 				xml.XmlResolver = null;
-				xml.Load(path);
 				// A missing or unreadable global file leaves the global profile as it was, with no
 				// error raised.
-				globalProfile.Load(xml, false);
+				globalProfile.Load(xml, this.Read(path, xml));
 			}
 			catch
 			{
@@ -209,10 +220,9 @@ internal class WindowsProFileInterface : IProFileInterface
 				{
 					XmlDocument xml = new XmlDocument();
 					xml.XmlResolver = null;
-					xml.Load(Path.Combine(this.savePath, profile.File));
 					// The preview loads the whole slot into the given profile, so that profile's
 					// state is replaced.
-					profile.Load(xml, false);
+					profile.Load(xml, this.Read(Path.Combine(this.savePath, profile.File), xml));
 					result.Exists = true;
 					result.Fire = profile.FireSwordUnlocked.Value;
 					result.Portal = profile.PortalWandUnlocked.Value;

@@ -140,6 +140,39 @@ public class SaveTests : IDisposable
     }
 
     [Fact]
+    public void SteamSavesAreEncryptedAndKeepTheirRecordsAfterAPlainOne()
+    {
+        Platform.Current = Platform.Platforms.Steam;
+        var manager = StartProfileManager();
+        var global = manager.GlobalProfile;
+        var path = WriteSlot(manager, 2);
+        var profile = Loaded(manager.ProFileInterface, 2, global);
+        global.FastestFireIce = 603.5f;
+        global.JennysKilled = 2;
+        global.UnlockCard(25);
+        global.UnlockAchivement(Achivement.Elementary);
+        Run(manager.ProFileInterface.Save(profile, global));
+        Assert.DoesNotContain("<", File.ReadAllText(path));
+        AssertSlot(Loaded(manager.ProFileInterface, 2, global));
+
+        var loaded = StartProfileManager().GlobalProfile;
+        Assert.Equal(603.5f, loaded.FastestFireIce);
+        Assert.Equal(2, loaded.JennysKilled);
+        Assert.Contains(25, loaded.OwnedCards);
+        Assert.Contains(Achivement.Elementary, loaded.Achivements);
+    }
+
+    [Fact]
+    public void AWindowsGlobalLoadReuploadsWithoutThrowing()
+    {
+        var manager = StartProfileManager();
+        manager.SaveGlobal();
+        var document = new System.Xml.XmlDocument();
+        document.Load(Path.Combine(SaveFolder(manager), manager.GlobalProfile.File));
+        Assert.Null(Record.Exception(() => new GlobalProfile().Load(document)));
+    }
+
+    [Fact]
     public void GlobalProfileOfAnotherVersionIsNotLoaded()
     {
         var manager = StartProfileManager();
