@@ -153,7 +153,8 @@ namespace World
 					var transport = o.TryGetProperty("transport", out var tt) ? Enum.Parse<TransportationObjectType>(tt.GetString())
 						: prefab is IStair ? TransportationObjectType.Stairs
 						: prefab is IEdgeScroll ? TransportationObjectType.EdgeScroll
-						: prefab.Type == ObjectType.Door || prefab.Type == ObjectType.ZoneDoor ? TransportationObjectType.DoorOnly
+						: prefab.Type == ObjectType.Door || prefab.Type == ObjectType.ZoneDoor
+							? (o.TryGetProperty("link", out _) ? TransportationObjectType.DoorOnly : TransportationObjectType.Door)
 						: TransportationObjectType.Portal;
 					obj.Transport = new TransportationObject(data, transport);
 					if (o.TryGetProperty("id", out var id))
