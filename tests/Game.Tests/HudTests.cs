@@ -351,4 +351,33 @@ public class HudTests : IDisposable
         Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.PaperPieces == 1, 300));
         Assert.Equal(1, Services.HUD.Paper);
     }
+
+    /// <summary>The box a HUD sprite or icon covers in the HUD camera's view.</summary>
+    static Rect Box(Bounds b) { return new Rect(b.min.x, b.min.y, b.size.x, b.size.y); }
+
+    static bool Apart(Rect a, Rect b) { return a.xMax < b.xMin || b.xMax < a.xMin || a.yMax < b.yMin || b.yMax < a.yMin; }
+
+    /// <summary>A point of the world camera's view, where the HUD camera sees it.</summary>
+    static Vector2 OnHud(Vector3 world) { return Services.HUDCamera.camera.ViewportToWorldPoint(Services.WorldCamera.Camera.WorldToViewportPoint(world)); }
+
+    [Fact]
+    public void TheHealthPaperAndTheCoinCounterStandInTheViewClearOfTheIconsAndTheFlightsEndOnThem()
+    {
+        PlayAt(1, 1, 4, 6, p => p.PaperPieces = 11);
+        var view = new Rect(-8f / 9f, -0.5f, 16f / 9f, 1f);
+        var icons = new[] { "MapIcon", "TippsieIcon", "PauseIcon", "ToolButtons/Weapon", "ToolButtons/IceWand", "ToolButtons/TeleportWand", "ToolButtons/TeleportTarget" }.Select(i => Box(Hud(i).collider.bounds));
+        Rect paper = Box(Hud("HealthPaper(Clone)").renderer.bounds), counter = Box(Hud("CoinPaper(Clone)").renderer.bounds);
+        foreach (var sprite in new[] { "HealthPaper(Clone)", "CoinPaper(Clone)" }.SelectMany(s => Hud(s).GetComponentsInChildren<Renderer>(true)).Select(r => r.bounds))
+        {
+            Assert.True(view.Contains(sprite.min) && view.Contains(sprite.max));
+            Assert.All(icons, icon => Assert.True(Apart(Box(sprite), icon)));
+        }
+        Assert.True(Apart(paper, counter));
+        Assert.True(counter.Contains(OnHud(Services.HUD.CoinPosition)));
+        Hold("Vertical", 1f, 30);
+        Press("Attack");
+        // The last piece flies to the paper's farthest slot without the pop-up.
+        Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.PaperPieces == 12, 600));
+        Assert.True(paper.Contains(OnHud(Services.WorldCamera.InfoScreen.transform.Find("Item").position)));
+    }
 }
