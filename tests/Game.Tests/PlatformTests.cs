@@ -235,6 +235,29 @@ public class PlatformTests : IDisposable
     }
 
     [Fact]
+    public void AtEveryDPadSizeThePadStaysOnTheScreenAndEachArmWalksItsWay()
+    {
+        PlayTouch(GlobalProfile.TouchMode.TouchIcons);
+        var pad = GameObject.Find("Services/HUD/MoveCross").collider;
+        var hud = Services.HUDCamera.camera;
+        for (int size = 0; size <= 10; size++)
+        {
+            Global.DPadScale = size / 10f;
+            Run(1);
+            Vector3 min = hud.WorldToScreenPoint(pad.bounds.min), max = hud.WorldToScreenPoint(pad.bounds.max);
+            Assert.True(min.x >= 0f && min.y >= 0f && max.x <= 1280f && max.y <= 720f);
+        }
+        // The feet's y grows downward, the screen's upward.
+        foreach (var arm in new[] { -Vector2.right, Vector2.right, Vector2.up, -Vector2.up })
+        {
+            Vector2 feet = Feet;
+            Vector3 at = hud.WorldToScreenPoint(pad.bounds.center + (Vector3)arm * pad.bounds.size.x * 0.4f);
+            Touch(at.x, at.y, 20);
+            Assert.True(Vector2.Dot(Feet - feet, new Vector2(arm.x, -arm.y)) > 0.5f);
+        }
+    }
+
+    [Fact]
     public void TouchMovementInThePauseOptionsSwitchesFromTheDPadToTouchScreenMoves()
     {
         PlayTouch(GlobalProfile.TouchMode.TouchIcons);
