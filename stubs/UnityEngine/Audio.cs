@@ -62,11 +62,11 @@ namespace UnityEngine
         void IAutoPlay.AutoPlay() { if (_playOnAwake && enabled) Play(); }
     }
 
-    /// <summary>A blank sound: only its length, settable for tests and data (0 by default).</summary>
+    /// <summary>A blank sound: only its length, settable for tests and data (a short silence, 0.5 s, by default).</summary>
     public class AudioClip : Object
     {
         public AudioClip() { }
-        public float length { get; set; }
+        public float length { get; set; } = 0.5f;
     }
 
     public class AudioReverbZone : Behaviour { }

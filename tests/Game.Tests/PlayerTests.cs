@@ -46,13 +46,15 @@ public class PlayerTests : IDisposable
         Save(0, 0, 4, 6);
         Play();
         var heard = new System.Collections.Generic.HashSet<string>();
+        var started = new System.Collections.Generic.HashSet<Transform>();
         EngineHook.SetAxis("Horizontal", 1f);
         for (int i = 0; i < 120; i++)
         {
             EngineHook.Step();
-            // Each sound plays from a copy under the listener, the world camera.
+            // Each sound plays from a copy under the listener, the world camera; it is heard with the tile it starts on.
             foreach (Transform t in Services.WorldCamera.transform)
-                heard.Add(t.name + (Services.World.GetTileTypeAt(Services.Player.TilePosition) == World.TileType.Sand ? " on sand" : ""));
+                if (started.Add(t))
+                    heard.Add(t.name + (Services.World.GetTileTypeAt(Services.Player.TilePosition) == World.TileType.Sand ? " on sand" : ""));
         }
         EngineHook.SetAxis("Horizontal", 0f);
         Assert.Contains("_grassStepSounds", heard);
