@@ -26,12 +26,10 @@ public static class Tracks {
 
         public bool IsPlaying { get { return source.isPlaying; } }
 
-        /// <summary>The position in the track in seconds: the time since it started, wrapped at its length.</summary>
+        /// <summary>The position in the track in seconds: the time since it started (a blank clip's short
+        /// length does not wrap it, so a boss that keeps to the music's measures keeps their length).</summary>
         public float CurrentTime {
-            get {
-                float time = Time.realtimeSinceStartup - startTime;
-                return source.clip.length > 0f ? time % source.clip.length : time;
-            }
+            get { return Time.realtimeSinceStartup - startTime; }
         }
 
         public void Play() {

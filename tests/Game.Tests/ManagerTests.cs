@@ -122,8 +122,8 @@ public class ManagerTests
         music.StopAllMusic();
         music.BossSpawn("MASTERBOSS");
         Assert.Equal(new[] { Music("MASTERBOSS") }, Playing());
-        Steps(15);
-        Assert.InRange(music.Tracks["MASTERBOSS"].CurrentTime, 0.2f, 0.3f);
+        Steps(60);
+        Assert.InRange(music.Tracks["MASTERBOSS"].CurrentTime, 0.9f, 1.1f);
 
         music.BossDied("MASTERBOSS");
         Steps(70);
