@@ -12,7 +12,10 @@ namespace Core {
     ///   every coroutine layer but Global and Menu; time scale 0.
     /// - Map: as PauseMenu, but the map's own World coroutine layer runs on.
     /// - Chest: the Player, World, Gameplay and Pause update layers and the Field coroutine layer.
-    /// - PreCutscene, Cutscene: as Chest, and the Gameplay coroutine layer too.
+    /// - PreCutscene: as Chest, the Gameplay coroutine layer, and what objects on the Default layer added: the
+    ///   room's enemies and objects, as the world adds them (not the world, camera or HUD: the engine adds those).
+    /// - Cutscene: as PreCutscene, and the Default coroutine layer, where a routine holds unless the object that
+    ///   started it runs (the cutscene's own; PreCutscene leaves the layer to the routine that starts the cutscene).
     /// The Pause layer holds in every state but Game, so the pause menu can't open over another pause.
     /// </summary>
     public static class Pauser {
@@ -22,6 +25,7 @@ namespace Core {
             UpdateLayer.WorldUnscaled,
         };
         static readonly UpdateLayer[] Play = { UpdateLayer.Player, UpdateLayer.World, UpdateLayer.Gameplay, UpdateLayer.Pause };
+        static readonly UpdateLayer[] Room = { UpdateLayer.Default };
         static readonly CoroutineLayer[] AllCoroutines = {
             CoroutineLayer.Default, CoroutineLayer.Cutscene, CoroutineLayer.Dependent, CoroutineLayer.Field,
             CoroutineLayer.FinalizerWithTimeScale, CoroutineLayer.Gameplay, CoroutineLayer.Top, CoroutineLayer.World,
@@ -34,15 +38,19 @@ namespace Core {
         public static void Tippsie() { Set(0f, Input.Layer.Tippsie, Everything, AllCoroutines); }
         public static void Map() { Set(0f, Input.Layer.Pause, Everything, AllCoroutines.Where(l => l != CoroutineLayer.World).ToArray()); }
         public static void Chest() { Set(1f, Input.Layer.Chest, Play, CoroutineLayer.Field); }
-        public static void PreCutscene() { Set(1f, Input.Layer.None, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
-        public static void Cutscene() { Set(1f, Input.Layer.None, Play, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+        public static void PreCutscene() { Set(1f, Input.Layer.None, Play, Room, CoroutineLayer.Field, CoroutineLayer.Gameplay); }
+        public static void Cutscene() { Set(1f, Input.Layer.None, Play, Room, CoroutineLayer.Field, CoroutineLayer.Gameplay, CoroutineLayer.Default); }
 
         internal static bool IsPaused(CoroutineLayer layer) { return pausedCoroutines.Contains(layer); }
 
         static void Set(float timeScale, Input.Layer input, UpdateLayer[] layers, params CoroutineLayer[] coroutineLayers) {
+            Set(timeScale, input, layers, new UpdateLayer[0], coroutineLayers);
+        }
+
+        static void Set(float timeScale, Input.Layer input, UpdateLayer[] layers, UpdateLayer[] makers, params CoroutineLayer[] coroutineLayers) {
             Time.timeScale = timeScale;
             Input.Manager.CurrentLayer = input;
-            UpdateManager.SetPaused(layers);
+            UpdateManager.SetPaused(layers, makers);
             pausedCoroutines = coroutineLayers;
         }
     }

@@ -16,6 +16,7 @@ namespace Core {
         sealed class Entry {
             public IUpdatable Updatable;
             public UpdateLayer Layer;
+            public UpdateLayer? Maker;
             public bool Initialized;
             public bool Removed;
         }
@@ -44,8 +45,13 @@ namespace Core {
         static readonly List<Timer> timers = new List<Timer>();
         static readonly List<IUpdatable> cleanups = new List<IUpdatable>();
         static UpdateLayer[] paused = new UpdateLayer[0];
+        static UpdateLayer[] pausedMakers = new UpdateLayer[0];
         static IUpdatable coroutines;
         static Driver driver;
+
+        /// <summary>The layer of the object being initialized or ticked, or of the one that started the routine
+        /// running (Coroutines.Manager sets it); null between them, as while the engine calls Awake or Start.</summary>
+        internal static UpdateLayer? Current;
 
         /// <summary>The collision pass, run between Tick and LateTick (set by the collision manager).</summary>
         internal static Action CollisionPass;
@@ -58,14 +64,19 @@ namespace Core {
             }
         }
 
+        /// <summary>Adds on the Default layer, as made by the object that adds it (Current): so the world's rooms make their enemies.</summary>
         public static void Add(IUpdatable updatable) {
-            Add(updatable, UpdateLayer.Default);
+            Add(updatable, UpdateLayer.Default, Current);
         }
 
         public static void Add(IUpdatable updatable, UpdateLayer layer) {
+            Add(updatable, layer, null);
+        }
+
+        static void Add(IUpdatable updatable, UpdateLayer layer, UpdateLayer? maker) {
             Drive();
             if (!entries.Any(e => e.Updatable == updatable && !e.Removed))
-                entries.Add(new Entry { Updatable = updatable, Layer = layer });
+                entries.Add(new Entry { Updatable = updatable, Layer = layer, Maker = maker });
         }
 
         public static void Remove(IUpdatable updatable) {
@@ -80,8 +91,15 @@ namespace Core {
             return paused.Contains(layer);
         }
 
-        internal static void SetPaused(UpdateLayer[] layers) {
+        /// <summary>Holds the layers, and the objects that objects on the maker layers added (the engine adds none).</summary>
+        internal static void SetPaused(UpdateLayer[] layers, UpdateLayer[] makers) {
             paused = layers;
+            pausedMakers = makers;
+        }
+
+        /// <summary>Whether an object on the layer, added by an object on the maker layer (null: by the engine), is held.</summary>
+        internal static bool Holds(UpdateLayer layer, UpdateLayer? maker) {
+            return GetPause(layer) || maker.HasValue && pausedMakers.Contains(maker.Value);
         }
 
         /// <summary>The time one step advances on a layer: none while it is paused, scaled unless it ignores time scale.</summary>
@@ -152,7 +170,9 @@ namespace Core {
                     if (e.Removed)
                         continue;
                     e.Initialized = true;
+                    Current = e.Layer;
                     e.Updatable.Initialize();
+                    Current = null;
                     CleanUp();
                 }
             }
@@ -164,8 +184,10 @@ namespace Core {
             var ticking = entries.Where(e => e.Initialized && !e.Removed && !(e.Updatable is Behaviour && !((Behaviour)e.Updatable).enabled))
                 .OrderBy(e => e.Updatable.UpdateOrder).ToList();
             foreach (var e in ticking)
-                if (!e.Removed && !GetPause(e.Layer)) {
+                if (!e.Removed && !Holds(e.Layer, e.Maker)) {
+                    Current = e.Layer;
                     e.Updatable.Tick();
+                    Current = null;
                     CleanUp();
                 }
             if (coroutines != null && !Destroyed(coroutines))
@@ -175,8 +197,10 @@ namespace Core {
                 CollisionPass();
             CleanUp();
             foreach (var e in ticking)
-                if (!e.Removed && !GetPause(e.Layer)) {
+                if (!e.Removed && !Holds(e.Layer, e.Maker)) {
+                    Current = e.Layer;
                     e.Updatable.LateTick();
+                    Current = null;
                     CleanUp();
                 }
             entries.RemoveAll(e => e.Removed);

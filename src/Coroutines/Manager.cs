@@ -9,7 +9,8 @@ namespace Coroutines {
     /// Runs routines, one step per Tick: a routine runs until it yields null (or anything but an
     /// IEnumerator); a yielded IEnumerator runs nested, at once, and the routine goes on when it is
     /// done. A routine first runs on the Tick after StartCoroutine. It is held while paused through its
-    /// ID or while Core.Pauser holds its layer. Its finalizer runs when it finishes or is stopped.
+    /// ID or while Core.Pauser holds its layer, unless the object that started it (or started the
+    /// routine that did) runs. Its finalizer runs when it finishes or is stopped.
     /// </summary>
     public class Manager : IDisposable {
         private readonly string name;
@@ -68,6 +69,7 @@ namespace Coroutines {
             private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             private Finalizer finalizer;
             private CoroutineLayer layer;
+            private Core.UpdateLayer? owner;
             private bool paused;
             private float scaledSteps;
 
@@ -85,18 +87,20 @@ namespace Coroutines {
                 stack.Push(routine);
                 this.finalizer = finalizer;
                 this.layer = layer;
+                owner = Core.UpdateManager.Current;
                 Active = true;
             }
 
             internal void Tick() {
-                if (!Active || paused || Core.Pauser.IsPaused(layer))
+                if (!Active || paused || Core.Pauser.IsPaused(layer) && (owner == null || Core.UpdateManager.Holds(owner.Value, owner)))
                     return;
-                if (layer != CoroutineLayer.FinalizerWithTimeScale) {
+                Core.UpdateManager.Current = owner;
+                if (layer != CoroutineLayer.FinalizerWithTimeScale)
                     Step();
-                    return;
-                }
-                for (scaledSteps += Time.timeScale; scaledSteps >= 1f && Active; scaledSteps -= 1f)
-                    Step();
+                else
+                    for (scaledSteps += Time.timeScale; scaledSteps >= 1f && Active; scaledSteps -= 1f)
+                        Step();
+                Core.UpdateManager.Current = null;
             }
 
             public bool Step() {

@@ -181,7 +181,8 @@ public class BossTests : IDisposable
         Assert.True(ruby.IsJumping);
         foreach (var minion in minions)
             minion.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
-        Assert.True(RunUntil(() => !ruby.IsJumping, 600));
+        // A minion's heart may start its cutscene, which holds the boss until it is closed.
+        Assert.True(RunUntil(() => { CloseDialogue(); return !ruby.IsJumping; }, 600));
         return minions;
     }
 

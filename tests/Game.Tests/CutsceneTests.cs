@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Core;
 using UnityEngine;
 using Xunit;
@@ -47,6 +48,26 @@ public class CutsceneTests : IDisposable
         Services.CutsceneManager.Trigger(16);
         Run(120);
         Assert.Null(Cutscene);
+    }
+
+    [Fact]
+    public void WhileAnEnemysCutsceneShowsTheRoomsEnemiesHoldAndNoOtherStarts()
+    {
+        // CAVE room 1-0 from its west door: the Flop Flop, the ghost and the Titan each call their own cutscene when near.
+        SaveSlot("CAVE", 0, 1, 0, new Point(1, 6), p => { for (int i = 1; i < 40; i++) p.SetCutsceneWatched(i, i != 8 && i != 13 && i != 32); });
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Cutscene != null, 900));
+        var enemies = ((Room)Services.World.ActiveRoom).Enemies;
+        Func<string> positions = () => string.Join(" ", enemies.Select(e => e.transform.position));
+        string held = positions();
+        for (int i = 0; i < 10; i++)
+        {
+            Run(30);
+            Assert.Equal(held, positions());
+            Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>(), g => g.name == "Cutscene");
+        }
+        SitThrough();
+        Assert.True(RunUntil(() => positions() != held, 300));
     }
 
     [Fact]

@@ -132,7 +132,7 @@ public class CoroutineTests
         manager.StartCoroutine(Waiting(0.5f, UpdateLayer.World));
         manager.StartCoroutine(Waiting(0.5f, UpdateLayer.WorldUnscaled));
         EngineHook.Step();
-        Pauser.Cutscene();
+        Pauser.Chest();
         for (int i = 0; i < 29; i++) EngineHook.Step();
         Assert.Empty(log);
         EngineHook.Step();
