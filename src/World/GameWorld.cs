@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Core;
 using Core.Utility;
 using UnityEngine;
@@ -308,7 +309,8 @@ namespace World
 
 		/// <summary>
 		/// Builds a room from its data. A room on another floor makes that floor active first, since
-		/// the room and its objects take the floor's tileset.
+		/// the room and its objects take the floor's tileset. Gates and auto-solid doors close again
+		/// whenever their room is built, so their groups are re-armed.
 		/// </summary>
 		private IRoom CreateRoom(RoomSetupData data, bool activate = true)
 		{
@@ -318,7 +320,7 @@ namespace World
 				activeZone.ActiveFloorIndex = activeFloor.Index;
 			}
 			foreach (TriggerGroup group in data.TriggerGroups)
-				if (group.HaveLinkedGates)
+				if (group.HaveLinkedGates || data.StaticObjects.Cast<StaticRoomObject>().Any(o => o.Group == group && o.Get<bool>("IsAutoSolid")))
 					group.Reset();
 			var room = (IRoom)Object.Instantiate(settings.GetPrefab(ObjectType.Room));
 			room.Transform.name = string.Format("Room {0} {1}-{2}", activeFloor.Folder, data.Index.X, data.Index.Y);

@@ -248,25 +248,28 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
-    public void AnAutoSolidMonsterDoorShutsBehindThePlayerUntilTheRoomsEnemiesAreDead()
+    public void AnAutoSolidMonsterDoorShutsBehindThePlayerUntilTheRoomsEnemiesAreDeadOnEveryVisit()
     {
         Save(6, 2, 13, 6, zone: "WESTERN");
         Play();
-        WalkTo(138f, 45.5f);
-        WaitForRoomChange();
-        Assert.Equal("WESTERN0 7-2", RoomName);
-        var door = All<NewDoor>().Single(d => d.IsAutoSolid);
-        Hold("Horizontal", -1f, 60);
-        Assert.Equal("WESTERN0 7-2", RoomName);
-        Assert.False(Services.World.TransitionActive);
+        for (int visit = 0; visit < 2; visit++)
+        {
+            WalkTo(138f, 45.5f);
+            WaitForRoomChange();
+            Assert.Equal("WESTERN0 7-2", RoomName);
+            var door = All<NewDoor>().Single(d => d.IsAutoSolid);
+            Hold("Horizontal", -1f, 60);
+            Assert.Equal("WESTERN0 7-2", RoomName);
+            Assert.False(Services.World.TransitionActive);
 
-        var enemy = ((Room)Services.World.ActiveRoom).Enemies.Single();
-        enemy.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
-        Assert.True(RunUntil(() => door.IsOpen, 300));
-        Run(60);
-        WalkTo(135f, Feet.y);
-        WaitForRoomChange();
-        Assert.Equal("WESTERN0 6-2", RoomName);
+            var enemy = ((Room)Services.World.ActiveRoom).Enemies.Single();
+            enemy.Character.TakeDamage(100, Vector2.zero, DamageType.Sword);
+            Assert.True(RunUntil(() => door.IsOpen, 300));
+            Run(60);
+            WalkTo(135f, Feet.y);
+            WaitForRoomChange();
+            Assert.Equal("WESTERN0 6-2", RoomName);
+        }
     }
 
     [Fact]
