@@ -415,7 +415,7 @@ namespace Core {
         };
 
         public static readonly ConstantTypes.Bomb Bomb = new ConstantTypes.Bomb {
-            CollisionTags = Collision.CollisionTags.Pushable | Collision.CollisionTags.Solid,
+            CollisionTags = Collision.CollisionTags.Pushable | Collision.CollisionTags.Block,
             ParticleHorizontalDust = "BombDustHorizontal",
             ParticleVerticalDust = "BombDustVertical",
             FuseTime = 2f,

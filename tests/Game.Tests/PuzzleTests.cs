@@ -139,6 +139,31 @@ public class PuzzleTests : IDisposable
     }
 
     [Fact]
+    public void APortalShotPutsABombOnThePortalBlockWhereAPushMovesItUpToTheWall()
+    {
+        Save(4, 0, 10, 3, p => p.PortalWandUnlocked = new Profile.Progress(true));
+        var player = Play();
+        var bomb = All<Bomb>().OrderBy(b => b.transform.position.x).First();
+        Press("TeleportTarget");
+        Assert.True(RunUntil(() => player.ActiveTeleportTarget != null, 30));
+        var block = player.ActiveTeleportTarget;
+        Run(30);
+        Vector2 pad = block.transform.position;
+        Hold("Vertical", -1f, 20);
+        Assert.True(RunUntil(() => block.CanTeleport, 60));
+        WalkTo(92.5f, Feet.y);
+        Face("Vertical", 1f);
+        Press("TeleportBullet");
+        Assert.True(RunUntil(() => (Vector2)bomb.transform.position == pad, 60));
+
+        // Pushed up from below, it stops at the room's top wall, with the player still below it.
+        WalkTo(95.5f, Feet.y);
+        Hold("Vertical", 1f, 240);
+        Assert.Equal(new Vector2(95, -14), (Vector2)bomb.transform.position);
+        Assert.True(Feet.y > 15f, Feet.ToString());
+    }
+
+    [Fact]
     public void AnIceShotFreezesAPushBlockAndTheFireSwordMeltsIt()
     {
         Save(4, 0, 8, 7, p => { p.IceWandUnlocked = new Profile.Progress(true); p.FireSwordUnlocked = new Profile.Progress(true); });
