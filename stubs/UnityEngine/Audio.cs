@@ -3,14 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>A sound source that plays nothing: isPlaying is true from Play() until clip.length seconds of Time.time have passed
+    /// <summary>A sound source that plays nothing (on awake only where its data sets playOnAwake): isPlaying is true from Play() until clip.length seconds of Time.time have passed
     /// (forever when looping); Stop ends it, Pause keeps the position so that Play resumes.</summary>
     public class AudioSource : Behaviour, IAutoPlay
     {
         AudioClip _clip;
         float _volume = 1f;
         float _pitch = 1f;
-        bool _loop, _mute, _playOnAwake = true;
+        bool _loop, _mute, _playOnAwake;
         [NonSerialized] bool _playing, _resume;
         [NonSerialized] float _startTime, _resumeAt;
 
