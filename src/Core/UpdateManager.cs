@@ -13,10 +13,12 @@ namespace Core {
     /// on first use, from the engine's real time, so they go on while Time.timeScale is 0.
     /// </summary>
     public static class UpdateManager {
-        sealed class Entry {
+        internal sealed class Entry {
             public IUpdatable Updatable;
             public UpdateLayer Layer;
             public UpdateLayer? Maker;
+            /// <summary>Whether the object is held: its layer, or the layer of the object that added it.</summary>
+            public bool Held { get { return GetPause(Layer) || Maker.HasValue && pausedMakers.Contains(Maker.Value); } }
             public bool Initialized;
             public bool Removed;
         }
@@ -49,9 +51,9 @@ namespace Core {
         static IUpdatable coroutines;
         static Driver driver;
 
-        /// <summary>The layer of the object being initialized or ticked, or of the one that started the routine
+        /// <summary>The entry of the object being initialized or ticked, or of the one that started the routine
         /// running (Coroutines.Manager sets it); null between them, as while the engine calls Awake or Start.</summary>
-        internal static UpdateLayer? Current;
+        internal static Entry Current;
 
         /// <summary>The collision pass, run between Tick and LateTick (set by the collision manager).</summary>
         internal static Action CollisionPass;
@@ -66,7 +68,7 @@ namespace Core {
 
         /// <summary>Adds on the Default layer, as made by the object that adds it (Current): so the world's rooms make their enemies.</summary>
         public static void Add(IUpdatable updatable) {
-            Add(updatable, UpdateLayer.Default, Current);
+            Add(updatable, UpdateLayer.Default, Current == null ? (UpdateLayer?)null : Current.Layer);
         }
 
         public static void Add(IUpdatable updatable, UpdateLayer layer) {
@@ -95,11 +97,6 @@ namespace Core {
         internal static void SetPaused(UpdateLayer[] layers, UpdateLayer[] makers) {
             paused = layers;
             pausedMakers = makers;
-        }
-
-        /// <summary>Whether an object on the layer, added by an object on the maker layer (null: by the engine), is held.</summary>
-        internal static bool Holds(UpdateLayer layer, UpdateLayer? maker) {
-            return GetPause(layer) || maker.HasValue && pausedMakers.Contains(maker.Value);
         }
 
         /// <summary>The time one step advances on a layer: none while it is paused, scaled unless it ignores time scale.</summary>
@@ -170,7 +167,7 @@ namespace Core {
                     if (e.Removed)
                         continue;
                     e.Initialized = true;
-                    Current = e.Layer;
+                    Current = e;
                     e.Updatable.Initialize();
                     Current = null;
                     CleanUp();
@@ -184,8 +181,8 @@ namespace Core {
             var ticking = entries.Where(e => e.Initialized && !e.Removed && !(e.Updatable is Behaviour && !((Behaviour)e.Updatable).enabled))
                 .OrderBy(e => e.Updatable.UpdateOrder).ToList();
             foreach (var e in ticking)
-                if (!e.Removed && !Holds(e.Layer, e.Maker)) {
-                    Current = e.Layer;
+                if (!e.Removed && !e.Held) {
+                    Current = e;
                     e.Updatable.Tick();
                     Current = null;
                     CleanUp();
@@ -197,8 +194,8 @@ namespace Core {
                 CollisionPass();
             CleanUp();
             foreach (var e in ticking)
-                if (!e.Removed && !Holds(e.Layer, e.Maker)) {
-                    Current = e.Layer;
+                if (!e.Removed && !e.Held) {
+                    Current = e;
                     e.Updatable.LateTick();
                     Current = null;
                     CleanUp();

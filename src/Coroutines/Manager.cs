@@ -69,7 +69,7 @@ namespace Coroutines {
             private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             private Finalizer finalizer;
             private CoroutineLayer layer;
-            private Core.UpdateLayer? owner;
+            private Core.UpdateManager.Entry owner;
             private bool paused;
             private float scaledSteps;
 
@@ -92,7 +92,7 @@ namespace Coroutines {
             }
 
             internal void Tick() {
-                if (!Active || paused || Core.Pauser.IsPaused(layer) && (owner == null || Core.UpdateManager.Holds(owner.Value, owner)))
+                if (!Active || paused || Core.Pauser.IsPaused(layer) && (owner == null || owner.Held))
                     return;
                 Core.UpdateManager.Current = owner;
                 if (layer != CoroutineLayer.FinalizerWithTimeScale)
