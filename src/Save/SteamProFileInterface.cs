@@ -26,8 +26,10 @@ namespace Save {
 
         protected override bool Read(string path, XmlDocument xml) {
             string text = File.ReadAllText(path);
-            if (text.TrimStart().StartsWith("<"))
-                return base.Read(path, xml);
+            if (text.TrimStart().StartsWith("<")) {
+                xml.LoadXml(text);
+                return false;
+            }
             byte[] file = Convert.FromBase64String(text);
             using (Aes aes = Aes.Create()) {
                 aes.Key = key;
