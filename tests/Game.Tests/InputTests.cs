@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Input;
 using UnityEngine;
 using Xunit;
+using static WorldTests;
 
 public class InputTests
 {
@@ -9,14 +10,6 @@ public class InputTests
     {
         EngineHook.Reset();
         new GameObject("Input").AddComponent<Manager>();
-    }
-
-    static void Press(string button)
-    {
-        EngineHook.SetButton(button, true);
-        EngineHook.Step();
-        EngineHook.SetButton(button, false);
-        EngineHook.Step();
     }
 
     [Fact]

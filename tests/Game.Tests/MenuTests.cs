@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static WorldTests;
 
 /// <summary>
 /// The title menu as the host's scene joins it: its screens, the save slots, the options, the extras,
@@ -47,20 +48,6 @@ public class MenuTests : IDisposable
         Run(30);
     }
 
-    static void Run(int frames)
-    {
-        for (int i = 0; i < frames; i++)
-            EngineHook.Step();
-    }
-
-    static void Press(string button)
-    {
-        EngineHook.SetButton(button, true);
-        EngineHook.Step();
-        EngineHook.SetButton(button, false);
-        EngineHook.Step();
-    }
-
     static void Move(string axis, float value)
     {
         EngineHook.SetAxis(axis, value);
@@ -88,7 +75,6 @@ public class MenuTests : IDisposable
     static bool Shown(string path) { return Item(path).gameObject.activeInHierarchy; }
     static bool Selected(string path) { return Item(path).localScale.x == 1.25f; }
     static string Text(string path) { return Item(path).GetComponent<TextMesh>().text; }
-    static GlobalProfile Global { get { return GameObject.Find("Profile Manager").GetComponent<ProfileManager>().GlobalProfile; } }
     static string[] ShownItems(string layer) { return Item(layer).Cast<Transform>().Where(t => t.gameObject.active).Select(t => t.name).ToArray(); }
 
     /// <summary>Goes from the Start screen to Extras.</summary>

@@ -51,8 +51,6 @@ public class PlatformTests : IDisposable
         Host.Boot(first);
     }
 
-    static GlobalProfile Global { get { return GameObject.Find("Profile Manager").GetComponent<ProfileManager>().GlobalProfile; } }
-
     /// <summary>A tap (or a hold) at a screen point, as the host gives touch.</summary>
     static void Touch(float x, float y, int frames = 1)
     {

@@ -108,8 +108,6 @@ public class PlayerTests : IDisposable
         Assert.Equal(8, player.Health);
     }
 
-    static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
-
     [Fact]
     public void TheFireSwordReplacesTheStickAndPutsOutAFireBasin()
     {

@@ -21,8 +21,6 @@ public class PuzzleTests : IDisposable
         SaveSlot(zone, 0, roomX, roomY, new Point(x, y), p => { for (int i = 0; i < 40; i++) p.SetCutsceneWatched(i, true); if (edit != null) edit(p); });
     }
 
-    static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
-
     static string Shows(Component owner) { return owner.GetComponentInChildren<SpriteBase>().GetCurAnim().name; }
 
     static void Face(string axis, float value) { Hold(axis, value, 2); }

@@ -87,6 +87,10 @@ public class WorldTests : IDisposable
         while (id.Step()) { }
     }
 
+    internal static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+
+    internal static GlobalProfile Global { get { return GameObject.Find("Profile Manager").GetComponent<ProfileManager>().GlobalProfile; } }
+
     /// <summary>Starts slot 1 and waits until the player stands in the world and can move.</summary>
     internal static Player Play()
     {
