@@ -16,6 +16,7 @@ namespace Core {
     ///   room's enemies and objects, as the world adds them (not the world, camera or HUD: the engine adds those).
     /// - Cutscene: as PreCutscene, and the Default coroutine layer, where a routine holds unless the object that
     ///   started it runs (the cutscene's own; PreCutscene leaves the layer to the routine that starts the cutscene).
+    /// What objects on a held update layer added holds with them (the Ruby's minions, made by its bomb's blast).
     /// The Pause layer holds in every state but Game, so the pause menu can't open over another pause.
     /// </summary>
     public static class Pauser {

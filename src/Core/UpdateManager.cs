@@ -17,8 +17,9 @@ namespace Core {
             public IUpdatable Updatable;
             public UpdateLayer Layer;
             public UpdateLayer? Maker;
-            /// <summary>Whether the object is held: its layer, or the layer of the object that added it.</summary>
-            public bool Held { get { return GetPause(Layer) || Maker.HasValue && pausedMakers.Contains(Maker.Value); } }
+            /// <summary>Whether the object is held: its layer, or the layer of the object that added it, where that layer
+            /// or what objects on it add holds.</summary>
+            public bool Held { get { return GetPause(Layer) || Maker.HasValue && (GetPause(Maker.Value) || pausedMakers.Contains(Maker.Value)); } }
             public bool Initialized;
             public bool Removed;
         }
@@ -93,7 +94,7 @@ namespace Core {
             return paused.Contains(layer);
         }
 
-        /// <summary>Holds the layers, and the objects that objects on the maker layers added (the engine adds none).</summary>
+        /// <summary>Holds the layers, and the objects that objects on these or the maker layers added (the engine adds none).</summary>
         internal static void SetPaused(UpdateLayer[] layers, UpdateLayer[] makers) {
             paused = layers;
             pausedMakers = makers;

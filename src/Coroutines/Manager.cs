@@ -10,7 +10,9 @@ namespace Coroutines {
     /// IEnumerator); a yielded IEnumerator runs nested, at once, and the routine goes on when it is
     /// done. A routine first runs on the Tick after StartCoroutine. It is held while paused through its
     /// ID or while Core.Pauser holds its layer, unless the object that started it (or started the
-    /// routine that did) runs. Its finalizer runs when it finishes or is stopped.
+    /// routine that did) runs, or it waits on an update layer that runs (WaitForTime on a layer but Default,
+    /// the routine's own time): such a wait counts, and the routine runs on to its next step. Its finalizer
+    /// runs when it finishes or is stopped.
     /// </summary>
     public class Manager : IDisposable {
         private readonly string name;
@@ -92,7 +94,7 @@ namespace Coroutines {
             }
 
             internal void Tick() {
-                if (!Active || paused || Core.Pauser.IsPaused(layer) && (owner == null || owner.Held))
+                if (!Active || paused || Core.Pauser.IsPaused(layer) && (owner == null || owner.Held) && !WaitsOnARunningLayer)
                     return;
                 Core.UpdateManager.Current = owner;
                 if (layer != CoroutineLayer.FinalizerWithTimeScale)
@@ -101,6 +103,14 @@ namespace Coroutines {
                     for (scaledSteps += Time.timeScale; scaledSteps >= 1f && Active; scaledSteps -= 1f)
                         Step();
                 Core.UpdateManager.Current = null;
+            }
+
+            private bool WaitsOnARunningLayer {
+                get {
+                    object layerWaitedOn = stack.Peek().Current;
+                    return layerWaitedOn is Core.UpdateLayer && (Core.UpdateLayer)layerWaitedOn != Core.UpdateLayer.Default
+                        && !Core.UpdateManager.GetPause((Core.UpdateLayer)layerWaitedOn);
+                }
             }
 
             public bool Step() {

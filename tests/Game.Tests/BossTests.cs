@@ -158,6 +158,25 @@ public class BossTests : IDisposable
         AssertBeaten(ruby, "FIRE", "FIREBOSS");
     }
 
+    [Fact]
+    public void TheRubysIntroSetsUpItsFightByTheTimeTheCameraFreesThePlayerAndItHoldsThroughItsDialogue()
+    {
+        SaveSlot("FIRE", 0, 0, 0, new Point(8, 10));
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null, 900));
+        var ruby = (TheRuby)UnityEngine.Object.FindObjectOfType(typeof(TheRuby));
+        var at = ruby.transform.position;
+        CloseDialogue();
+        Assert.Equal(at, ruby.transform.position);
+        Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene, 600));
+        // A step onto the pad at once brings the bomb three tiles above the boss.
+        Services.Player.Character.SetFeetPosition(new Vector2(30.5f, 23.5f));
+        Bomb bomb = null;
+        Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
+        Assert.Equal(at.x, bomb.transform.position.x);
+        Assert.Equal(at.y + 4f, bomb.transform.position.y, 1);
+    }
+
     /// <summary>Steps on a pad, lights the bomb it brings and, once the boss has dropped its minions, kills them so that it lands.</summary>
     static Enemy[] BombRound(TheRuby ruby, Vector2 pad, bool onTheBoss)
     {

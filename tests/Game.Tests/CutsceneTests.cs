@@ -71,6 +71,35 @@ public class CutsceneTests : IDisposable
     }
 
     [Fact]
+    public void TheMinionsABossDropsHoldAsTheRoomsEnemiesDo()
+    {
+        // The Ruby leaps at the blast of its bomb, lit with the fire sword, and drops its wave.
+        SaveSlot("FIRE", 0, 0, 0, new Point(8, 10), p => p.FireSwordUnlocked = new Profile.Progress(true));
+        SelectFirstSlot();
+        Assert.True(RunUntil(() => Cutscene != null, 900));
+        SitThrough();
+        Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene, 600));
+        Services.Player.Character.SetFeetPosition(new Vector2(20.5f, 23.5f));
+        Bomb bomb = null;
+        Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
+        var center = bomb.GetComponentInChildren<Core.Collision.RectCollider>().Center;
+        Services.Player.Character.SetFeetPosition(new Vector2(center.x - 1.2f, center.y + 0.4f));
+        Hold("Horizontal", 1f, 1);
+        Press("Attack");
+        Assert.True(RunUntil(() => bomb.IsLit, 10));
+        Services.Player.Character.SetFeetPosition(new Vector2(20.5f, 18.5f));
+        Enemy[] minions = null;
+        Assert.True(RunUntil(() => (minions = All<Enemy>().Where(e => e.SpawnedByBoss && e.IsAlive).ToArray()).Length == 3, 900));
+        Run(150);
+        Services.CutsceneManager.Trigger(16);
+        Assert.True(RunUntil(() => Cutscene != null, 120));
+        Func<string> positions = () => string.Join(" ", minions.Select(e => e.transform.position));
+        string held = positions();
+        Run(300);
+        Assert.Equal(held, positions());
+    }
+
+    [Fact]
     public void EveryCutsceneItsCallersStartLoadsItsScene()
     {
         SaveSlot("MAINPATH", 0, 0, 0, new Point(4, 6));

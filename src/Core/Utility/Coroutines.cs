@@ -8,10 +8,11 @@ namespace Core.Utility {
             return WaitForTime(seconds, UpdateLayer.Default);
         }
 
-        /// <summary>Waits the seconds as counted on the layer: not while it is paused, scaled as it says.</summary>
+        /// <summary>Waits the seconds as counted on the layer: not while it is paused, scaled as it says. Each step
+        /// yields the layer, so a wait on a layer that runs counts on while its routine is held (Coroutines.Manager).</summary>
         public static IEnumerator WaitForTime(float seconds, UpdateLayer layer) {
             for (float time = 0f; time < seconds; time += UpdateManager.Elapsed(layer))
-                yield return null;
+                yield return layer;
         }
 
         /// <summary>Calls action(t) each step with t going from 0 to 1 over the seconds, ending on 1.</summary>
