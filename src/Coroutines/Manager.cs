@@ -107,9 +107,8 @@ namespace Coroutines {
 
             private bool WaitsOnARunningLayer {
                 get {
-                    object layerWaitedOn = stack.Peek().Current;
-                    return layerWaitedOn is Core.UpdateLayer && (Core.UpdateLayer)layerWaitedOn != Core.UpdateLayer.Default
-                        && !Core.UpdateManager.GetPause((Core.UpdateLayer)layerWaitedOn);
+                    return stack.Peek().Current is Core.UpdateLayer waitedOn && waitedOn != Core.UpdateLayer.Default
+                        && !Core.UpdateManager.GetPause(waitedOn);
                 }
             }
 

@@ -161,20 +161,30 @@ public class BossTests : IDisposable
     [Fact]
     public void TheRubysIntroSetsUpItsFightByTheTimeTheCameraFreesThePlayerAndItHoldsThroughItsDialogue()
     {
-        SaveSlot("FIRE", 0, 0, 0, new Point(8, 10));
+        Vector3 at;
+        var bomb = RubysFirstBomb(out at);
+        Assert.Equal(at.x, bomb.transform.position.x);
+        Assert.Equal(at.y + 4f, bomb.transform.position.y, 1);
+    }
+
+    /// <summary>
+    /// Continues slot 1 (fire sword) in the Ruby's room: it holds where it landed while its intro dialogue shows,
+    /// and a step onto a pad as soon as the camera frees the player brings its bomb (three tiles above the boss).
+    /// </summary>
+    internal static Bomb RubysFirstBomb(out Vector3 rubyLandedAt)
+    {
+        SaveSlot("FIRE", 0, 0, 0, new Point(8, 10), p => p.FireSwordUnlocked = new Profile.Progress(true));
         SelectFirstSlot();
         Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null, 900));
         var ruby = (TheRuby)UnityEngine.Object.FindObjectOfType(typeof(TheRuby));
-        var at = ruby.transform.position;
+        var at = rubyLandedAt = ruby.transform.position;
         CloseDialogue();
         Assert.Equal(at, ruby.transform.position);
         Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene, 600));
-        // A step onto the pad at once brings the bomb three tiles above the boss.
         Services.Player.Character.SetFeetPosition(new Vector2(30.5f, 23.5f));
         Bomb bomb = null;
         Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
-        Assert.Equal(at.x, bomb.transform.position.x);
-        Assert.Equal(at.y + 4f, bomb.transform.position.y, 1);
+        return bomb;
     }
 
     /// <summary>Steps on a pad, lights the bomb it brings and, once the boss has dropped its minions, kills them so that it lands.</summary>

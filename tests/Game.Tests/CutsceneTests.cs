@@ -74,14 +74,7 @@ public class CutsceneTests : IDisposable
     public void TheMinionsABossDropsHoldAsTheRoomsEnemiesDo()
     {
         // The Ruby leaps at the blast of its bomb, lit with the fire sword, and drops its wave.
-        SaveSlot("FIRE", 0, 0, 0, new Point(8, 10), p => p.FireSwordUnlocked = new Profile.Progress(true));
-        SelectFirstSlot();
-        Assert.True(RunUntil(() => Cutscene != null, 900));
-        SitThrough();
-        Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene, 600));
-        Services.Player.Character.SetFeetPosition(new Vector2(20.5f, 23.5f));
-        Bomb bomb = null;
-        Assert.True(RunUntil(() => (bomb = (Bomb)UnityEngine.Object.FindObjectOfType(typeof(Bomb))) != null, 120));
+        var bomb = BossTests.RubysFirstBomb(out _);
         var center = bomb.GetComponentInChildren<Core.Collision.RectCollider>().Center;
         Services.Player.Character.SetFeetPosition(new Vector2(center.x - 1.2f, center.y + 0.4f));
         Hold("Horizontal", 1f, 1);
