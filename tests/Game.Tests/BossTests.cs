@@ -168,7 +168,7 @@ public class BossTests : IDisposable
     }
 
     /// <summary>
-    /// Continues slot 1 (fire sword) in the Ruby's room: it holds where it landed while its intro dialogue shows,
+    /// Continues slot 1 (fire sword) in the Ruby's room: it holds where it landed while its intro dialogue shows (past OnSpawn),
     /// and a step onto a pad as soon as the camera frees the player brings its bomb (three tiles above the boss).
     /// </summary>
     internal static Bomb RubysFirstBomb(out Vector3 rubyLandedAt)
@@ -178,6 +178,8 @@ public class BossTests : IDisposable
         Assert.True(RunUntil(() => GameObject.Find("Cutscene") != null, 900));
         var ruby = (TheRuby)UnityEngine.Object.FindObjectOfType(typeof(TheRuby));
         var at = rubyLandedAt = ruby.transform.position;
+        // The player reads on: the intro's OnSpawn runs under the dialogue, and the moves it starts hold.
+        Run(300);
         CloseDialogue();
         Assert.Equal(at, ruby.transform.position);
         Assert.True(RunUntil(() => !Services.WorldCamera.IsInCutscene, 600));
