@@ -51,13 +51,14 @@ public class AnimationManager : MonoBehaviour, IUpdatable
 		{
 			// A cached resource can become invalid once nothing references it. Drop the stale
 			// entry and reload.
-			if (resource.IsValid)
+			if (resource.IsValid && (tilesetSprites.ContainsKey(name) || !_animationMap.IsTileset(name, currentTileset)))
 			{
 				// Valid, so we'll use it
 				sprite = resource.Sprite;
 			}
 			else // we don't have it anymore, remove it
 			{
+				resource = null;
 				spriteMap.Remove(name);
 			}
 		}
