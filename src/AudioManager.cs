@@ -243,10 +243,11 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 
 	private void DelayPlay(AudioSource audioSource, float delay, bool autoDestroy = false, AudioLayer audioLayer = 0) {
 
-		// Instant plays aren't added to audioLayers or delayedAudioInLayers, so layer Pause and
-		// Unpause never affect them.
+		// Instant plays aren't added to delayedAudioInLayers, but their sources are tracked in
+		// audioLayers so layer Pause and Unpause affect them.
 		if (delay == 0) {
 
+			audioLayers[(int) audioLayer].Add(audioSource);
 			InstantPlay(audioSource, autoDestroy, audioLayer);
 		}
 		else {
@@ -462,13 +463,23 @@ public class AudioManager : MonoBehaviour, IUpdatable, IWorldObject {
 
 	public AudioSource Play(AudioSource[] prefab, AudioLayer audioLayer = 0, float delay = 0, string name = null, float cooldown = 0.0f) {
 
-		// An empty array passes null on to Play.
-		return Play(prefab.Length == 0 ? null : prefab[randomGenerator.Next() % prefab.Length], audioLayer, delay, name, cooldown);
+		// An empty array logs and plays nothing.
+		if (prefab.Length == 0) {
+			Debug.Log("Trying to play sound that doesn't exist.");
+			return null;
+		}
+
+		return Play(prefab[randomGenerator.Next() % prefab.Length], audioLayer, delay, name, cooldown);
 	}
 
 	public AudioSource Play(AudioSource[] prefab, Vector2 unityPosition, AudioLayer audioLayer = 0, float delay = 0, string name = null, float cooldown = 0.0f) {
 
-		return Play(prefab.Length == 0 ? null : prefab[randomGenerator.Next() % prefab.Length], unityPosition, audioLayer, delay, name, cooldown);
+		if (prefab.Length == 0) {
+			Debug.Log("Trying to play sound that doesn't exist.");
+			return null;
+		}
+
+		return Play(prefab[randomGenerator.Next() % prefab.Length], unityPosition, audioLayer, delay, name, cooldown);
 	}
 
 	public AudioSource Play(AudioSource[] prefab, out int played, int ignore, AudioLayer audioLayer = 0, float delay = 0, string name = null, float cooldown = 0.0f) {
