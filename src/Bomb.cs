@@ -359,10 +359,13 @@ public class Bomb : PrefabListItem, IUpdatable, IRoomObjectTransitions, ITelepor
     {
         if (IsFrozen)
         {
-            // A frozen bomb always started this loop in OnPushed, so it is stopped and destroyed
-            // when the slide ends.
-            icePushLoopSound.Stop();
-            Destroy(icePushLoopSound.gameObject);
+            // A bomb pushed while frozen started this loop in OnPushed, so it is stopped and
+            // destroyed when the slide ends.
+            if (icePushLoopSound != null)
+            {
+                icePushLoopSound.Stop();
+                Destroy(icePushLoopSound.gameObject);
+            }
             Services.AudioManager.PlayOneShot(_iceBlockStopSounds, transform.position + soundOffset, WorldAudio.AudioLayer.World);
         }
     }
