@@ -25,8 +25,8 @@ public class ClickMultiButton : MonoBehaviour
 			menuObj = GetComponent<PauseMenuSelectable>();
 		}
 		
-		// Adds this button to each partner's list, so a group wired from one side works from every
-		// side, and duplicates are skipped.
+		// Adds this button and the other partners to each partner's list, so a group wired from one
+		// side works from every side, and duplicates are skipped.
 		foreach(ClickMultiButton btn in _otherBtns)
 		{
 			if (btn == null)
@@ -35,6 +35,11 @@ public class ClickMultiButton : MonoBehaviour
 				btn._otherBtns = new List<ClickMultiButton>();
 			if (!btn._otherBtns.Contains(this))
 				btn._otherBtns.Add(this);
+			foreach(ClickMultiButton other in _otherBtns)
+			{
+				if (other != null && other != btn && !btn._otherBtns.Contains(other))
+					btn._otherBtns.Add(other);
+			}
 		}
 		
 		col = GetComponent<Collider>();
