@@ -67,7 +67,7 @@ class Coin : MonoBehaviour
 
 		var depthDiff = Services.HUD.CoinDepth - SourcePosition.y;
 		// Depth moves linearly from the source y to the HUD coin depth as t goes from 0 to 1.
-		position3D.z = SourcePosition.y - depthDiff*t;
+		position3D.z = SourcePosition.y + depthDiff*t;
 		transform.position = position3D;
 		transform.localScale = baseScale + Vector3.one * (t*0.5f);
 		
