@@ -221,6 +221,7 @@ public class Crystal : PrefabListItem, IUpdatable, IRoomObjectTransitions, ITrig
         else
         {
             spriteAnimation.PlayLoop("Sleep");
+            isLocked = false;
         }
     }
 
