@@ -188,9 +188,8 @@ internal class FishbunjinDumbbell : Projectile
                 break;
             }
 
-            // This checks CollidesWithTags of the other collider, not its CollisionTags as the
-            // player branch does.
-            if ((collidingObject.CollidesWithTags & CollisionTags.Npc) != 0)
+            // This checks CollisionTags of the other collider, as the player branch does.
+            if ((collidingObject.CollisionTags & CollisionTags.Npc) != 0)
             {
                 Character character = collidingObject.Tag as Character;
 
