@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.IO;
+using System.Globalization;
 
 public class Importer
 {
@@ -26,9 +27,9 @@ public class Importer
                 string[] param = line.Split(' ');
 				// Every vertex is shifted by -17 on x.
 				float xOffset = -17; // Worldspace origin is too far away
-                float x = float.Parse(param[1]) + xOffset;
-                float y = float.Parse(param[2]);
-                float z = float.Parse(param[3]);
+                float x = float.Parse(param[1], CultureInfo.InvariantCulture) + xOffset;
+                float y = float.Parse(param[2], CultureInfo.InvariantCulture);
+                float z = float.Parse(param[3], CultureInfo.InvariantCulture);
                 vertices[i]= new Vector3(x, y, z);
                 i++;
             }
@@ -40,8 +41,8 @@ public class Importer
             if (line.StartsWith("vt "))
             {
                 string[] param = line.Split(' ');
-                float x= float.Parse(param[1]);
-                float y= float.Parse(param[2]);
+                float x= float.Parse(param[1], CultureInfo.InvariantCulture);
+                float y= float.Parse(param[2], CultureInfo.InvariantCulture);
                 uvs[i]= new Vector2(x, y);
                 i++;
             }
