@@ -346,7 +346,7 @@ public class JennyRichBlue : Enemy
 		while( counter > 0f )
 		{
 			counter -= Constants.Elapsed;
-			if( counter < 0.3f )
+			if( counter < 0.3f && loopSound != null )
 			{
 				// Fades the loop out over the last 0.3 seconds. For example, with 0.15 s left the
 				// volume is half of startVolume.
@@ -357,7 +357,8 @@ public class JennyRichBlue : Enemy
 		Animator.State = JennyAnimation.Walk;
 		// loopSound is not nulled here; later null checks rely on Unity treating a destroyed
 		// object as null.
-		UnityEngine.Object.Destroy(loopSound.gameObject);
+		if (loopSound != null)
+			UnityEngine.Object.Destroy(loopSound.gameObject);
 	}
 
 	/// <summary>
