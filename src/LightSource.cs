@@ -13,7 +13,7 @@ public class LightSource : MonoBehaviour
     [SerializeField]
     private Single _intensity = 1f;
     [SerializeField]
-    private Color _color = new Color32(1, 1, 1, 1);
+    private Color _color = new Color(1, 1, 1, 1);
     [SerializeField]
     private Int32 _x;
     [SerializeField]
