@@ -173,6 +173,7 @@ public class NewDoor : PrefabListItem, IRoomObjectTransitions, IDoor {
     spriteAnimation.PackedSprite.Delete();
     TriggerGroup.AllTriggersActivated -= Unlock;
     _bodyCollider.CollisionCallback -= OnCollision;
+    _enterCollider.CollisionCallback -= PlayerEntered;
   }
 
   #endregion
