@@ -54,6 +54,8 @@ public class PauseMenuController : MonoBehaviour {
 
 	private float leftCounter = 0f;
 
+	private bool _controlHelpShowing = false;
+
 	/// <summary>
 	/// True for about 0.1 seconds after Hide or Reset, so the input that closed the menu can be
 	/// ignored by gameplay.
@@ -156,6 +158,7 @@ public class PauseMenuController : MonoBehaviour {
 		instance.leftCounter = 0.1f;
 		Pauser.Game();
 		Services.HUD.HideCoinPause();
+		BackButton.PopBackAction(instance.OnBack);
 		Services.CoroutineManager.StartCoroutine(instance.ResetSoon());
 	}
 
@@ -194,10 +197,12 @@ public class PauseMenuController : MonoBehaviour {
 	void ShowControlHelp() {
 		ActualLayer.End();
 		Misc.SetActiveRecursively(ActualLayer.gameObject, false);
+		_controlHelpShowing = true;
 		_controlHelpScreen.Show(ControlHelpDone);
 	}
 
 	void ControlHelpDone() {
+		_controlHelpShowing = false;
 		Misc.SetActiveRecursively(ActualLayer.gameObject, true);
 		ActualLayer.Begin(this);
 	}
@@ -236,7 +241,7 @@ public class PauseMenuController : MonoBehaviour {
 					}
 
 				}
-			} else {
+			} else if(!_controlHelpShowing) {
 				// Pressing Pause while a layer is shown acts like escape on that layer instead of
 				// ticking it.
 				if(Input.Manager.CurrentLayer == Input.Layer.Game && UnityEngine.Input.GetButtonDown("Pause")) {

@@ -101,6 +101,9 @@ public class HudTests : IDisposable
         PauseMenuController.RunCommand("reset");
         Assert.False(PauseMenuController.IsShowing);
         Assert.True(RunUntil(() => Mathf.Abs(Feet.x - x) < 0.1f, 120));
+        Run(30);
+        PressKey(KeyCode.Escape);
+        Assert.True(PauseMenuController.IsShowing);
     }
 
     [Fact]
@@ -140,6 +143,10 @@ public class HudTests : IDisposable
         Assert.True(Shown("PauseMenu/ControlHelp/IceWand"));
         Assert.False(Shown("PauseMenu/ControlHelp/FireSword"));
         Assert.False(Shown("PauseMenu/Start/Resume"));
+        Press("Pause");
+        Press("MenuAccept");
+        Assert.True(PauseMenuController.IsShowing);
+        Assert.True(Shown("PauseMenu/ControlHelp/Stick"));
         PressKey(KeyCode.Escape);
         Assert.False(Shown("PauseMenu/ControlHelp"));
         Assert.True(Shown("PauseMenu/Start/Resume"));
