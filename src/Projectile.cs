@@ -175,8 +175,15 @@ internal class Projectile : MonoBehaviour, IUpdatable, World.Interfaces.IRoomObj
             if (IsReflectedByMirrors && (collisionWith & CollisionTags.IceMirror) == CollisionTags.IceMirror && reflectCooldown <= 0f)
             {
                 reflectCooldown = 0.032f;
-                direction = Core.Utility.Position.FlipDirection(direction);
-                directionVector = Core.Utility.Position.GetVectorFromDirection(direction);
+                if (direction == Direction.None)
+                {
+                    directionVector = -directionVector;
+                }
+                else
+                {
+                    direction = Core.Utility.Position.FlipDirection(direction);
+                    directionVector = Core.Utility.Position.GetVectorFromDirection(direction);
+                }
                 OnReflect();
             }
             else if (IsReflectedByMirrors && (collisionWith & CollisionTags.Mirror) == CollisionTags.Mirror && collidingMirror != null && reflectCooldown <= 0f)
