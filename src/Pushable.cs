@@ -190,6 +190,7 @@ public class Pushable : MonoBehaviour
             !IsMoving &&
             direction != Direction.None)
         {
+            stop = false;
             moveCoroutine = Services.CoroutineManager.StartCoroutine(Move(direction));
         }
     }
@@ -198,6 +199,7 @@ public class Pushable : MonoBehaviour
     {
         if(IsBeeingRemoved || stop)
         {
+            moveCoroutine = null;
             yield break;
         }
 
