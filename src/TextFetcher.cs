@@ -12,9 +12,10 @@ public class TextFetcher {
     Dictionary<string, string> definedCompileVars = new Dictionary<string, string>();
 
     public TextFetcher(string filename, Dictionary<string, string> compileVars = null) {
-        FileStream fs = new FileStream(filename, FileMode.Open);
-        StreamReader file = new StreamReader(fs);
-        Load(file, filename, compileVars);
+        using (FileStream fs = new FileStream(filename, FileMode.Open))
+        using (StreamReader file = new StreamReader(fs)) {
+            Load(file, filename, compileVars);
+        }
     }
 
     public TextFetcher(byte[] bytes, string filename, Dictionary<string, string> compileVars = null) {
