@@ -178,7 +178,10 @@ public class TheLichousTurnip : Enemy, IBlockableEnemy, IBoss
             {
                 this.enragedFireballsCoroutine = Services.CoroutineManager.StartCoroutine(this.EnragedFireballs());
             }
-            this.chaseCoroutine = Services.CoroutineManager.StartCoroutine(this.Chase());
+            if (this.chaseCoroutine == null)
+            {
+                this.chaseCoroutine = Services.CoroutineManager.StartCoroutine(this.Chase());
+            }
         }
     }
 

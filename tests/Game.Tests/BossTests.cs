@@ -243,6 +243,12 @@ public class BossTests : IDisposable
         var gap = shot.GetComponentInChildren<Core.Collision.RectCollider>().Center + new Vector2(1.5f, 0f) - turnip.transform.Find("hurtBox").GetComponent<Core.Collision.RectCollider>().Center;
         turnip.transform.position += new Vector3(gap.x, -gap.y, 0f);
         Assert.True(RunUntil(() => SunCharges(turnip) == 2, 40));
+        // A hit while it burns costs it a health but lights no orb again; the test gives the health back.
+        Assert.True(RunUntil(() => !turnip.Character.IsInvincible, 300));
+        turnip.Character.TakeDamage(1, Vector2.zero, DamageType.Bump);
+        Run(2);
+        Assert.Equal(2, SunCharges(turnip));
+        turnip.Character.Health++;
         // Each later touch of ice puts out one more, once the flicker of the last one has passed.
         for (int orbs = 2; orbs > 0; orbs--)
         {
