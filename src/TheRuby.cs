@@ -576,6 +576,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 			// Wandering stops during a parry. Blocking starts a new Move coroutine when it
 			// finishes.
 			this.moveCoroutine.Stop();
+			this._attackCollider.Unregister();
 		}
 	}
 

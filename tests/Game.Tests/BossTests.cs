@@ -146,6 +146,13 @@ public class BossTests : IDisposable
         Assert.Equal(3, ruby.Character.Health);
         Assert.True(Playing("FIREBOSS"));
 
+        // A parry in the middle of a charge also ends the charge's hit on the player.
+        var attack = ruby.transform.Find("attackCollider").GetComponent<Core.Collision.RectCollider>();
+        var registered = typeof(Core.Collision.RectCollider).GetProperty("Registered", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(RunUntil(() => (bool)registered.GetValue(attack), 900));
+        ruby.Block();
+        Assert.False((bool)registered.GetValue(attack));
+
         // A bomb that goes off away from the boss misses it; it leaps all the same and drops three fishbuns.
         BombRound(ruby, new Vector2(20.5f, 23.5f), false);
         Assert.Equal(3, ruby.Character.Health);
