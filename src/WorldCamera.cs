@@ -385,10 +385,11 @@ public class WorldCamera : MonoBehaviour, IUpdatable, IWorldObject {
 		float leftRightDistanceFromCenter = topBottomDistanceFromCenter * camera.aspect;
 		
 		// Keeps the view edges inside the room: the centre is clamped half a view width and half a
-		// view height in from the room bounds. For a room narrower than the view, min exceeds max.
+		// view height in from the room bounds. For a room narrower or shorter than the view, the
+		// camera is centred on the room along that axis.
 		// For example, a 10-tile room at aspect 16/9 gives a half width of about 6.67.
-		float x = Mathf.Clamp(position.x, min.x + leftRightDistanceFromCenter, max.x - leftRightDistanceFromCenter);
-		float y = Mathf.Clamp(position.y, min.y + topBottomDistanceFromCenter, max.y - topBottomDistanceFromCenter);
+		float x = (max.x - min.x < leftRightDistanceFromCenter * 2) ? (min.x + max.x) / 2 : Mathf.Clamp(position.x, min.x + leftRightDistanceFromCenter, max.x - leftRightDistanceFromCenter);
+		float y = (max.y - min.y < topBottomDistanceFromCenter * 2) ? (min.y + max.y) / 2 : Mathf.Clamp(position.y, min.y + topBottomDistanceFromCenter, max.y - topBottomDistanceFromCenter);
 		return new Vector2(x, y);
 	}
 	
