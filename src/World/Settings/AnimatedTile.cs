@@ -59,7 +59,20 @@ namespace World.Settings
 			}
 		}
 
-		public void DestroyVisuals(IRoom owningRoom) { }
+		public void DestroyVisuals(IRoom owningRoom)
+		{
+			if (sprite != null)
+			{
+				UnityEngine.Object.Destroy(sprite.Transform.gameObject);
+				sprite = null;
+			}
+
+			if (bodyCollider != null)
+			{
+				UnityEngine.Object.Destroy(bodyCollider.gameObject);
+				bodyCollider = null;
+			}
+		}
 
 		public void EnterTransitionBegin()
 		{
