@@ -15,11 +15,10 @@ internal class DeactivateBehaviorOnOuya : MonoBehaviour
 	{
 		if (platforms != null)
 		{
-			Platform.Platforms[] array = platforms;
 			// A null list counts as no match.
-			foreach (Platform.Platforms platforms2 in array)
+			foreach (Platform.Platforms platform in platforms)
 			{
-				if (Platform.Current == platforms2)
+				if (Platform.Current == platform)
 				{
 					return true;
 				}
@@ -32,8 +31,7 @@ internal class DeactivateBehaviorOnOuya : MonoBehaviour
 	{
 		if (Platform.IsOuya || IsPlatform(_additionalPlatforms))
 		{
-			Behaviour[] array = behaviors;
-			foreach (Behaviour behaviour in array)
+			foreach (Behaviour behaviour in behaviors)
 			{
 				behaviour.enabled = false;
 			}
@@ -45,8 +43,7 @@ internal class DeactivateBehaviorOnOuya : MonoBehaviour
 		// Repeated on enable, so re-enabling the object cannot switch them back on.
 		if (Platform.IsOuya || IsPlatform(_additionalPlatforms))
 		{
-			Behaviour[] array = behaviors;
-			foreach (Behaviour behaviour in array)
+			foreach (Behaviour behaviour in behaviors)
 			{
 				behaviour.enabled = false;
 			}

@@ -12,10 +12,9 @@ internal class DeactivateOnOuya : MonoBehaviour
 	{
 		if (platforms != null)
 		{
-			Platform.Platforms[] array = platforms;
-			foreach (Platform.Platforms platforms2 in array)
+			foreach (Platform.Platforms platform in platforms)
 			{
-				if (Platform.Current == platforms2)
+				if (Platform.Current == platform)
 				{
 					return true;
 				}
