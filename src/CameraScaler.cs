@@ -42,17 +42,17 @@ public class CameraScaler : MonoBehaviour
 	private void SetupScale()
 	{
 		// Example: authored 16:9 (1.78) on a 4:3 screen (1.33) gives a ratio of 0.75.
-		float num = (float)Screen.width / (float)Screen.height;
+		float screenAspect = (float)Screen.width / Screen.height;
 		oldScreenX = Screen.width;
 		oldScreenY = Screen.height;
 		Rect rect = baseRect;
 		Vector2 center = rect.center;
 		rect.width *= _scale;
 		// With that ratio the height shrinks to 75%, which letterboxes the view.
-		rect.height *= _scale * (num / aspect);
+		rect.height *= _scale * (screenAspect / aspect);
 		// Moves the centre down by half the lost height (0.125 in the example), keeping the top
 		// edge in place.
-		center.y -= (1f - num / aspect) * 0.5f;
+		center.y -= (1f - screenAspect / aspect) * 0.5f;
 		rect.center = center + _centerOff;
 		realCam.rect = rect;
 		oldScale = _scale;
