@@ -172,16 +172,16 @@ public class CardInfoScreen : MonoBehaviour
 		{
 			if (allCards[i] == current)
 			{
-				int num = i + dir;
-				if (num < 0 || num >= allCards.Count)
+				int next = i + dir;
+				if (next < 0 || next >= allCards.Count)
 				{
 					if (!wrap)
 					{
 						return null;
 					}
-					num = ((num < 0) ? (allCards.Count - 1) : 0);
+					next = ((next < 0) ? (allCards.Count - 1) : 0);
 				}
-				return allCards[num];
+				return allCards[next];
 			}
 		}
 		return null;
@@ -216,11 +216,11 @@ public class CardInfoScreen : MonoBehaviour
 			// The 1.1 factor makes a full tilt truncate to ±1; anything under about 0.91 becomes
 			// 0. The next card shows only when the value changes, so holding the stick moves one
 			// card.
-			int num = (int)(UnityEngine.Input.GetAxisRaw("Horizontal") * 1.1f);
-			if (num != oldV)
+			int tilt = (int)(UnityEngine.Input.GetAxisRaw("Horizontal") * 1.1f);
+			if (tilt != oldV)
 			{
-				oldV = num;
-				if (num < 0)
+				oldV = tilt;
+				if (tilt < 0)
 				{
 					CardItem nextCard = GetNextCard(currentCard, allCards, -1);
 					if (nextCard != null)
@@ -228,7 +228,7 @@ public class CardInfoScreen : MonoBehaviour
 						ActivateCard(nextCard);
 					}
 				}
-				else if (num > 0)
+				else if (tilt > 0)
 				{
 					CardItem nextCard = GetNextCard(currentCard, allCards, 1);
 					if (nextCard != null)
@@ -249,8 +249,8 @@ public class CardInfoScreen : MonoBehaviour
 			hasMouse = false;
 			// Tap tolerance is 1/144 of screen height, e.g. 7.5 px at 1080. A tap must also last
 			// under 0.25 s.
-			float num2 = 0.0069444445f * (float)Screen.height;
-			if (Vector3.Distance(UnityEngine.Input.mousePosition, mouseDownPos) < num2 && Time.realtimeSinceStartup - mouseDownTime < 0.25f)
+			float tapTolerance = 0.0069444445f * Screen.height;
+			if (Vector3.Distance(UnityEngine.Input.mousePosition, mouseDownPos) < tapTolerance && Time.realtimeSinceStartup - mouseDownTime < 0.25f)
 			{
 				Deactivate();
 				return;
@@ -258,14 +258,14 @@ public class CardInfoScreen : MonoBehaviour
 		}
 		else if (UnityEngine.Input.GetMouseButton(0) && hasMouse && allCards != null)
 		{
-			Vector3 vector = UnityEngine.Input.mousePosition - mouseDownPos;
+			Vector3 drag = UnityEngine.Input.mousePosition - mouseDownPos;
 			// A swipe needs more than 45 px of movement (45² = 2025).
-			if (vector.sqrMagnitude > 2025f)
+			if (drag.sqrMagnitude > 2025f)
 			{
-				vector = vector.normalized;
+				drag = drag.normalized;
 				// Dragging left shows the next card and dragging right the previous. Mostly
 				// vertical drags are ignored.
-				if (vector.x < -0.75f)
+				if (drag.x < -0.75f)
 				{
 					CardItem nextCard = GetNextCard(currentCard, allCards, 1);
 					if (nextCard != null)
@@ -273,7 +273,7 @@ public class CardInfoScreen : MonoBehaviour
 						ActivateCard(nextCard);
 					}
 				}
-				else if (vector.x > 0.75f)
+				else if (drag.x > 0.75f)
 				{
 					CardItem nextCard = GetNextCard(currentCard, allCards, -1);
 					if (nextCard != null)
