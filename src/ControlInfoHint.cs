@@ -79,9 +79,9 @@ public class ControlInfoHint : MonoBehaviour
 
 	private void Update()
 	{
-		float num = Time.realtimeSinceStartup - lastTime;
+		float elapsed = Time.realtimeSinceStartup - lastTime;
 		lastTime = Time.realtimeSinceStartup;
-		bool flag = false;
+		bool stillPlaying = false;
 		// When paused, Unity does not advance animations, so each state is stepped by hand with
 		// real time and clamped to its ends.
 		if (Time.timeScale < 0.0001f)
@@ -90,13 +90,13 @@ public class ControlInfoHint : MonoBehaviour
 			{
 				foreach (AnimationState animationState in _animator)
 				{
-					float num2 = animationState.speed * num;
-					animationState.time += num2;
-					if (num2 < 0f)
+					float step = animationState.speed * elapsed;
+					animationState.time += step;
+					if (step < 0f)
 					{
 						if (animationState.time > 0f)
 						{
-							flag = true;
+							stillPlaying = true;
 						}
 						else
 						{
@@ -105,7 +105,7 @@ public class ControlInfoHint : MonoBehaviour
 					}
 					else if (animationState.time < animationState.length)
 					{
-						flag = true;
+						stillPlaying = true;
 					}
 					else
 					{
@@ -113,7 +113,7 @@ public class ControlInfoHint : MonoBehaviour
 					}
 				}
 				_animator.Sample();
-				if (!flag)
+				if (!stillPlaying)
 				{
 					// Once every clip has reached an end, the animation is stopped so isPlaying
 					// becomes false.
@@ -124,17 +124,17 @@ public class ControlInfoHint : MonoBehaviour
 		}
 		else
 		{
-			flag = _animator.isPlaying;
+			stillPlaying = _animator.isPlaying;
 		}
 		if (playingOut)
 		{
 			// The object is hidden only after the out clip has finished.
-			if (!flag)
+			if (!stillPlaying)
 			{
 				Core.Utility.Misc.SetActiveRecursively(base.gameObject, false);
 			}
 		}
-		else if ((timer -= num) <= 0f)
+		else if ((timer -= elapsed) <= 0f)
 		{
 			Hide();
 		}
