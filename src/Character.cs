@@ -285,9 +285,9 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
         this.knockCoroutine = null;
         // Each material came from renderer.material, which makes a per-renderer copy, so it is
         // destroyed here.
-        foreach (Character.FlickerCollection current in this.sprites)
+        foreach (Character.FlickerCollection flicker in this.sprites)
         {
-            UnityEngine.Object.Destroy(current.FlickerMaterial);
+            UnityEngine.Object.Destroy(flicker.FlickerMaterial);
         }
         this.sprites.Clear();
     }
@@ -500,28 +500,27 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
         {
             return true;
         }
-        Vector2 vector = step;
-        Vector2 vector2 = this.Position + vector;
+        Vector2 target = this.Position + step;
         bool result;
         // Filled by CanColliderBeHere with the colliders blocking the full step; GlideAroundCorner
         // uses these.
-        List<RectCollider> list = new List<RectCollider>();
-        if (CollisionManager.CanColliderBeHere(this._bodyCollider, new Vector2?(vector2), true, list))
+        List<RectCollider> blockers = new List<RectCollider>();
+        if (CollisionManager.CanColliderBeHere(this._bodyCollider, target, true, blockers))
         {
-            this.Position = vector2;
+            this.Position = target;
             result = true;
         }
         else
         {
             // Axes are tried separately so a diagonal move into a wall still slides along it.
-            bool flag = this.SnapToEdges(new Vector2(vector.x, 0f));
-            flag |= this.SnapToEdges(new Vector2(0f, vector.y));
-            result = flag;
+            bool snapped = this.SnapToEdges(new Vector2(step.x, 0f));
+            snapped |= this.SnapToEdges(new Vector2(0f, step.y));
+            result = snapped;
             // maxRecursion drops by one per glide, which ends the MoveStep and GlideAroundCorner
             // recursion.
             if (this.CanGlide && maxRecursion >= 0)
             {
-                result = (this.GlideAroundCorner(step, list, maxRecursion) || flag);
+                result = (this.GlideAroundCorner(step, blockers, maxRecursion) || snapped);
             }
         }
         return result;
@@ -545,22 +544,22 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
             for (int i = 3; i >= 0; i--)
             {
                 alpha = (float)i / 3f;
-                foreach (Character.FlickerCollection current in this.sprites)
+                foreach (Character.FlickerCollection flicker in this.sprites)
                 {
-                    Color color = current.FlickerMaterial.color;
-                    color.a = current.Alpha * alpha;
-                    current.FlickerMaterial.color = color;
+                    Color color = flicker.FlickerMaterial.color;
+                    color.a = flicker.Alpha * alpha;
+                    flicker.FlickerMaterial.color = color;
                 }
                 yield return null;
             }
             for (int i = 0; i < 6; i++)
             {
                 alpha = (float)i / 5f;
-                foreach (Character.FlickerCollection current2 in this.sprites)
+                foreach (Character.FlickerCollection flicker in this.sprites)
                 {
-                    Color color2 = current2.FlickerMaterial.color;
-                    color2.a = current2.Alpha * alpha;
-                    current2.FlickerMaterial.color = color2;
+                    Color color = flicker.FlickerMaterial.color;
+                    color.a = flicker.Alpha * alpha;
+                    flicker.FlickerMaterial.color = color;
                 }
                 yield return null;
             }
@@ -573,11 +572,11 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
     /// </summary>
     private void EndInvincibleFlicker(ICoroutineID id)
     {
-        foreach (Character.FlickerCollection current in this.sprites)
+        foreach (Character.FlickerCollection flicker in this.sprites)
         {
-            Color color = current.FlickerMaterial.color;
-            color.a = current.Alpha;
-            current.FlickerMaterial.color = color;
+            Color color = flicker.FlickerMaterial.color;
+            color.a = flicker.Alpha;
+            flicker.FlickerMaterial.color = color;
         }
         this.flickerCoroutine = null;
     }
@@ -633,44 +632,42 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
     {
         float maxDistance = distanceToMove.magnitude;
         float slop = 0.008f;
-        float num = slop;
-        float num2 = maxDistance + slop;
-        float num3 = num2;
-        float fraction = 0f;
-        while (num < num3)
+        float low = slop;
+        float high = maxDistance + slop;
+        float farthestFree = 0f;
+        while (low < high)
         {
-            float num4 = num + (num3 - num) / 2f;
-            // num4 is a distance; dividing by maxDistance turns it into a fraction of the move.
-            float fraction2 = num4 / maxDistance;
-            Vector2 p = this.Position + distanceToMove * fraction2;
+            float mid = low + (high - low) / 2f;
+            // mid is a distance; dividing by maxDistance turns it into a fraction of the move.
+            float midFraction = mid / maxDistance;
+            Vector2 p = this.Position + distanceToMove * midFraction;
             if (CollisionManager.CanColliderBeHere(this._bodyCollider, p))
             {
-                fraction = Math.Max(fraction, num4);
-                num = num4 + slop;
+                farthestFree = Math.Max(farthestFree, mid);
+                low = mid + slop;
             }
             else
             {
-                num3 = num4 - slop;
+                high = mid - slop;
             }
         }
-        num = num3;
         bool result = false;
         // First tries the search's upper bound; if that spot is blocked, falls back to the largest
         // free distance the search saw.
-        if (num < maxDistance)
+        if (high < maxDistance)
         {
-            float fraction3 = num / maxDistance;
-            Vector2 vector = this.Position + distanceToMove * fraction3;
-            if (CollisionManager.CanColliderBeHere(this._bodyCollider, vector))
+            float highFraction = high / maxDistance;
+            Vector2 highPosition = this.Position + distanceToMove * highFraction;
+            if (CollisionManager.CanColliderBeHere(this._bodyCollider, highPosition))
             {
-                this.Position = vector;
+                this.Position = highPosition;
                 result = true;
             }
         }
-        if (!result && fraction > 0f)
+        if (!result && farthestFree > 0f)
         {
-            float fraction4 = fraction / maxDistance;
-            this.Position += distanceToMove * fraction4;
+            float farthestFraction = farthestFree / maxDistance;
+            this.Position += distanceToMove * farthestFraction;
             result = true;
         }
         return result;
@@ -686,21 +683,21 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
         {
             return false;
         }
-        // flag true means horizontal movement, so the nudge is vertical; false means the nudge is
+        // True means horizontal movement, so the nudge is vertical; false means the nudge is
         // horizontal.
-        bool flag = moveDirection.y == 0f;
+        bool horizontal = moveDirection.y == 0f;
         Rectangle hitBox = this._bodyCollider.GetHitBox();
-        foreach (RectCollider current in collidedAgainstColliders)
+        foreach (RectCollider blocker in collidedAgainstColliders)
         {
-            if (current.CanGlideAround)
+            if (blocker.CanGlideAround)
             {
-                Rectangle hitBox2 = current.GetHitBox();
+                Rectangle blockerBox = blocker.GetHitBox();
                 Core.Direction direction;
-                if (flag)
+                if (horizontal)
                 {
-                    if (hitBox.Center.y > hitBox2.Center.y)
+                    if (hitBox.Center.y > blockerBox.Center.y)
                     {
-                        if (hitBox2.Bottom - hitBox.Top > (float)this.Data.GlideOffsetBottom)
+                        if (blockerBox.Bottom - hitBox.Top > this.Data.GlideOffsetBottom)
                         {
                             continue;
                         }
@@ -708,20 +705,20 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                     }
                     else
                     {
-                        if (hitBox.Center.y >= hitBox2.Center.y)
+                        if (hitBox.Center.y >= blockerBox.Center.y)
                         {
                             continue;
                         }
-                        if (hitBox.Bottom - hitBox2.Top > (float)this.Data.GlideOffsetTop)
+                        if (hitBox.Bottom - blockerBox.Top > this.Data.GlideOffsetTop)
                         {
                             continue;
                         }
                         direction = Core.Direction.Up;
                     }
                 }
-                else if (hitBox.Center.x > hitBox2.Center.x)
+                else if (hitBox.Center.x > blockerBox.Center.x)
                 {
-                    if (hitBox2.Right - hitBox.Left > (float)this.Data.GlideOffsetRight)
+                    if (blockerBox.Right - hitBox.Left > this.Data.GlideOffsetRight)
                     {
                         continue;
                     }
@@ -729,28 +726,28 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                 }
                 else
                 {
-                    if (hitBox.Center.x >= hitBox2.Center.x)
+                    if (hitBox.Center.x >= blockerBox.Center.x)
                     {
                         continue;
                     }
-                    if (hitBox.Right - hitBox2.Left > (float)this.Data.GlideOffsetLeft)
+                    if (hitBox.Right - blockerBox.Left > this.Data.GlideOffsetLeft)
                     {
                         continue;
                     }
                     direction = Core.Direction.Left;
                 }
                 // Sign of the nudge: +1 for Right or Down, -1 for Left or Up.
-                float num2 = (direction == Core.Direction.Right || direction == Core.Direction.Down) ? 1f : -1f;
-                Vector2 vector;
-                Vector2 p;
-                if (flag)
+                float sign = (direction == Core.Direction.Right || direction == Core.Direction.Down) ? 1f : -1f;
+                Vector2 beside;
+                Vector2 past;
+                if (horizontal)
                 {
                     if (moveDirection.x > 0f)
                     {
                         if (direction == Core.Direction.Up)
                         {
-                            vector.x = hitBox2.Left;
-                            vector.y = hitBox2.Top - (hitBox.Height + 0.0104166675f);
+                            beside.x = blockerBox.Left;
+                            beside.y = blockerBox.Top - (hitBox.Height + 0.0104166675f);
                         }
                         else
                         {
@@ -758,18 +755,18 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                             {
                                 continue;
                             }
-                            vector.x = hitBox2.Left;
-                            vector.y = hitBox2.Bottom + 0.0104166675f;
+                            beside.x = blockerBox.Left;
+                            beside.y = blockerBox.Bottom + 0.0104166675f;
                         }
-                        p.x = vector.x - (hitBox.Width + 0.0104166675f);
-                        p.y = vector.y;
+                        past.x = beside.x - (hitBox.Width + 0.0104166675f);
+                        past.y = beside.y;
                     }
                     else
                     {
                         if (direction == Core.Direction.Up)
                         {
-                            vector.x = hitBox2.Right - (hitBox.Width + 0.0104166675f);
-                            vector.y = hitBox2.Top - (hitBox.Height + 0.0104166675f);
+                            beside.x = blockerBox.Right - (hitBox.Width + 0.0104166675f);
+                            beside.y = blockerBox.Top - (hitBox.Height + 0.0104166675f);
                         }
                         else
                         {
@@ -777,19 +774,19 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                             {
                                 continue;
                             }
-                            vector.x = hitBox2.Right - (hitBox.Width + 0.0104166675f);
-                            vector.y = hitBox2.Bottom + 0.0104166675f;
+                            beside.x = blockerBox.Right - (hitBox.Width + 0.0104166675f);
+                            beside.y = blockerBox.Bottom + 0.0104166675f;
                         }
-                        p.x = vector.x + (hitBox.Width + 0.0104166675f);
-                        p.y = vector.y;
+                        past.x = beside.x + (hitBox.Width + 0.0104166675f);
+                        past.y = beside.y;
                     }
                 }
                 else if (moveDirection.y > 0f)
                 {
                     if (direction == Core.Direction.Left)
                     {
-                        vector.x = hitBox2.Left - (hitBox.Width + 0.0104166675f);
-                        vector.y = hitBox2.Top;
+                        beside.x = blockerBox.Left - (hitBox.Width + 0.0104166675f);
+                        beside.y = blockerBox.Top;
                     }
                     else
                     {
@@ -797,18 +794,18 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                         {
                             continue;
                         }
-                        vector.x = hitBox2.Right + 0.0104166675f;
-                        vector.y = hitBox2.Top;
+                        beside.x = blockerBox.Right + 0.0104166675f;
+                        beside.y = blockerBox.Top;
                     }
-                    p.x = vector.x;
-                    p.y = vector.y - (hitBox.Height + 0.0104166675f);
+                    past.x = beside.x;
+                    past.y = beside.y - (hitBox.Height + 0.0104166675f);
                 }
                 else
                 {
                     if (direction == Core.Direction.Left)
                     {
-                        vector.x = hitBox2.Left - (hitBox.Width + 0.0104166675f);
-                        vector.y = hitBox2.Bottom - (hitBox.Height + 0.0104166675f);
+                        beside.x = blockerBox.Left - (hitBox.Width + 0.0104166675f);
+                        beside.y = blockerBox.Bottom - (hitBox.Height + 0.0104166675f);
                     }
                     else
                     {
@@ -816,20 +813,20 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
                         {
                             continue;
                         }
-                        vector.x = hitBox2.Right + 0.0104166675f;
-                        vector.y = hitBox2.Bottom - (hitBox.Height + 0.0104166675f);
+                        beside.x = blockerBox.Right + 0.0104166675f;
+                        beside.y = blockerBox.Bottom - (hitBox.Height + 0.0104166675f);
                     }
-                    p.x = vector.x;
-                    p.y = vector.y + (hitBox.Height + 0.0104166675f);
+                    past.x = beside.x;
+                    past.y = beside.y + (hitBox.Height + 0.0104166675f);
                 }
                 // Both the spot beside the corner and the spot past it must be free, or the glide
                 // is skipped for this blocker.
-                if (CollisionManager.CanColliderBeHere(this._bodyCollider, vector) && CollisionManager.CanColliderBeHere(this._bodyCollider, p))
+                if (CollisionManager.CanColliderBeHere(this._bodyCollider, beside) && CollisionManager.CanColliderBeHere(this._bodyCollider, past))
                 {
-                    float num3 = this.MoveSpeed * Constants.Elapsed * num2;
+                    float nudge = this.MoveSpeed * Constants.Elapsed * sign;
                     // The nudge is one frame of MoveSpeed on the cross axis. The first blocker
                     // that allows a glide decides the result; the rest are not tried.
-                    return this.MoveStep(new Vector2(flag ? 0f : num3, flag ? num3 : 0f), maxRecursion - 1);
+                    return this.MoveStep(new Vector2(horizontal ? 0f : nudge, horizontal ? nudge : 0f), maxRecursion - 1);
                 }
             }
         }
