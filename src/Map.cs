@@ -322,13 +322,13 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		// World-to-map mapping: x skips the first room column (17 tiles) and spans 119 tiles; y
 		// skips one room row (13 tiles), spans 91 and is flipped. E.g. x = 76.5 gives (76.5 - 17)
 		// / 119 = 0.5.
-		float num = (marker.worldPosition.x - 17f) / 119f;
+		float u = (marker.worldPosition.x - 17f) / 119f;
 		float y = marker.worldPosition.y;
-		float num2 = 1f - (Mathf.Abs(y) - 13f) / 91f;
+		float v = 1f - (Mathf.Abs(y) - 13f) / 91f;
 		marker.SetVisible(true);
-		float num3 = this.mesh.vertices[1].x - this.mesh.vertices[0].x;
-		float num4 = this.mesh.vertices[2].y - this.mesh.vertices[0].y;
-		marker.sprite.Transform.localPosition = new Vector3(num * num3, num2 * num4, 0f) + marker.Offset;
+		float mapWidth = this.mesh.vertices[1].x - this.mesh.vertices[0].x;
+		float mapHeight = this.mesh.vertices[2].y - this.mesh.vertices[0].y;
+		marker.sprite.Transform.localPosition = new Vector3(u * mapWidth, v * mapHeight, 0f) + marker.Offset;
 	}
 
 	public void Tick()
@@ -339,13 +339,13 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		}
 		// All markers are created in one pass before any of them are placed: Create must run
 		// before SetVisible, which does nothing on an uncreated marker.
-		foreach (Marker current in this.markers)
+		foreach (Marker marker in this.markers)
 		{
-			current.Tick();
+			marker.Tick();
 		}
-		foreach (Marker current2 in this.markers)
+		foreach (Marker marker in this.markers)
 		{
-			this.PlaceMarker(current2);
+			this.PlaceMarker(marker);
 		}
 		// Negative room indices, like the "NULL" default set in Start, mean no destination, so the
 		// marker is hidden.
@@ -387,8 +387,8 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 			{
 				// The drag threshold scales with screen height (1/144 of it) so a tap stays a tap
 				// at any resolution. A release under 0.25 s without a drag closes the map.
-				float num = 0.0069444445f * (float)Screen.height;
-				if (Vector2.Distance(this.pressPos, P) > num)
+				float dragThreshold = 0.0069444445f * Screen.height;
+				if (Vector2.Distance(this.pressPos, P) > dragThreshold)
 				{
 					this.didMove = true;
 				}
@@ -527,9 +527,9 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		this.hideObjectContainer.SetActiveRecursively(false);
 		this.Mode = false;
 		this._zoomCamera.enabled = false;
-		foreach (Marker current in this.markers)
+		foreach (Marker marker in this.markers)
 		{
-			current.SetVisible(false);
+			marker.SetVisible(false);
 		}
 		// Hide must undo everything Show locks: Show calls Pauser.Map and LockPausing("map"), and
 		// these calls release them.
@@ -569,27 +569,24 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		this.hideObjectContainer.SetActiveRecursively(true);
 		this.Mode = true;
 		this._zoomCamera.enabled = false;
-		UnityEngine.Object[] componentsInChildren = base.GetComponentsInChildren<SwitchInput>();
-		UnityEngine.Object[] array = componentsInChildren;
-		for (int i = 0; i < array.Length; i++)
+		foreach (SwitchInput switchInput in base.GetComponentsInChildren<SwitchInput>())
 		{
-			SwitchInput switchInput = (SwitchInput)array[i];
 			switchInput.Refresh();
 		}
-		int num;
+		int currentPapers;
 		int currentMaxPapers;
-		ProgressionTracker.CountNumPapersInCurrentZone(out num, out currentMaxPapers);
-		int num2;
+		ProgressionTracker.CountNumPapersInCurrentZone(out currentPapers, out currentMaxPapers);
+		int currentCards;
 		int currentMaxCards;
-		ProgressionTracker.CountNumCardsInCurrentZone(out num2, out currentMaxCards);
+		ProgressionTracker.CountNumCardsInCurrentZone(out currentCards, out currentMaxCards);
 		// Each counter is reset to frame 0 before the real value is played, so an unchanged count
 		// still restarts the animation. The frame index is the number itself.
 		this._number1.PlayAnim(0);
 		this._number2.PlayAnim(0);
 		this._number1.PlayAnim(currentMaxPapers);
-		this._number2.PlayAnim(num);
+		this._number2.PlayAnim(currentPapers);
 		this._cardNumber1.PlayAnim(currentMaxCards);
-		this._cardNumber2.PlayAnim(num2);
+		this._cardNumber2.PlayAnim(currentCards);
 		Misc.SetActiveRecursively(this._zoomTouchBtn, true);
 		// The text key, like the texture path in ChangeTexture, uses the lower-case zone name and
 		// a 1-based floor number.
@@ -599,11 +596,11 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 
 	private void TrackIttle()
 	{
-		Vector2 vector = Services.Player.transform.position;
-		this.ittleMarker.worldPosition = vector;
+		Vector2 playerPosition = Services.Player.transform.position;
+		this.ittleMarker.worldPosition = playerPosition;
 		// Same world-to-UV formula as PlaceMarker; the two must stay in step or the camera stops
 		// centring on the player's marker.
-		this.playerUVPosition = new Vector2((vector.x - 17f) / 119f, 1f - (Mathf.Abs(vector.y) - 13f) / 91f);
+		this.playerUVPosition = new Vector2((playerPosition.x - 17f) / 119f, 1f - (Mathf.Abs(playerPosition.y) - 13f) / 91f);
 		Vector3 localPosition = this._zoomCamera.transform.localPosition;
 		localPosition.x = Misc.LinearStep(this._cameraClampMin.x, this._cameraClampMax.x, this.playerUVPosition.x);
 		// Player UV (0..1) is spread linearly between the clamp corners, so the zoom camera starts
@@ -651,11 +648,11 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		// Only the first chest marker in the matching room is opened, so a second chest in the
 		// same room keeps its closed sprite until the next rebuild.
 		Point index = chest.Room.RoomID.Data.Index;
-		foreach (Marker current in this.markers)
+		foreach (Marker marker in this.markers)
 		{
-			if (current.marker == Marker.EMarker.Chest && current.RoomIndex == index)
+			if (marker.marker == Marker.EMarker.Chest && marker.RoomIndex == index)
 			{
-				current.OpenChest();
+				marker.OpenChest();
 				break;
 			}
 		}
@@ -703,9 +700,9 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		}
 		if (this.markers != null)
 		{
-			foreach (Marker current in this.markers)
+			foreach (Marker marker in this.markers)
 			{
-				current.Destroy();
+				marker.Destroy();
 			}
 		}
 		this.markers = new List<Marker>();
@@ -742,9 +739,9 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 						// (HiddenSwamp1x3..HiddenWest6x5); e.g. tile 71 becomes 8 + 2 =
 						// HiddenSwamp5x3. Inserting or reordering enum members breaks this
 						// mapping.
-						int num = 8;
-						num += (int)floor.MapTiles[k, l] - 69;
-						this.markers.Add(new Marker((Marker.EMarker)num, worldPosition));
+						int marker = 8;
+						marker += (int)floor.MapTiles[k, l] - 69;
+						this.markers.Add(new Marker((Marker.EMarker)marker, worldPosition));
 					}
 				}
 				else if ((int)floor.MapTiles[k, l] == 63 || (int)floor.MapTiles[k, l] == 62)
