@@ -390,10 +390,10 @@ public abstract class Enemy : PrefabListItem, IUpdatable, IRoomObjectTransitions
 	protected virtual void OnDeath() {
 		// The death check compares the offset from the camera with the half-height and half-width
 		// of the view; an enemy dying fully off-screen unlocks the achievement.
-		float distana = Services.WorldCamera.camera.orthographicSize;
-		float distanb = Services.WorldCamera.camera.aspect * distana;
-		Vector2 disty = transform.position - Services.WorldCamera.camera.transform.position;
-		if (Mathf.Abs(disty.x) > distanb || Mathf.Abs(disty.y) > distana) {
+		float halfHeight = Services.WorldCamera.camera.orthographicSize;
+		float halfWidth = Services.WorldCamera.camera.aspect * halfHeight;
+		Vector2 offset = transform.position - Services.WorldCamera.camera.transform.position;
+		if (Mathf.Abs(offset.x) > halfWidth || Mathf.Abs(offset.y) > halfHeight) {
 			Services.ProfileManager.GlobalProfile.UnlockAchivement(Achivement.TechnicalPacifist);
 		}
 		// Colliders and callbacks are removed before the effect plays, so a dying enemy cannot be
