@@ -50,14 +50,12 @@ internal class WindowsProFileInterface : IProFileInterface
 		if (firstChild != null)
 		{
 			xmlTextWriter.WriteStartElement(firstChild.Prefix, firstChild.LocalName, firstChild.NamespaceURI);
-			foreach (object obj in firstChild)
+			foreach (XmlNode xmlNode in firstChild)
 			{
-				XmlNode xmlNode = (XmlNode)obj;
 				xmlTextWriter.WriteStartElement(xmlNode.Prefix, xmlNode.LocalName, xmlNode.NamespaceURI);
-				foreach (object obj2 in xmlNode.ChildNodes)
+				foreach (XmlNode childNode in xmlNode.ChildNodes)
 				{
-					XmlNode xmlNode2 = (XmlNode)obj2;
-					xmlNode2.WriteTo(xmlTextWriter);
+					childNode.WriteTo(xmlTextWriter);
 				}
 				xmlTextWriter.WriteEndElement();
 			}
@@ -87,19 +85,16 @@ internal class WindowsProFileInterface : IProFileInterface
 		{
 			writer.WriteStartElement(firstChild.Prefix, firstChild.LocalName, firstChild.NamespaceURI);
 			int loopCounter = 0;
-			foreach (object obj in firstChild)
+			foreach (XmlNode n in firstChild)
 			{
-				XmlNode n = (XmlNode)obj;
 				writer.WriteStartElement(n.Prefix, n.LocalName, n.NamespaceURI);
-				foreach (object obj2 in n.ChildNodes)
+				foreach (XmlNode node in n.ChildNodes)
 				{
-					XmlNode node = (XmlNode)obj2;
 					node.WriteTo(writer);
-					int num;
-					loopCounter = (num = loopCounter + 1);
+					loopCounter++;
 					// Every 50 written child nodes the coroutine gives a frame back, so a large
 					// profile is spread over several frames instead of stalling one.
-					if (num % 50 == 0)
+					if (loopCounter % 50 == 0)
 					{
 						yield return null;
 					}
