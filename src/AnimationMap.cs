@@ -187,9 +187,9 @@ public class AnimationMap : ScriptableObject
 		// Copies the shared table so that overrides never change the shared lookup used by the
 		// other tilesets.
 		Dictionary<string, TableEntry> result = new Dictionary<string, TableEntry>(main);
-		foreach (KeyValuePair<string, TableEntry> current in tileset)
+		foreach (KeyValuePair<string, TableEntry> entry in tileset)
 		{
-			result[current.Key] = current.Value;
+			result[entry.Key] = entry.Value;
 		}
 		return result;
 	}

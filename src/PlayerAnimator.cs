@@ -438,12 +438,12 @@ public class PlayerAnimator
 			}
 			if(emit)
 			{
-                foreach (ParticleEmitter current in this.runDustEmitters)
+                foreach (ParticleEmitter emitter in this.runDustEmitters)
 				{
-					current.Emit();
+					emitter.Emit();
 					// Each emitter is moved to the depth above shadows after it emits, leaving x
 					// and y unchanged.
-					current.transform.position = new Vector3(current.transform.position.x, current.transform.position.y, Constants.DepthOrder.AboveShadow);
+					emitter.transform.position = new Vector3(emitter.transform.position.x, emitter.transform.position.y, Constants.DepthOrder.AboveShadow);
 				}
 			}
             else

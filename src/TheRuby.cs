@@ -544,9 +544,9 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 						trailParticle.GetComponentInChildren<RectCollider>().Unregister();
 					}
 					yield return Core.Utility.Coroutines.WaitForTime(1f, UpdateLayer.WorldUnscaled);
-					foreach (Transform trailParticle2 in trailParticles)
+					foreach (Transform trailParticle in trailParticles)
 					{
-						UnityEngine.Object.Destroy(trailParticle2.gameObject);
+						UnityEngine.Object.Destroy(trailParticle.gameObject);
 					}
 					trailParticles.Clear();
 				}
