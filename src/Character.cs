@@ -336,15 +336,15 @@ public class Character : MonoBehaviour, IUpdatable, ITeleportable
         int childCount = drawerObject.transform.GetChildCount();
         for (int j = 0; j < childCount; j++)
         {
-            PackedSprite[] components2 = drawerObject.transform.GetChild(j).GetComponents<PackedSprite>();
-            for (int k = 0; k < components2.Length; k++)
+            PackedSprite[] childComponents = drawerObject.transform.GetChild(j).GetComponents<PackedSprite>();
+            for (int k = 0; k < childComponents.Length; k++)
             {
-                PackedSprite sprite2 = components2[k];
-                Character.FlickerCollection item2 = default(Character.FlickerCollection);
-                item2.PackedSprite = sprite2;
-                item2.FlickerMaterial = sprite2.gameObject.renderer.material;
-                item2.Alpha = item2.FlickerMaterial.color.a;
-                this.sprites.Add(item2);
+                PackedSprite sprite = childComponents[k];
+                Character.FlickerCollection item = default(Character.FlickerCollection);
+                item.PackedSprite = sprite;
+                item.FlickerMaterial = sprite.gameObject.renderer.material;
+                item.Alpha = item.FlickerMaterial.color.a;
+                this.sprites.Add(item);
             }
         }
         this.ShadowSprite.GameObject.transform.localPosition = this.ShadowOffset;
