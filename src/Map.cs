@@ -236,25 +236,25 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 				GameObject gameObject = new GameObject("Room-" + i + "-" + j);
 				gameObject.transform.parent = this.hideObjectContainer.transform;
 				gameObject.layer = this.mapObject.layer;
-				MeshFilter meshFilter2 = gameObject.AddComponent<MeshFilter>();
-				MeshRenderer meshRenderer2 = gameObject.AddComponent<MeshRenderer>();
-				meshFilter2.mesh = new Mesh();
-				meshRenderer2.sharedMaterial = this.hideMaterial;
-				meshFilter2.mesh.vertices = new Vector3[]
+				MeshFilter roomMeshFilter = gameObject.AddComponent<MeshFilter>();
+				MeshRenderer roomMeshRenderer = gameObject.AddComponent<MeshRenderer>();
+				roomMeshFilter.mesh = new Mesh();
+				roomMeshRenderer.sharedMaterial = this.hideMaterial;
+				roomMeshFilter.mesh.vertices = new Vector3[]
 				{
 					new Vector3(0f, 0f, 0f),
 					new Vector3(1f, 0f, 0f),
 					new Vector3(0f, 0.7647059f, 0f),
 					new Vector3(1f, 0.7647059f, 0f)
 				};
-				meshFilter2.mesh.uv = new Vector2[]
+				roomMeshFilter.mesh.uv = new Vector2[]
 				{
 					new Vector2(0f, 0f),
 					new Vector2(1f, 0f),
 					new Vector2(0f, 1f),
 					new Vector2(1f, 1f)
 				};
-				meshFilter2.mesh.triangles = new int[]
+				roomMeshFilter.mesh.triangles = new int[]
 				{
 					2,
 					3,
@@ -675,19 +675,13 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		{
 			floor = Services.World.ActiveFloor;
 		}
+		else if (useTarget)
+		{
+			floor = triggeredObject.Target.RoomID.Data.Floor;
+		}
 		else
 		{
-			IFloor floor2;
-			if (useTarget)
-			{
-				IFloor floor3 = triggeredObject.Target.RoomID.Data.Floor;
-				floor2 = floor3;
-			}
-			else
-			{
-				floor2 = triggeredObject.RoomID.Data.Floor;
-			}
-			floor = floor2;
+			floor = triggeredObject.RoomID.Data.Floor;
 		}
 		for (int i = 0; i < 7; i++)
 		{
@@ -764,10 +758,10 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 				}
 			}
 		}
-		Vector2 worldPosition2 = Services.Player.transform.position;
+		Vector2 playerPosition = Services.Player.transform.position;
 		// The player marker and the recommended marker are always the last two entries; Flash and
 		// Tick use these references right after ClearMap has rebuilt the list.
-		this.markers.Add(this.ittleMarker = new Marker(Marker.EMarker.Ittle, worldPosition2));
+		this.markers.Add(this.ittleMarker = new Marker(Marker.EMarker.Ittle, playerPosition));
 		this.markers.Add(this.recommendedMarker = new Marker(Marker.EMarker.Recommended, Vector2.zero));
 	}
 
