@@ -55,8 +55,8 @@ public static class HttpRequest
             return false;
         }        
 
-        StreamReader reader2 = new StreamReader(response.GetResponseStream());
-        data = reader2.ReadToEnd();
+        StreamReader responseReader = new StreamReader(response.GetResponseStream());
+        data = responseReader.ReadToEnd();
         response.Close();
         
         return true;

@@ -141,7 +141,7 @@ public class ItansShoppe : IItansShoppe
 		float size = 1f - currentAspect / baseAspect;
 		camera.rect = new Rect(0f, size * 0.5f, 1f, 1f - size);
 
-		Transform item2 = layersRoot.transform.FindChild("Layer2-Raft");
+		Transform raftLayer = layersRoot.transform.FindChild("Layer2-Raft");
 		itemLayers[0] = layersRoot.transform.FindChild("Layer2-Ice");
 		itemLayers[1] = layersRoot.transform.FindChild("Layer2-Portal");
 		itemLayers[2] = layersRoot.transform.FindChild("Layer2-Sword");
@@ -163,7 +163,7 @@ public class ItansShoppe : IItansShoppe
 			Transform layer = itemLayers[i];
 			if (layer.gameObject.active == false)
 			{
-				item2.position = layer.position;
+				raftLayer.position = layer.position;
 				raftIndex = i;
 				break;
 			}
@@ -171,13 +171,13 @@ public class ItansShoppe : IItansShoppe
 
 		if (raftIndex == -1)
 		{
-			item2.gameObject.active = false;
+			raftLayer.gameObject.active = false;
 		}
 		else
 		{
 			// The raft's selector always succeeds, because it is never recorded as bought in the
 			// profile.
-			itemLayers[raftIndex] = item2;
+			itemLayers[raftIndex] = raftLayer;
 			itemSelectFuncs[raftIndex] = (out EItemSelected itemResult) =>
 			{
 				itemResult = EItemSelected.Raft;
