@@ -437,7 +437,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 					// target. It is divided by 7, giving about 200 / 7 = 28 steps at 0.025 per
 					// step. Each step uses Character.Move's own speed of 10.
 					this.numMoveSteps = Mathf.RoundToInt(relVec.magnitude / this.movementSpeed) / 7;
-					int moveStep2 = 0;
+					int chargeStep = 0;
 					bool hasAttacked = false;
 					int numSpawned = 0;
 					// The small positive value keeps RemoveFireTrail counting down even if no
@@ -445,11 +445,11 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 					this.removeFireTrailCounter = 0.01f;
 					this._attackCollider.Register();
 					this._attackCollider.transform.localPosition = new Vector3(0f, 0f, 0f);
-					while (moveStep2 < this.numMoveSteps)
+					while (chargeStep < this.numMoveSteps)
 					{
 						// One trail particle spawns every 7 steps. Each one resets the fade timer
 						// to 10 s, so the whole trail fades 10 s after the last particle.
-						if (++moveStep2 / 7 > numSpawned)
+						if (++chargeStep / 7 > numSpawned)
 						{
 							numSpawned++;
 							Transform newParticle;
@@ -470,11 +470,11 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 						{
 							// A blocked move ends the charge early. The attack check below still
 							// fires on this step, because the remaining steps are then zero.
-							moveStep2 = this.numMoveSteps;
+							chargeStep = this.numMoveSteps;
 						}
 						// The swing starts when 8 or fewer steps remain. The collider moves 0.75
 						// toward the facing direction.
-						if (!hasAttacked && this.numMoveSteps - moveStep2 <= 8)
+						if (!hasAttacked && this.numMoveSteps - chargeStep <= 8)
 						{
 							hasAttacked = true;
 							this.sprite.Play("Attack" + this.Direction.ToString());
@@ -664,17 +664,17 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 		}
 		Services.AudioManager.PlayOneShot(this._enemiesLandSound, AudioManager.AudioLayer.World, 0.2f, null, 0f);
 		counter = 0f;
-		Vector3[] startPosition2 = new Vector3[]
+		Vector3[] minionLandings = new Vector3[]
 		{
 			this.enemies[0].transform.position,
 			this.enemies[1].transform.position,
 			this.enemies[2].transform.position
 		};
-		Vector3[] endPosition2 = new Vector3[]
+		Vector3[] minionDropStarts = new Vector3[]
 		{
-			startPosition2[0] + new Vector3(0f, 10f, 0f),
-			startPosition2[1] + new Vector3(0f, 10f, 0f),
-			startPosition2[2] + new Vector3(0f, 10f, 0f)
+			minionLandings[0] + new Vector3(0f, 10f, 0f),
+			minionLandings[1] + new Vector3(0f, 10f, 0f),
+			minionLandings[2] + new Vector3(0f, 10f, 0f)
 		};
 		Vector3[] shadowPosition = new Vector3[]
 		{
@@ -691,12 +691,12 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 		while (counter < 1f)
 		{
 			counter += Constants.Elapsed;
-			float value2 = counter / 1f;
+			float dropProgress = counter / 1f;
 			for (int j = 0; j < 3; j++)
 			{
-				this.enemies[j].transform.position = Core.Utility.Misc.QubicEaseIn(endPosition2[j], startPosition2[j], value2);
-				this.enemies[j].Character.ShadowSprite.Transform.localScale = Core.Utility.Misc.QubicEaseIn(Vector3.zero, (Vector3)this.enemies[j].Character.Data.ShadowScale, value2);
-				this.enemies[j].Character.ShadowSprite.Transform.localPosition = Core.Utility.Misc.QubicEaseIn(new Vector3(shadowPosition[j].x, shadowPosition[j].y - 10f, 0f), shadowPosition[j], value2);
+				this.enemies[j].transform.position = Core.Utility.Misc.QubicEaseIn(minionDropStarts[j], minionLandings[j], dropProgress);
+				this.enemies[j].Character.ShadowSprite.Transform.localScale = Core.Utility.Misc.QubicEaseIn(Vector3.zero, (Vector3)this.enemies[j].Character.Data.ShadowScale, dropProgress);
+				this.enemies[j].Character.ShadowSprite.Transform.localPosition = Core.Utility.Misc.QubicEaseIn(new Vector3(shadowPosition[j].x, shadowPosition[j].y - 10f, 0f), shadowPosition[j], dropProgress);
 			}
 			yield return null;
 		}
@@ -738,23 +738,23 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 		// The landing point is the spawn anchor minus the (0.5, -0.5) tile offset, which is the
 		// boss's original placed position.
 		startPosition = (Vector3)this.spawnPosition + new Vector3(-0.5f, 0.5f, 0f);
-		Vector3 endPosition3 = startPosition + new Vector3(0f, 10f, 0f);
-		this.transform.position = endPosition3;
+		Vector3 landStart = startPosition + new Vector3(0f, 10f, 0f);
+		this.transform.position = landStart;
 		while (counter < 1.6f)
 		{
 			counter += Constants.Elapsed;
-			float value3 = counter / 1.6f;
-			this.transform.position = Core.Utility.Misc.QubicEaseIn(endPosition3, startPosition, value3);
-			this.Character.ShadowSprite.Transform.localScale = Core.Utility.Misc.QubicEaseIn(Vector3.zero, shadowBeginScale, value3);
-			this.Character.ShadowSprite.Transform.localPosition = Core.Utility.Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, Constants.TheRuby.ShadowOffset.x - 10f, 0f), this.shadowPosition, value3);
+			float landProgress = counter / 1.6f;
+			this.transform.position = Core.Utility.Misc.QubicEaseIn(landStart, startPosition, landProgress);
+			this.Character.ShadowSprite.Transform.localScale = Core.Utility.Misc.QubicEaseIn(Vector3.zero, shadowBeginScale, landProgress);
+			this.Character.ShadowSprite.Transform.localPosition = Core.Utility.Misc.QubicEaseIn(new Vector3(Constants.TheRuby.ShadowOffset.x, Constants.TheRuby.ShadowOffset.x - 10f, 0f), this.shadowPosition, landProgress);
 			yield return null;
 		}
 		Services.CameraEffects.Impact(1.25f, 1.8f);
-		ParticleSystem dustUpImpactParticles2 = new ParticleSystem("TitanFallImpact", null, true);
-		Vector3 newPosition2 = this.Character.Collider.Center;
-		newPosition2.z = base.gameObject.transform.position.z + 1f;
-		newPosition2.y *= -1f;
-		dustUpImpactParticles2.Transform.position = newPosition2;
+		ParticleSystem landingDust = new ParticleSystem("TitanFallImpact", null, true);
+		Vector3 dustPosition = this.Character.Collider.Center;
+		dustPosition.z = base.gameObject.transform.position.z + 1f;
+		dustPosition.y *= -1f;
+		landingDust.Transform.position = dustPosition;
 		// Resetting the trigger group lets the room fire ruby_spawn_bomb again for the next round.
 		this.triggerGroup.Reset();
 		yield return Core.Utility.Coroutines.WaitForTime(1f, UpdateLayer.WorldUnscaled);
