@@ -322,9 +322,9 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		// World-to-map mapping: x skips the first room column (17 tiles) and spans 119 tiles; y
 		// skips one room row (13 tiles), spans 91 and is flipped. E.g. x = 76.5 gives (76.5 - 17)
 		// / 119 = 0.5.
-		float u = (marker.worldPosition.x - 17f) / 119f;
+		float u = (marker.worldPosition.x - numTilesXInRooms) / 119f;
 		float y = marker.worldPosition.y;
-		float v = 1f - (Mathf.Abs(y) - 13f) / 91f;
+		float v = 1f - (Mathf.Abs(y) - numTilesYInRooms) / 91f;
 		marker.SetVisible(true);
 		float mapWidth = this.mesh.vertices[1].x - this.mesh.vertices[0].x;
 		float mapHeight = this.mesh.vertices[2].y - this.mesh.vertices[0].y;
@@ -353,7 +353,7 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		{
 			// Room indices become world tiles at the room centre, with one extra room of offset to
 			// match the border skipped in PlaceMarker. E.g. RoomX 0 gives 1.5 * 17 = 25.5.
-			this.recommendedMarker.worldPosition = new Vector2(((float)this.RecommendedDestination.RoomX + 1.5f) * 17f, ((float)this.RecommendedDestination.RoomY + 1.5f) * 13f);
+			this.recommendedMarker.worldPosition = new Vector2(((float)this.RecommendedDestination.RoomX + 1.5f) * numTilesXInRooms, ((float)this.RecommendedDestination.RoomY + 1.5f) * numTilesYInRooms);
 			this.recommendedMarker.SetVisible(true);
 		}
 		else
@@ -600,7 +600,7 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		this.ittleMarker.worldPosition = playerPosition;
 		// Same world-to-UV formula as PlaceMarker; the two must stay in step or the camera stops
 		// centring on the player's marker.
-		this.playerUVPosition = new Vector2((playerPosition.x - 17f) / 119f, 1f - (Mathf.Abs(playerPosition.y) - 13f) / 91f);
+		this.playerUVPosition = new Vector2((playerPosition.x - numTilesXInRooms) / 119f, 1f - (Mathf.Abs(playerPosition.y) - numTilesYInRooms) / 91f);
 		Vector3 localPosition = this._zoomCamera.transform.localPosition;
 		localPosition.x = Misc.LinearStep(this._cameraClampMin.x, this._cameraClampMax.x, this.playerUVPosition.x);
 		// Player UV (0..1) is spread linearly between the clamp corners, so the zoom camera starts
@@ -702,9 +702,9 @@ public class Map : MonoBehaviour, IUpdatable , IWorldObject
 		this.markers = new List<Marker>();
 		// Scans the full 153 x 117 tile grid, 9 x 9 rooms of 17 x 13 tiles, and rebuilds every
 		// marker; this runs on each Show, so its cost is paid every time the map opens.
-		for (int k = 0; k < 153; k++)
+		for (int k = 0; k < numTilesX; k++)
 		{
-			for (int l = 0; l < 117; l++)
+			for (int l = 0; l < numTilesY; l++)
 			{
 				// Tile row l counts downward, so y is flipped as 116 - l; the -0.5 / +1.5 nudges
 				// move the marker from the tile corner toward where the sprite should sit.
