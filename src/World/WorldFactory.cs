@@ -108,7 +108,7 @@ namespace World
 		{
 			var index = Ints(r.GetProperty("index"));
 			var size = r.TryGetProperty("size", out var s) ? Ints(s) : new[] { 1, 1 };
-			var data = new RoomSetupData { Floor = floor, Index = new Point(index[0], index[1]), Width = size[0] * 17, Height = size[1] * 13, LightIndex = Int(r, "light", 0) };
+			var data = new RoomSetupData { Floor = floor, Index = new Point(index[0], index[1]), Width = size[0] * Core.Utility.Position.RoomWidth, Height = size[1] * Core.Utility.Position.RoomHeight, LightIndex = Int(r, "light", 0) };
 
 			var groups = new Dictionary<int, TriggerGroup>();
 			int monster = Int(r, "monster", 0);

@@ -7,8 +7,8 @@ namespace Core.Utility {
     /// (0, 0) one room from the origin (the map's grid has a border room all around). A tile's world position is its top-left corner, its feet position its centre.
     /// </summary>
     public static class Position {
-        const int RoomWidth = 17;
-        const int RoomHeight = 13;
+        public const int RoomWidth = 17;
+        public const int RoomHeight = 13;
 
         public static Vector2 ToWorldPosition(Point tile) {
             return new Vector2(tile.X * Constants.Tile.Width, tile.Y * Constants.Tile.Height);
