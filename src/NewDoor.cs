@@ -212,7 +212,7 @@ public class NewDoor : PrefabListItem, IRoomObjectTransitions, IDoor {
   public void ExitTransitionEnd() {
     // The flag is cleared right after triggering, so the cutscene plays once per chest opening.
     if (Services.Player.HasOpenedMoneyChestRecently) {
-      Services.CutsceneManager.Trigger(13);
+      Services.CutsceneManager.Trigger(CutsceneType.MoneyBag);
       Services.Player.HasOpenedMoneyChestRecently = false;
     }
   }

@@ -1574,7 +1574,7 @@ public class Player : MonoBehaviour, IUpdatable, IWorldObject
         // already hold the new total while the coins are still flying.
         Coins += numCoins;
 
-        int numSpawn = numCoins / 5;
+        int numSpawn = numCoins / Coin.CoinWorth;
         // Every chest spawns one coin per 5 gold and paces them evenly. 100 gold gives 20 coins at
         // 2.5/20 = 0.125 s each, and 200 gold gives 40 coins at 5/40 = 0.125 s each. Under 5 gold,
         // numSpawn is 0 and the loop does not run.
