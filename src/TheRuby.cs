@@ -97,7 +97,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 
 	private Direction _direction;
 
-	private int _trialParticleIndex;
+	private int _trailParticleIndex;
 
 	private float removeFireTrailCounter;
 
@@ -138,7 +138,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 			// Trails are double-buffered. New particles go into the list chosen by the index, and
 			// RemoveFireTrail flips the index before fading the old list, so a charge that starts
 			// during the fade fills the other list.
-			return (this._trialParticleIndex != 1) ? this.trailParticles2 : this.trailParticles1;
+			return (this._trailParticleIndex != 1) ? this.trailParticles2 : this.trailParticles1;
 		}
 	}
 
@@ -534,7 +534,7 @@ public class TheRuby : Enemy, IBlockableEnemy, IBoss, ITriggeredEventExecutor
 					List<Transform> trailParticles = this.TrailParticles;
 					// The index is flipped before the wait, so charges during the 1 s fade add to
 					// the other list and not to the one being cleared.
-					this._trialParticleIndex = ((this._trialParticleIndex != 1) ? 1 : 0);
+					this._trailParticleIndex = ((this._trailParticleIndex != 1) ? 1 : 0);
 					foreach (Transform trailParticle in trailParticles)
 					{
 						// The emitters stop and the colliders unregister at once, so the fire
