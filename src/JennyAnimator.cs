@@ -23,7 +23,7 @@ public class JennyAnimator
 	/// <summary>
 	/// The index offset in the animation names for the non-directional animations.
 	/// </summary>
-	private const int NoDirectionAnimationOffset = 3;
+	private const int NoDirectionAnimationOffset = (int)JennyAnimation.Die;
 
 	/// <summary>
 	/// The names of all animations.
@@ -233,8 +233,8 @@ public class JennyAnimator
 	private string GetAnimationID(Direction direction)
 	{
 		// Walk (0) with Up (1) gives 0 * 4 + 1 = 1, "WalkUp". A state at or above the offset maps
-		// to 12 + state - 3, so Fly (7) gives index 16 and Special (8) gives 17, both past the
-		// 15-entry table.
+		// to 12 + state - 3, so Die (3), Fly (4) and Special (5) give indices 12 to 14, the last
+		// three of the 15-entry table.
 		if ((int)this.State >= JennyAnimator.NoDirectionAnimationOffset)
 		{
 			return this.animationNames[12 + (int)this.State - JennyAnimator.NoDirectionAnimationOffset];
