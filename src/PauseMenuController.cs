@@ -54,8 +54,6 @@ public class PauseMenuController : MonoBehaviour {
 
 	private float leftCounter = 0f;
 
-	private bool _controlHelpShowing = false;
-
 	/// <summary>
 	/// True for about 0.1 seconds after Hide or Reset, so the input that closed the menu can be
 	/// ignored by gameplay.
@@ -197,12 +195,10 @@ public class PauseMenuController : MonoBehaviour {
 	void ShowControlHelp() {
 		ActualLayer.End();
 		Misc.SetActiveRecursively(ActualLayer.gameObject, false);
-		_controlHelpShowing = true;
 		_controlHelpScreen.Show(ControlHelpDone);
 	}
 
 	void ControlHelpDone() {
-		_controlHelpShowing = false;
 		Misc.SetActiveRecursively(ActualLayer.gameObject, true);
 		ActualLayer.Begin(this);
 	}
@@ -241,7 +237,7 @@ public class PauseMenuController : MonoBehaviour {
 					}
 
 				}
-			} else if(!_controlHelpShowing) {
+			} else if(!_controlHelpScreen.gameObject.active) {
 				// Pressing Pause while a layer is shown acts like escape on that layer instead of
 				// ticking it.
 				if(Input.Manager.CurrentLayer == Input.Layer.Game && UnityEngine.Input.GetButtonDown("Pause")) {
