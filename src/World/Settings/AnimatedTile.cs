@@ -63,7 +63,7 @@ namespace World.Settings
 		{
 			if (sprite != null)
 			{
-				UnityEngine.Object.Destroy(sprite.Transform.gameObject);
+				sprite.Destroy();
 				sprite = null;
 			}
 
