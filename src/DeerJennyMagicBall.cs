@@ -52,10 +52,8 @@ internal class DeerJennyMagicBall : Projectile
         {
             if ((collidingObject.CollisionTags & CollisionTags.Player) != 0)
             {
-                // Damage is read from the TheLichousMagicBall constants, not the
-                // DeerJennyMagicBall ones passed to Create.
                 Services.Player.Character.TakeDamage(
-                    Constants.TheLichousMagicBall.Damage,
+                    Constants.DeerJennyMagicBall.Damage,
                     Services.Player.Character.Collider.Center - Collider.Center,
                     DamageType.Misc
                 );
