@@ -461,7 +461,7 @@ public class TippsiesTips : MonoBehaviour, IWorldObject
                 && Profile.AnyChestOpen
                 && !Profile.AnyWeaponBought)
             {
-                return "TippsieOpenedPortalNotUsedYet";
+                return "TippsieFirstPortalUsed";
             }
         }
 

@@ -328,14 +328,18 @@ public class HudTests : IDisposable
     [InlineData("CAVE", false, "TippsieCave")]
     [InlineData("FIRE", false, "TippsieInFireTemple")]
     [InlineData("FIRE", true, "TippsieInFireTempleAfterItem")]
-    public void TheTipFollowsTheZoneAndTheProgress(string zone, bool fireSword, string tip)
+    [InlineData("CASTLE", false, "TippsieFirstPortalUsed", true)]
+    public void TheTipFollowsTheZoneAndTheProgress(string zone, bool fireSword, string tip, bool usedWarp = false)
     {
         PlayAt(0, 0, 4, 6, p =>
         {
             p.EnteredTutorial = p.CompletedTutorial = new Profile.Progress(true);
             if (fireSword)
                 p.FireSwordUnlocked = new Profile.Progress(true);
+            p.UsedWarp = new Profile.Progress(usedWarp);
         });
+        if (usedWarp)
+            Services.ProfileManager.ActiveProfile.OpenChestInCurrentRoom();
         ProgressionTracker.ForceSetCurrentZone(zone);
         var tips = Services.WorldCamera.InfoScreen.TippsiesTips;
         var chosen = (string)typeof(TippsiesTips).GetMethod("GetTip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tips, null);
