@@ -141,7 +141,7 @@ public class InfoScreen : MonoBehaviour
         isPaper = screen == Screen.Paper;
         cooldown = 3f;
 
-        BackButton.PopBackAction(End);
+        BackButton.PushBackAction(End);
     }
 
     IEnumerator Show(Screen screen, Chest chest)
@@ -289,10 +289,6 @@ public class InfoScreen : MonoBehaviour
             _cardInfoScreen.Activate(Services.CardHolder, Services.CardHolder.GetCardForIndex(chest.CardIndex), null, null);
         }
 
-        // Cleared before the input wait so the show phase counts as finished while the screen
-        // still waits for a press.
-        showCoroutine = null;
-
         //While we haven't pressed any button we will wait
         while (true)
         {
@@ -311,12 +307,13 @@ public class InfoScreen : MonoBehaviour
     }
 
     /// <summary>
-    /// Can run from the back button or from Show, so it removes its own back action first to avoid
-    /// running twice.
+    /// Can run from the back button or from Show, so it removes its own back action and stops Show
+    /// first to avoid running twice.
     /// </summary>
     public void End()
     {
         BackButton.PopBackAction(End);
+        showCoroutine.Stop();
 
         Services.Player.EndGainItemAnimation();
         if (isPaper)

@@ -346,8 +346,10 @@ public class HudTests : IDisposable
         Assert.Equal(tip, chosen);
     }
 
-    [Fact]
-    public void APaperPieceFromAChestPopsUpThenFliesToTheHealthPaper()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void APaperPieceFromAChestPopsUpThenFliesToTheHealthPaper(bool back)
     {
         PlayAt(1, 1, 4, 6);
         Hold("Vertical", 1f, 30);
@@ -357,9 +359,16 @@ public class HudTests : IDisposable
         Assert.Equal("Four paper pieces make a heart.", text.GetComponent<TextMesh>().text);
         Press("Pause");
         Assert.False(Shown("PauseMenu/Start/Resume"));
-        Press("Attack");
+        if (back)
+            PressKey(KeyCode.Escape);
+        else
+            Press("Attack");
         Assert.False(Shown(text));
+        // An attack after the back button closes nothing more, so the piece counts once.
+        Press("Attack");
         Assert.True(RunUntil(() => Services.ProfileManager.ActiveProfile.PaperPieces == 1, 300));
+        Run(200);
+        Assert.Equal(1, Services.ProfileManager.ActiveProfile.PaperPieces);
         Assert.Equal(1, Services.HUD.Paper);
     }
 
